@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using System.Collections;
+using Assets.Scripts.Animations;
+using Assets.Scripts.Input;
+using UnityEngine.EventSystems;
+
+
+/// <summary>
+/// Same play/pause toggle as AudioRun, with only the play icon and no loading or playing
+/// indicators.
+/// </summary>
+public class Audiotest : MonoBehaviour
+{
+
+    public Text audioUrl;
+    public GameObject playIcon;
+    Dictionary<string, bool> audioPlayerState = new Dictionary<string, bool>();
+    Dictionary<string, AudioSource> audioPlayerInstances = new Dictionary<string, AudioSource>();
+    // Use this for initialization
+    void Start()
+    {
+
+    }
+    System.Collections.IEnumerator DownloadAndPlay(string url, AudioSource audioPlay)
+    {
+        WWW www = new WWW(url);
+        yield return www;
+        // The source is registered only once the download has finished. Click looks it up on every
+        // later toggle.
+        audioPlayerInstances.Add(url, audioPlay);
+        audioPlay.clip = www.GetAudioClipCompressed();
+        audioPlay.Play();
+    }
+    public void Click()
+    {
+        // Unpauses the global listener on every click, including clicks that pause.
+        AudioListener.pause = false;
+        AudioListener.volume = 1f;
+        AudioSource audioPlay = gameObject.AddComponent<AudioSource>();
+        string url = audioUrl.text;
+        if (audioPlayerState.ContainsKey(url))
+        {
+            // true means playing and false means paused.
+            audioPlayerState[url] = !audioPlayerState[url];
+        }
+        else
+        {
+            playIcon.SetActive(false);
+            audioPlayerState.Add(url, true);
+            Debug.Log(url);
+            StartCoroutine(DownloadAndPlay(url, audioPlay));
+            return;
+        }
+        bool isPlay = audioPlayerState[url];
+        AudioSource audioTarget = audioPlayerInstances[url];
+        if (isPlay == false)
+        {
+            audioTarget.Pause();
+            Debug.Log("paused");
+            playIcon.SetActive(true);
+        }
+        else if (isPlay == true)
+        {
+            audioTarget.Play();
+            Debug.Log("play");
+            playIcon.SetActive(false);
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class EditBioController : MonoBehaviour
+{
+
+    public InputField BioText;
+    public Text RemainingCountText;
+    public int MaxBioCharacters;
+    private NavigationBar _navBar;
+
+    private void Start()
+    {
+        if (_navBar == null)
+            _navBar = NavigationBar.GetInstance();
+        CalcRemainingCount(BioText.text.Length);
+        BioText.ActivateInputField();
+    }
+
+    public void OnClickSave()
+    {
+        _navBar.NavigateBack();
+    }
+
+    public void OnValueChanged(string text)
+    {
+        CalcRemainingCount(text.Length);
+    }
+
+    /// <summary>
+    /// Cuts the bio to MaxBioCharacters and shows how many characters remain. With a maximum of 150
+    /// and 160 typed, the text is trimmed to 150 and the counter shows 0.
+    /// </summary>
+    void CalcRemainingCount(int curCount)
+    {
+        int followingLength = MaxBioCharacters - curCount;
+        if (followingLength < 0)
+        {
+            BioText.text = BioText.text.Substring(0, MaxBioCharacters);
+            followingLength = MaxBioCharacters - BioText.text.Length;
+        }
+        RemainingCountText.text = followingLength.ToString();
+    }
+}
