@@ -1,0 +1,58 @@
+// Stand-in for the Ultimate Mobile image picker (UM_Camera / UM_ImagePickResult): the device's gallery and
+// camera hand back the Texture2D that the host's part set as DevicePick, else a failed result.
+using System;
+using UnityEngine;
+
+public class UM_ImagePickResult
+{
+    public Texture2D image { get; private set; }
+
+    public bool IsSucceeded { get; private set; }
+
+    public UM_ImagePickResult(Texture2D image)
+    {
+        this.image = image;
+        IsSucceeded = image != null;
+    }
+}
+
+public class UM_Camera
+{
+    private static UM_Camera _instance;
+
+    public static UM_Camera Instance
+    {
+        get
+        {
+            if (_instance == null) _instance = new UM_Camera();
+            return _instance;
+        }
+    }
+
+    /// <summary>Host's part: the image the user picks on the device (null: the user backs out).</summary>
+    public Texture2D DevicePick;
+
+    public event Action<UM_ImagePickResult> OnImagePicked;
+
+    public void GetImageFromGallery()
+    {
+        Pick();
+    }
+
+    public void GetImageFromCamera()
+    {
+        Pick();
+    }
+
+    /// <summary>Host's part: no pick and no listeners, as on a fresh start.</summary>
+    public static void Reset()
+    {
+        _instance = null;
+    }
+
+    private void Pick()
+    {
+        var handler = OnImagePicked;
+        if (handler != null) handler(new UM_ImagePickResult(DevicePick));
+    }
+}
