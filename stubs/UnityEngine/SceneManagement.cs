@@ -1,0 +1,65 @@
+// Stand-in for Unity's engine: scenes. Scenes are not written; a scene is what EngineHost.RegisterScene says it holds.
+// Loading happens at the end of the frame: everything not DontDestroyOnLoad goes, the builder runs, sceneLoaded fires.
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+
+    public struct Scene : IEquatable<Scene>
+    {
+        internal Scene(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
+        public string name { get; }
+        public int buildIndex { get; }
+        public bool isLoaded => name != null;
+        public bool IsValid() => name != null;
+        public static bool operator ==(Scene a, Scene b) => a.Equals(b);
+        public static bool operator !=(Scene a, Scene b) => !a.Equals(b);
+        public bool Equals(Scene o) => name == o.name && buildIndex == o.buildIndex;
+        public override bool Equals(object o) => o is Scene s && Equals(s);
+        public override int GetHashCode() => HashCode.Combine(name, buildIndex);
+    }
+
+    public class SceneManager
+    {
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+        public static Scene GetActiveScene() => Engine.ActiveScene;
+        public static void LoadScene(string sceneName) => Engine.RequestSceneLoad(sceneName, IndexOf(sceneName), null);
+        public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex));
+        public static AsyncOperation LoadSceneAsync(string sceneName)
+        {
+            var op = new AsyncOperation();
+            Engine.RequestSceneLoad(sceneName, IndexOf(sceneName), op);
+            return op;
+        }
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex));
+
+        /// <summary>A build index names EngineHost.SceneNames[i] when the host set it, else "Scene&lt;i&gt;".</summary>
+        static string NameOf(int index) =>
+            index >= 0 && index < EngineHost.SceneNames.Count && EngineHost.SceneNames[index] != null ? EngineHost.SceneNames[index] : "Scene" + index;
+        static int IndexOf(string name)
+        {
+            var i = EngineHost.SceneNames.IndexOf(name);
+            return i >= 0 ? i : name.StartsWith("Scene") && int.TryParse(name.Substring(5), out var n) ? n : -1;
+        }
+
+        internal static void RaiseSceneLoaded(Scene scene)
+        {
+            try { sceneLoaded?.Invoke(scene, LoadSceneMode.Single); }
+            catch (Exception e) { Debug.LogException(e); }
+        }
+        internal static void ResetState() => sceneLoaded = null;
+    }
+}
+
+namespace UnityEngine.Assertions
+{
+    public static class Assert
+    {
+        public static void IsTrue(bool condition, string message = null) { if (!condition) Debug.LogError("Assertion failed. " + message); }
+        public static void IsFalse(bool condition, string message = null) => IsTrue(!condition, message);
+        public static void IsNotNull(object value, string message = null) => IsTrue(value != null && !(value is Object o && !o), message);
+    }
+}
