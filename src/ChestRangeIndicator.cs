@@ -72,7 +72,7 @@ public class ChestRangeIndicator : MonoBehaviour
   private void SetShaderValues()
   {
     Vector3 playerLoc = _player.transform.position;
-    float bonusRadius = StaticMethodsSeek.GetRadiusBoosterAmount();
+    float bonusRadius = PlayerPrefsSeek.getRadiusBoosterAmount();
 
     if (_points == null || _points.Length < Count)
     {

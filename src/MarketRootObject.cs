@@ -4,9 +4,9 @@ using System.Collections.Generic;
 /// </summary>
 [System.Serializable]
 
-public class MarketRootObject
+public class ShopMarket
 {
-    public List<Offer> offers;
+    public ShopOffer[] offers;
     public string name;
 
 }

@@ -1,15 +1,15 @@
 /// <summary>
-/// Marketplace offer read from server data; imageUrl stays null when no image is given.
+/// Marketplace offer read from server data; image_url stays null when no image is given.
 /// </summary>
 [System.Serializable]
-public class Offer
+public class ShopOffer
 {
-    public int id;
-    public int buyLootAmount;
-    public int sellLootAmount;
-    public string buyLoot;
-    public string sellLoot;
-    public string priorityMessage;
-    public string imageUrl = null;
+    public string id;
+    public int buy_loot_amount;
+    public int sell_loot_amount;
+    public string buy_loot;
+    public string sell_loot;
+    public string priority_message;
+    public string image_url = null;
 
 }

@@ -1,3 +1,4 @@
+using Assets.Scripts.Network;
 using CustomUI;
 using System.Collections;
 using UnityEngine;

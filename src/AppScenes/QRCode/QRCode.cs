@@ -1,5 +1,4 @@
 using System;
-using Image;
 using UnityEngine;
 using ZXing;
 using ZXing.QrCode;

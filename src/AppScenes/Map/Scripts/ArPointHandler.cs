@@ -83,7 +83,7 @@ namespace AppScenes.Map.Scripts
     public int MetersAwayFromAbleToOpen()
     {
       float radius = ArPoint.type.retrieval_radius;
-      radius += StaticMethodsSeek.GetRadiusBoosterAmount();
+      radius += PlayerPrefsSeek.getRadiusBoosterAmount();
       Location player = LocationManager.GetInstance().Location;
       double meters = ArPoint.location.DistanceTo(player, Location.UnitOfLength.Meters);
       int meterBetweenRanges = (int) Mathf.Ceil(Mathf.Max((float) (meters - radius), 0));

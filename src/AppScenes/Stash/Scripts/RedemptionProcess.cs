@@ -326,7 +326,7 @@ namespace AppScenes.Stash.Scripts
                 string message = "Your Collected Prizes";
                 List<InventoryItem> prizes = prizeList;
                 // prizeList was filled by PostRedeemOffer with the bag's contents.
-                yield return PrizeDialog.Show(message, prizes: prizes);
+                yield return PrizeDialog.Show(message, lootList: prizes);
             }
 
             if (_lootType.GetPathwayType() == LootType.RedemptionPathway.Mail ||
