@@ -1,0 +1,14 @@
+/// <summary>
+/// Which profile value a ProfileInfoPrefab row shows and edits.
+/// </summary>
+public enum ProfileInfoPrefabEnum
+{
+    Firstname,
+    Username,
+    Birthdate,
+    Bio,
+    Postalcode,
+    Email,
+    CashoutEmail,
+    Password
+}
