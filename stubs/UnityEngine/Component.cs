@@ -30,8 +30,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
         public Component GetComponentInParent(Type type) => _gameObject.GetComponentInParent(type);
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null) => _gameObject.SendMessage(methodName, value);
-        public void BroadcastMessage(string methodName, object value = null) => _gameObject.BroadcastMessage(methodName, value);
     }
 
     public class Behaviour : Component

@@ -42,7 +42,14 @@ namespace UnityEngine
             }
         }
 
-        internal static void ResetState() { _persistentDataPath = null; targetFrameRate = -1; }
+        internal static void ResetState()
+        {
+            // a temp folder made here goes with the reset; a folder named by the environment stays
+            if (_persistentDataPath != null && string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH")))
+                try { Directory.Delete(_persistentDataPath, true); } catch (Exception) { }
+            _persistentDataPath = null;
+            targetFrameRate = -1;
+        }
     }
 
     /// <summary>In memory, written through to PlayerPrefs.json under persistentDataPath on each change.</summary>

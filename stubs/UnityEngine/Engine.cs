@@ -80,7 +80,6 @@ namespace UnityEngine
         {
             BeginBuild();
             try { build(); }
-            catch (Exception e) { Debug.LogException(e); }
             finally { EndBuild(); }
         }
 
@@ -140,7 +139,7 @@ namespace UnityEngine
         }
 
         /// <summary>Like SendMessage: calls that method (no argument or one) on every component of the object that has it.</summary>
-        internal static void Send(GameObject go, string name, object arg, bool requireReceiver)
+        internal static void Send(GameObject go, string name, object arg)
         {
             foreach (var c in go._components.ToList())
             {
@@ -330,7 +329,8 @@ namespace UnityEngine
                 foreach (var go in SceneObjects())
                     if (go._transform._parent == null && !go._dontDestroyOnLoad) DestroyNow(go, true);
                 ActiveScene = new Scene(name, index);
-                if (SceneBuilders.TryGetValue(name, out var build)) Build(build);
+                if (SceneBuilders.TryGetValue(name, out var build))
+                    try { Build(build); } catch (Exception e) { Debug.LogException(e); }
                 op?.Complete();
                 SceneManager.RaiseSceneLoaded(ActiveScene);
             }

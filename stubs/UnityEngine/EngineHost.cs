@@ -85,6 +85,6 @@ namespace UnityEngine
         public static void PushWebCamFrame(Color32[] pixels, int width, int height) => WebCamTexture.PushFrame(pixels, width, height);
 
         /// <summary>Like SendMessage: calls that method (OnMouseDown, OnCollisionEnter ...) on every component of the object that has it.</summary>
-        public static void Send(GameObject target, string message, object arg = null) => Engine.Send(target, message, arg, false);
+        public static void Send(GameObject target, string message, object arg = null) => Engine.Send(target, message, arg);
     }
 }

@@ -113,12 +113,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public void SendMessage(string methodName, object value = null) => Engine.Send(this, methodName, value, false);
-        public void BroadcastMessage(string methodName, object value = null)
-        {
-            foreach (var t in _transform.SelfAndDescendants()) if (t.gameObject.activeInHierarchy) Engine.Send(t.gameObject, methodName, value, false);
-        }
-
         /// <summary>First active object with that name; "a/b" walks a path ("/a/b" from a root).</summary>
         public static GameObject Find(string name)
         {

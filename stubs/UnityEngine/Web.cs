@@ -119,6 +119,7 @@ namespace UnityEngine.Networking
         {
             if (_done) return;
             _abort.Cancel();
+            if (!_sent) { _networkError = true; error = "Request aborted"; _done = true; }
         }
 
         async Task Run()
@@ -227,7 +228,8 @@ namespace UnityEngine.Networking
         internal virtual void Receive(byte[] buffer, int count) { }
         internal virtual void Complete() { }
         internal virtual void Aborted() { }
-        internal void Finish() => isDone = true;
+        internal void Finish() { Close(); isDone = true; }
+        internal virtual void Close() { }
         public virtual void Dispose() { }
     }
 
@@ -265,7 +267,7 @@ namespace UnityEngine.Networking
             Close();
             if (removeFileOnAbort && File.Exists(_path)) File.Delete(_path);
         }
-        void Close() { _file?.Dispose(); _file = null; }
+        internal override void Close() { _file?.Dispose(); _file = null; }
         public override void Dispose() => Close();
     }
 
