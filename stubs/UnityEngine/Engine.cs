@@ -281,7 +281,7 @@ namespace UnityEngine
 
         static void DestroyObject(GameObject go)
         {
-            if (go._isAsset) { go._destroyed = true; return; }
+            if (go._isAsset) { Debug.LogError("Destroying assets is not permitted to avoid data loss."); return; }
             var all = go._transform.SelfAndDescendants().Select(t => t.gameObject).ToList();
             Unwind(all.SelectMany(g => g._components.OfType<MonoBehaviour>()).ToList());
             if (go._destroyed) return;

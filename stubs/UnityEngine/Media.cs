@@ -142,10 +142,12 @@ namespace UnityEngine.Video
         public event EventHandler prepareCompleted;
         public event EventHandler started;
 
+        bool _preparing;
         public void Prepare()
         {
-            if (isPrepared) return;
-            Engine.Post(() => { if (!this) return; isPrepared = true; prepareCompleted?.Invoke(this); });
+            if (isPrepared || _preparing) return;
+            _preparing = true;
+            Engine.Post(() => { _preparing = false; if (!this) return; isPrepared = true; prepareCompleted?.Invoke(this); });
         }
         public void Play()
         {
