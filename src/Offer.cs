@@ -4,7 +4,7 @@
 [System.Serializable]
 public class ShopOffer
 {
-    public string id;
+    public int id;
     public int buy_loot_amount;
     public int sell_loot_amount;
     public string buy_loot;

@@ -10,10 +10,26 @@ using Xunit;
 
 namespace Seek.Tests
 {
-    /// <summary>Every test starts on a fresh engine.</summary>
+    /// <summary>Every test starts as a fresh launch: a fresh engine and the app's and plugins' statics as loaded.</summary>
     public abstract class EngineTest : IDisposable
     {
-        protected EngineTest() { EngineHost.Reset(); }
+        static List<(FieldInfo Field, object Value, bool Empty)> _statics;
+
+        protected EngineTest()
+        {
+            EngineHost.Reset();
+            _statics ??= new[] { typeof(Utils.PlayerPrefsSeek).Assembly, typeof(PlayerPrefsX).Assembly }
+                .SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters)
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(f => !f.IsLiteral).Select(f => f.GetValue(null) is var v
+                    ? (f, v, v is System.Collections.ICollection c && c.Count == 0 && !(v is Array)) : default).ToList();
+            foreach (var (field, value, empty) in _statics)
+            {
+                if (!field.IsInitOnly) field.SetValue(null, empty ? Activator.CreateInstance(value.GetType()) : value);
+                else if (empty) { (value as System.Collections.IList)?.Clear(); (value as System.Collections.IDictionary)?.Clear(); }
+            }
+        }
+
         public virtual void Dispose() { }
     }
 

@@ -206,7 +206,7 @@ namespace Assets.Scripts.Network
             yield return Send("GET", "market/", null, answer => Fill(markets, answer), success, showApiLoadingIndicator, false);
         }
 
-        public static IEnumerator PostMarketPurchase(BoolWrapper success, string offerId, string code, string receipt)
+        public static IEnumerator PostMarketPurchase(BoolWrapper success, int offerId, string code, string receipt)
         {
             yield return Send("POST", "market/purchase/", new { offer_id = offerId }, null, success);
         }
