@@ -331,7 +331,7 @@ namespace UnityEngine
                 ActiveScene = new Scene(name, index);
                 if (SceneBuilders.TryGetValue(name, out var build))
                     try { Build(build); } catch (Exception e) { Debug.LogException(e); }
-                op?.Complete();
+                if (op != null) Guard(op.Complete);
                 SceneManager.RaiseSceneLoaded(ActiveScene);
             }
         }
@@ -353,7 +353,7 @@ namespace UnityEngine
                     if (!mb._destroyed && !mb._started && mb._awoken && mb.isActiveAndEnabled) { mb._started = true; Call(mb, "Start"); }
                 CallAll("Update");
                 ResumeCoroutines(false);
-                foreach (var p in _posted.Where(p => p.frame < FrameCount).ToList()) { _posted.Remove(p); p.action(); }
+                foreach (var p in _posted.Where(p => p.frame < FrameCount).ToList()) { _posted.Remove(p); Guard(p.action); }
                 RunInvokes();
                 CallAll("LateUpdate");
                 ResumeCoroutines(true);
@@ -366,6 +366,12 @@ namespace UnityEngine
                 Input.EndFrame();
                 InFrame = false;
             }
+        }
+
+        static void Guard(Action action)
+        {
+            try { action(); }
+            catch (Exception e) { Debug.LogException(e); }
         }
 
         static void CallAll(string name)

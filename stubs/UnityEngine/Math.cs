@@ -345,6 +345,7 @@ namespace UnityEngine
         public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
     }
 
+    [Serializable]
     public struct Bounds
     {
         public Vector3 center, size;
