@@ -80,7 +80,7 @@ namespace Seek.Tests
         }
 
         static bool Serialized(FieldInfo f) =>
-            !f.IsStatic && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
+            !f.IsStatic && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
 
         static IEnumerable<FieldInfo> AllFields(Type t)
         {
