@@ -22,7 +22,10 @@ namespace UnityEngine.UI
         [SerializeField] Material m_Material;
         [SerializeField] bool m_RaycastTarget = true;
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public virtual Material material { get => m_Material; set => m_Material = value; }
+        static Material _defaultMaterial;
+        /// <summary>The material used when none is set (never null, as in Unity).</summary>
+        public static Material defaultGraphicMaterial => _defaultMaterial ??= new Material((Shader)null) { name = "Default UI Material" };
+        public virtual Material material { get => m_Material != null ? m_Material : defaultGraphicMaterial; set => m_Material = value; }
         public bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public RectTransform rectTransform => transform as RectTransform;
     }
