@@ -192,7 +192,7 @@ public class ShopScreenController : MonoBehaviour, IPullToRefreshListener
     {
         string sellLoot = currentShopOffer.sell_loot.ToLower();
         purchaseInProcess = true;
-        // The local balance check covers only "coin" and "dust". Any other sell_loot goes straight
+        // The local balance check covers only "coin" and "seek_dust". Any other sell_loot goes straight
         // to the server. For example, 150 coin against a CoinCount of 100 is refused here.
         if (sellLoot.Equals("coin"))
         {
@@ -204,7 +204,7 @@ public class ShopScreenController : MonoBehaviour, IPullToRefreshListener
                 yield break;
             }
         }
-        else if (sellLoot.Equals("dust"))
+        else if (sellLoot.Equals("seek_dust"))
         {
             if (currentShopOffer.sell_loot_amount > DustCount)
             {
