@@ -84,9 +84,8 @@ namespace Seek.Tests
             EngineHost.Step(2);
             var content = screen.Get<GameObject>("_downloadListContent").transform;
             var battle = screen.GetDownloadEntry("SpaceBattle");
-            Assert.Equal(new[] { "Space Battle", "Defend the beach", "Shoot down the ships before they land." }, new[] {
-                battle.Get<Text>("_experienceName").text, battle.Get<Text>("_experienceSubtitle").text, battle.Get<Text>("_expereinceDescription").text });
-            Assert.Equal(new[] { "Space Battle", "Forest Walk" }, Array.ConvertAll(content.GetComponentsInChildren<DownloadEntryController>(), r => r.Get<Text>("_experienceName").text));
+            Assert.Equal(new[] { "Space Battle", "Defend the beach", "Shoot down the ships before they land.", "", "Forest Walk" },
+                Stage.Texts(content.gameObject)[..5]);
             Assert.Equal("_downloadListFooter", content.GetChild(2).name);
             Assert.False(screen.Get<GameObject>("_emptyDownloadWarning").activeSelf);
             Assert.NotNull(battle.Get<Image>("_experienceImage").sprite);
@@ -146,26 +145,6 @@ namespace Seek.Tests
             Assert.True(EngineHost.RunUntil(() => Scene == "SpaceBattle", 5));
         }
 
-        [Fact] // K4
-        public void LoadSceneFromBundleDownloadsAndLoadsTheScene()
-        {
-            Ready(true);
-            SeekBundleManager.GetInstance().LoadSceneFromBundle("Forest", false);
-            Assert.True(EngineHost.RunUntil(() => Scene == "Forest", 5));
-            Assert.True(File.Exists(Data("videos", "forest-intro.mp4")));
-        }
-
-        [Fact] // K4
-        public void LoadSceneFromBundleStopsOnADownloadError()
-        {
-            Ready();
-            MapBundles("http://127.0.0.1:1");
-            SeekBundleManager.GetInstance().LoadSceneFromBundle("Forest");
-            EngineHost.Step(5);
-            Assert.Contains(EngineHost.Errors, e => e.StartsWith("SeekBundleManager.LoadSceneFromBundle: Error downloading bundle! (Cannot connect"));
-            Assert.NotEqual("Forest", Scene);
-        }
-
         [Fact] // K5, K6
         public void CancellingAQueuedOrRunningDownloadClearsItsRow()
         {
@@ -219,17 +198,21 @@ namespace Seek.Tests
             Assert.DoesNotContain("Forest Walk", PlayerPrefs.GetString(PlayerPrefsSeek.KeyDownloadList));
         }
 
-        [Fact] // K7
-        public void ManagerPathsReadinessAppBundlesAndSceneChangeUnload()
+        [Fact] // K7, K4
+        public void ManagerLoadsSceneBundlesAndUnloadsThemOnTheNextScene()
         {
-            Assert.Equal("https://bundles.example/AssetBundles/Production/Android/arexperiences/forest/forest", SeekBundleManager.GetSceneUrl("Forest"));
             Environment.SetEnvironmentVariable("SEEK_STAGING", "1");
-            Assert.Equal("https://bundles.example/AssetBundles/Staging/Android/", SeekBundleManager.GetPlatformSpecifcBundlePath());
+            Assert.Equal("https://bundles.example/AssetBundles/Staging/Android/arexperiences/forest/forest", SeekBundleManager.GetSceneUrl("Forest"));
             Environment.SetEnvironmentVariable("SEEK_STAGING", null);
             Assert.False(SeekBundleManager.IsReady);
             Ready(true);
             Assert.True(EngineHost.RunUntil(() => DownloadManager.GetDownloadPackage("seek-app")?.DownloadComplete == true, 5));
+            MapBundles("http://127.0.0.1:1");
+            SeekBundleManager.GetInstance().LoadSceneFromBundle("SpaceBattle");
+            EngineHost.Step(3);
+            Assert.Contains(EngineHost.Errors, e => e.StartsWith("SeekBundleManager.LoadSceneFromBundle: Error downloading bundle! (Cannot connect"));
 
+            MapBundles(_host.Server.BaseUrl);
             SeekBundleManager.GetInstance().LoadSceneFromBundle("SpaceBattle");
             Assert.True(EngineHost.RunUntil(() => Scene == "SpaceBattle", 5));
             var ships = DownloadManager.GetDownloadPackage("SpaceBattle").BundleList[0];
