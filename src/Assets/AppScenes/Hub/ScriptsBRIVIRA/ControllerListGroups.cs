@@ -118,7 +118,7 @@ namespace Assets.AppScenes.Hub.ScriptsBRIVIRA
             }
             // The next page is appended without clearing, without the header and without the
             // no-items text.
-            yield return SetGroupsUp(nextBRIVIRAGroupPage, false, false, true);
+            yield return SetGroupsUp(nextBRIVIRAGroupPage, false, false, false);
         }
 
         private IEnumerator SetGroupsUp(BRIVIRAGroupPage briviRaGroupPage, bool shouldSetupHeader = true, bool showNoItemsText = true, bool clearOutList = true)
@@ -258,6 +258,7 @@ namespace Assets.AppScenes.Hub.ScriptsBRIVIRA
             if (StaticMethodsSeek.ThisStringIsNullOrWhiteSpace(searchString))
             {
                 _searchList.SetActive(false);
+                return;
             }
 
             // Runs under _alreadySearchingChecker, apart from the paging guard.
