@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.Video;
 
 public class Portal360VideoPlayback : MonoBehaviour
@@ -47,8 +48,20 @@ public class Portal360VideoPlayback : MonoBehaviour
         videoPlayer.Play();
     }
 
+    /// <summary>
+    /// Fetches VideoFile from the experiences' storage into the player's file; a failed download leaves
+    /// no file behind, so the next start tries again.
+    /// </summary>
     private IEnumerator DownloadVideoFile()
     {
-        yield return null;
+        var request = UnityWebRequest.Get(ServerRootUrl + VideoFile);
+        request.downloadHandler = new DownloadHandlerFile(_videoPlayer.url);
+        yield return request.SendWebRequest();
+        if (request.isNetworkError || request.isHttpError)
+        {
+            Debug.LogError("Portal360VideoPlayback: " + VideoFile + " could not be downloaded: " + request.error);
+            System.IO.File.Delete(_videoPlayer.url);
+        }
+        request.Dispose();
     }
 }
