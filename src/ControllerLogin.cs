@@ -287,7 +287,7 @@ public class ControllerLogin : MonoBehaviour {
 
 		print("\ntoken: " + token);
 
-		yield return API.FacebookLoginForUser(authInfo, token, email: email);
+		yield return API.FacebookLoginForUser(authInfo, token, email: email, username: username);
 
 		// The server may ask for an email and then a username. Each answer re-runs the whole flow
 		// and sends the token again.
