@@ -317,21 +317,17 @@ namespace Seek.Tests
         {
             using var server = new ServerHost();
             var stashed = false;
-            LootType Loot(string file) => new LootType { icon_url = server.Server.BaseUrl + "images/" + file };
-            var prizes = new List<InventoryItem>
-            {
-                new InventoryItem { amount = 3, loot_type = Loot("placeholder.png") },
-                new InventoryItem { amount = 1, loot_type = Loot("missing.png") }
-            };
-            Start(PrizeDialog.Show("You won!", "Enjoy", prizes, false, null, true, () => stashed = true, true, null));
+            var prizes = new[] { (3, "placeholder.png"), (1, "missing.png") }.Select(p => new InventoryItem
+                { amount = p.Item1, loot_type = new LootType { icon_url = server.Server.BaseUrl + "images/" + p.Item2 } });
+            Start(PrizeDialog.Show("You won!", "Enjoy", prizes.ToList(), false, null, true, () => stashed = true));
             EngineHost.Step(3);
-            var screen = GameObject.Find("RedemptionPrizeScreen(Clone)").transform;
-            var rows = screen.Find("Panel/Prizes").Cast<Transform>().Where(r => r.gameObject.activeSelf).ToList();
+            var screen = GameObject.Find("RedemptionPrizeScreen(Clone)").transform.Find("Panel");
+            var rows = screen.Find("Prizes").Cast<Transform>().Where(r => r.gameObject.activeSelf).ToList();
             Assert.Equal(new[] { "You won!", "Enjoy", "x3", "x1" },
-                new[] { TextAt(screen, "Panel/Header"), TextAt(screen, "Panel/Description"), TextAt(rows[0], "Amount"), TextAt(rows[1], "Amount") });
-            Assert.Equal((true, false), (rows[0].Find("Icon").GetComponent<Image>().sprite != null, rows[1].Find("Icon").GetComponent<Image>().sprite != null));
-            Assert.False(At(screen, "Panel/ShareButton").activeSelf);
-            Click(screen, "Panel/StashButton");
+                new[] { TextAt(screen, "Header"), TextAt(screen, "Description"), TextAt(rows[0], "Amount"), TextAt(rows[1], "Amount") });
+            Assert.Equal(new[] { true, false }, rows.Select(r => r.Find("Icon").GetComponent<Image>().sprite != null));
+            Assert.False(At(screen, "ShareButton").activeSelf);
+            Click(screen, "StashButton");
             EngineHost.Step(2);
             Assert.True(stashed);
             Assert.Null(GameObject.Find("RedemptionPrizeScreen(Clone)"));
