@@ -74,8 +74,6 @@ public class ProfileInterestManager : MonoBehaviour {
         // "Sports" and resets the count to 0. That means "Sports" is not counted in its own row.
         int widthChecker = 0;
         for (int i = 0; i < chooseInterests.Count; i++) {
-            if (i == 0)
-                DestroyChilds(chooseInterestParent);
             // Interests the user already has are skipped, so an item never shows in both lists.
             if (!CurrentUser.GetUser().interests.Contains(chooseInterests[i].id)) {
                 string st = chooseInterests[i].name;
@@ -110,8 +108,6 @@ public class ProfileInterestManager : MonoBehaviour {
         nextPanelInst.transform.localScale = Vector3.one;
         int widthChecker = 0;
         for (int i = 0; i < CurrentUser.GetUser().interests.Count; i++) {
-            if (i == 0)
-                DestroyChilds(yourInterestParent);
             int interestId = CurrentUser.GetUser().interests[i];
             // Find returns null for an id that is not in possibleInterests, and reading .name then
             // throws. Every saved interest id must be in the fetched list.
@@ -150,6 +146,7 @@ public class ProfileInterestManager : MonoBehaviour {
     private void BackToChooseInterest(int id) {
         // RemoveAll also drops any duplicate copies of the id.
         CurrentUser.GetUser().interests.RemoveAll(x => x == id);
+        chooseInterests.RemoveAll(x => x.id == id);
         chooseInterests.Add(possibleInterests.Find(x => x.id == id));
         FillChooseInterestData();
         FillYourInterestData();

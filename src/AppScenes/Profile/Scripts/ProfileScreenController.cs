@@ -73,6 +73,7 @@ namespace AppScenes.Profile.Scripts
                 ButtonEditProfileImage.gameObject.SetActive(false);
                 ButtonEditCoverImage.gameObject.SetActive(false);
                 _isCurrentUserProfile = false;
+                StartCoroutine(SetFollowButton());
             }
             else
             {
