@@ -277,21 +277,17 @@ namespace Seek.Tests
             Assert.Equal("ShopScene", Scene);
         }
 
-        [Theory] // I6: one requirement met is enough; none needs no dialog
-        [InlineData(true)]
-        [InlineData(false)]
-        public void WithRequirementsMetOrNoneTheSceneLoadsFromItsBundle(bool requirements)
+        [Fact] // I6: one requirement met is enough (DownloadTests launches one without requirements)
+        public void WithARequirementMetTheSceneLoadsFromItsBundle()
         {
             var bar = Bar();
             SeekBundleManager.GetInstance();
             Until(() => SeekBundleManager.IsReady);
             var point = Point("point-bonus");
-            point.requirements = requirements
-                ? point.requirements.Append(new ArPointRequirement { loot_name = "golden_compass", amount_required = 1 }).ToArray()
-                : new ArPointRequirement[0];
+            point.requirements = point.requirements.Append(new ArPointRequirement { loot_name = "golden_compass", amount_required = 1 }).ToArray();
             ServerHost.Run(API.FetchUsersInventory(new List<InventoryItem>()));
             Ar.Call("BeginExperience", Experience(point));
-            if (requirements) Click("Proceed");
+            Click("Proceed");
             Until(() => Scene == "Forest");
             Assert.Equal((60, "MapScene"), (Application.targetFrameRate, bar.Get<List<string>>("_backStack").Single()));
         }
@@ -464,49 +460,39 @@ namespace Seek.Tests
             Assert.Equal((0, 0), (state.Flags.Count, state.Counters.Count));
         }
 
-        [Theory] // I13
-        [InlineData(true, "Unlocked!")]
-        [InlineData(false, "Try again.")]
-        public void TheCommuterCheckUnlocksTheGrateOrRestarts(bool bagCorrect, string text)
+        [Fact] // I13 (BehaviourTests unlocks the grate)
+        public void AWrongCommuterSolutionRestartsAfterTenSeconds()
         {
             Bar();
             Playing = Experience(null, "Commuter");
             var state = Stage.Make<ArExperienceState>();
             Stage.Make<ArExperienceController>();
-            var check = Stage.Make<CommuterCheckSuccess>(c =>
-            {
-                c.Set("_successMessage", "Unlocked!");
-                c.Set("_failureMessage", "Try again.");
-            });
-            var grate = check.Get<PickupInteractionBehaviour>("_lockedGrate");
-            grate.SetLock(true);
+            var check = Stage.Make<CommuterCheckSuccess>(c => c.Set("_failureMessage", "Try again."));
             EngineHost.Step();
             state.SetFlagTrue("NameSolutionCorrect");
-            if (bagCorrect) state.SetFlagTrue("BagSolutionCorrect"); else state.SetFlagFalse("BagSolutionCorrect");
+            state.SetFlagFalse("BagSolutionCorrect");
             check.CheckSuccess();
-            Assert.Equal((text, !bagCorrect), (check.Get<Text>("_text").text, grate.Get<bool>("_locked")));
-            EngineHost.RunFor(10.1f);
-            Assert.Equal(bagCorrect ? "MapScene" : "Commuter", Scene);
+            Assert.Equal("Try again.", check.Get<Text>("_text").text);
+            EngineHost.RunFor(9.9f);
+            Assert.Equal("MapScene", Scene);
+            EngineHost.RunFor(0.2f);
+            Assert.Equal("Commuter", Scene);
         }
 
-        [Fact] // I14
-        public void GemsSnapIntoTheMoaisEyesAndTheCabinRisesThenYouWin()
+        [Fact] // I14 (BehaviourTests snaps the gems)
+        public void GemsInBothEyesRaiseTheCabinForNineSecondsThenYouWin()
         {
             var cabin = Stage.Make<ShowCabinBehaviour>(c => Stage.Add<EllipsoidParticleEmitter>("Dust", c.Get<GameObject>("_sandStorm").transform));
             var won = cabin.TempYouWonImage;
             won.SetActive(false);
-            var moai = Stage.Go("Moai");
-            SocketGemBehaviour Gem(float x) => Stage.Make<SocketGemBehaviour>(g =>
-            {
-                g.gameObject.AddComponent<PickupInteractionBehaviour>();
-                g.gameObject.AddComponent<Rigidbody>();
-                g.transform.position = new Vector3(x, 1.52f, 0.12f);
-            });
-            var gems = new[] { Gem(-0.29f), Gem(0.35f) };
-            EngineHost.Step(2);
-            Assert.All(gems, g => Assert.Equal((moai.transform, Vector3.one * 5, false),
-                (g.transform.parent, g.transform.localScale, g.GetComponent<PickupInteractionBehaviour>() != null)));
-
+            Stage.Go("Moai");
+            foreach (var x in new[] { -0.29f, 0.35f })
+                Stage.Make<SocketGemBehaviour>(g =>
+                {
+                    g.gameObject.AddComponent<PickupInteractionBehaviour>();
+                    g.gameObject.AddComponent<Rigidbody>();
+                    g.transform.position = new Vector3(x, 1.52f, 0.12f);
+                });
             EngineHost.RunFor(4.5f);
             var dust = cabin.GetComponentInChildren<EllipsoidParticleEmitter>();
             Assert.InRange(cabin.transform.position.y, 1.4f, 1.6f);
