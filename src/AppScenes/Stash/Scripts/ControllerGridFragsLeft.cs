@@ -29,8 +29,8 @@ namespace AppScenes.Stash.Scripts
         private int _wonCount;
         private List<GameObject> _instantiatedItems = new List<GameObject>();
         /// <summary>
-        /// Shows the collected and missing fragments of a loot type's group, then enables this
-        /// panel.
+        /// Enables this panel and shows the collected and missing fragments of a loot type's group
+        /// in it.
         /// </summary>
         public void SetGroupAndUI(LootType lootType)
         {
@@ -41,6 +41,8 @@ namespace AppScenes.Stash.Scripts
 
         private void SetUpUi()
         {
+            // Shown first: a cell placed under a hidden panel would stop its icon download.
+            gameObject.SetActive(true);
             // These counts are cached for CombineFragments, which does not recount the group.
             _missingCount = _group.missing.Count;
             _wonCount = _group.won.Count;
@@ -95,8 +97,6 @@ namespace AppScenes.Stash.Scripts
             {
                 wonsItems.ForEach(InstantiateAndAdd);
             }
-
-            gameObject.SetActive(true);
         }
 
         private void InstantiateAndAdd(Missing missing)
