@@ -3,12 +3,15 @@ using UnityEngine;
 namespace AppScenes.Feed.Scripts
 {
     /// <summary>
-    /// Sends the reaction the user picks on a feed cell for its post.
+    /// The reactions bar of a feed cell; it holds the id of the post it belongs to.
     /// </summary>
     public class ReactionSelected : MonoBehaviour
     {
+        private string _postId;
+
         public void SetPostId(string postId)
         {
+            _postId = postId;
         }
     }
 }
