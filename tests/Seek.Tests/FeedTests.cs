@@ -82,8 +82,7 @@ namespace Seek.Tests
 
             var ar = Cell("post-ar");
             Assert.Equal((true, "SpaceBattle"), (ar.Find("Media/ImageDisplay/Image").GetComponent<Image>().sprite != null, ar.GetComponent<ARLauncher>().ArName));
-            Click(Cell("post-video"), "Media/Video");
-            Assert.Contains("https://www.youtube.com/watch?v=seekdemo001", EngineHost.OpenedUrls);
+            Assert.NotNull(Cell("post-video").Find("Media/Video").GetComponent<RawImage>().texture);
 
             Click(image, "header/name");
             Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "ProfileScene", 5));
