@@ -3,17 +3,11 @@ using System;
 namespace Objects.stash
 {
     /// <summary>
-    /// A fragment of a group that the player has not won yet.
+    /// A fragment of a group that the player has not won yet: the same record as a won fragment's
+    /// loot type.
     /// </summary>
     [Serializable]
-    public class Missing
+    public class Missing : LootTypeFragment
     {
-        public string name;
-        public string internal_name;
-        public string description;
-        public string icon_url;
-        public string external_url_1;
-        public string external_url_2;
-        public int fragment_order;
     }
 }
