@@ -243,6 +243,7 @@ namespace Seek.Tests
                 half.Release.SetResult();
                 Assert.True(Until(() => Text(button, "Text") == "Launch Experience"));
             }
+            EngineHost.WaitForWebRequests = true;
             Click(button);
             Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "SpaceBattle", 5));
         }
