@@ -155,9 +155,7 @@ public class ProfileInterestManager : MonoBehaviour {
     private void DestroyChilds(GameObject parent) {
         // Destroy takes effect at the end of the frame, so old children still exist while the
         // lists rebuild.
-        foreach (Transform child in parent.transform) {
-            Destroy(child.gameObject);
-        }
+        Utils.StaticMethodsSeek.ClearListObjects(parent);
     }
 
 

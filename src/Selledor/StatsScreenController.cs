@@ -108,8 +108,7 @@ namespace Selledor
 
         void DestroyChilds(GameObject parent)
         {
-            foreach (Transform child in parent.transform)
-                Destroy(child.gameObject);
+            Utils.StaticMethodsSeek.ClearListObjects(parent);
         }
 
         /// <summary>

@@ -310,10 +310,7 @@ namespace AppScenes.Map.Scripts
 
     private void DestroyChildView(GameObject parent)
     {
-      foreach (Transform child in parent.transform)
-      {
-        Destroy(child.gameObject);
-      }
+      StaticMethodsSeek.ClearListObjects(parent);
     }
   }
 }
