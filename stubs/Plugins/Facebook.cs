@@ -77,14 +77,5 @@ namespace Facebook.Unity
             }
             if (callback != null) callback(result);
         }
-
-        /// <summary>Host's part: back to a fresh start (not initialized, nobody signed in).</summary>
-        public static void Reset()
-        {
-            HostLoginToken = null;
-            IsInitialized = false;
-            IsLoggedIn = false;
-            AccessToken.CurrentAccessToken = null;
-        }
     }
 }

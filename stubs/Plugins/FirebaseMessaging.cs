@@ -69,12 +69,5 @@ namespace Firebase.Messaging
             var handler = MessageReceived;
             if (handler != null) handler(null, new MessageReceivedEventArgs(message));
         }
-
-        /// <summary>Host's part: drops every handler, as a fresh app start would.</summary>
-        public static void Reset()
-        {
-            TokenReceived = null;
-            MessageReceived = null;
-        }
     }
 }

@@ -44,12 +44,6 @@ public class UM_Camera
         Pick();
     }
 
-    /// <summary>Host's part: no pick and no listeners, as on a fresh start.</summary>
-    public static void Reset()
-    {
-        _instance = null;
-    }
-
     private void Pick()
     {
         var handler = OnImagePicked;

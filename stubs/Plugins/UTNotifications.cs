@@ -23,12 +23,6 @@ namespace NotificationsLibrary.UTNotifications.Src
             }
         }
 
-        /// <summary>Host's part: a fresh device with no notifications.</summary>
-        public static void Reset()
-        {
-            _instance = null;
-        }
-
         public abstract bool Initialize(bool willHandleReceivedNotifications, int startId = 0, bool incrementalId = false);
         public abstract bool IsInitialized();
         public abstract bool NotificationsEnabled();
