@@ -13,15 +13,13 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16
+        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11
     }
 
     public static class Application
     {
         static string _persistentDataPath;
         public static RuntimePlatform platform => RuntimePlatform.Android;
-        public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = -1;
         public static void OpenURL(string url) => EngineHost.OpenedUrls.Add(url);
 
@@ -78,7 +76,6 @@ namespace UnityEngine
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void SetInt(string key, int value) => Set(key, value);
         public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value ?? "");
@@ -92,10 +89,6 @@ namespace UnityEngine
     {
         public static float time => (float)Engine.Time;
         public static float deltaTime => EngineHost.FrameTime * Engine.TimeScale;
-        public static float unscaledDeltaTime => EngineHost.FrameTime;
-        public static float unscaledTime => (float)Engine.UnscaledTime;
-        public static float realtimeSinceStartup => (float)Engine.UnscaledTime;
-        public static int frameCount => Engine.FrameCount;
         public static float timeScale { get => Engine.TimeScale; set => Engine.TimeScale = Math.Max(0, value); }
     }
 
@@ -114,15 +107,9 @@ namespace UnityEngine
         }
         static string Text(object message) => message?.ToString() ?? "Null";
         public static void Log(object message) => Write(null, Text(message));
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write("Warning", Text(message));
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write("Error", Text(message));
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception) => Write("Exception", exception.ToString());
-        public static void LogException(Exception exception, Object context) => LogException(exception);
     }
 
     public static class Screen
@@ -147,7 +134,6 @@ namespace UnityEngine
     {
         public float latitude { get; internal set; }
         public float longitude { get; internal set; }
-        public float altitude { get; internal set; }
         public float horizontalAccuracy { get; internal set; }
         public float verticalAccuracy { get; internal set; }
         public double timestamp { get; internal set; }
@@ -161,14 +147,12 @@ namespace UnityEngine
         public LocationServiceStatus status { get; private set; }
         public LocationInfo lastData => _data;
         public void Start() => Start(10f, 10f);
-        public void Start(float desiredAccuracyInMeters) => Start(desiredAccuracyInMeters, 10f);
         public void Start(float desiredAccuracyInMeters, float updateDistanceInMeters)
         {
             if (status == LocationServiceStatus.Running) return;
             status = LocationServiceStatus.Initializing;
             Engine.Post(() => { if (status == LocationServiceStatus.Initializing) status = isEnabledByUser ? LocationServiceStatus.Running : LocationServiceStatus.Failed; });
         }
-        public void Stop() => status = LocationServiceStatus.Stopped;
         internal void Set(double latitude, double longitude)
         {
             _data.latitude = (float)latitude; _data.longitude = (float)longitude;
@@ -182,7 +166,6 @@ namespace UnityEngine
         public bool enabled { get; set; }
         public float trueHeading { get; private set; }
         public float magneticHeading { get; private set; }
-        public float headingAccuracy => 5f;
         public double timestamp { get; private set; }
         internal void Set(float degrees)
         {
@@ -200,27 +183,24 @@ namespace UnityEngine
     /// <summary>Mouse, location, compass and gyro as the host hands them in (EngineHost.SetMouse/SetLocation/...).</summary>
     public static class Input
     {
-        static bool _downPending, _upPending, _down, _up, _held;
+        static bool _downPending, _down;
         public static Vector3 mousePosition { get; private set; }
         public static LocationService location { get; private set; } = new LocationService();
         public static Compass compass { get; private set; } = new Compass();
         public static Gyroscope gyro { get; private set; } = new Gyroscope();
 
         public static bool GetMouseButtonDown(int button) => button == 0 && (_down || !Engine.InFrame && _downPending);
-        public static bool GetMouseButtonUp(int button) => button == 0 && (_up || !Engine.InFrame && _upPending);
-        public static bool GetMouseButton(int button) => button == 0 && _held;
 
         internal static void SetMouse(Vector3 position, bool down)
         {
             mousePosition = position;
-            if (down) _downPending = true; else if (_held) _upPending = true;
-            _held = down;
+            if (down) _downPending = true;
         }
-        internal static void BeginFrame() { _down = _downPending; _up = _upPending; _downPending = _upPending = false; }
-        internal static void EndFrame() { _down = _up = false; }
+        internal static void BeginFrame() { _down = _downPending; _downPending = false; }
+        internal static void EndFrame() { _down = false; }
         internal static void ResetState()
         {
-            _downPending = _upPending = _down = _up = _held = false;
+            _downPending = _down = false;
             mousePosition = Vector3.zero;
             location = new LocationService(); compass = new Compass(); gyro = new Gyroscope();
         }
@@ -255,24 +235,19 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Class, Inherited = true, AllowMultiple = false)]
     public class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Class, Inherited = true, AllowMultiple = true)]
-    public class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute() { height = 8; } public SpaceAttribute(float height) { this.height = height; } }
+    public class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute(float height) { this.height = height; } }
     public class TextAreaAttribute : PropertyAttribute
     {
         public readonly int minLines, maxLines;
-        public TextAreaAttribute() { minLines = 3; maxLines = 3; }
         public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
     }
-    public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
     [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 
     /// <summary>Unity's JSON: the public and [SerializeField] fields of [Serializable] types, no properties, through Newtonsoft.Json.</summary>
     public static class JsonUtility
@@ -300,7 +275,5 @@ namespace UnityEngine
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
         public static object FromJson(string json, Type type) =>
             string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject(json, type, Settings);
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) =>
-            JsonConvert.PopulateObject(json, objectToOverwrite, Settings);
     }
 }

@@ -243,8 +243,6 @@ namespace UnityEngine
         }
         internal static void CancelInvoke(MonoBehaviour mb, string method) =>
             _invokes.RemoveAll(i => ReferenceEquals(i.Owner, mb) && (method == null || i.Method == method));
-        internal static bool IsInvoking(MonoBehaviour mb, string method) =>
-            _invokes.Any(i => ReferenceEquals(i.Owner, mb) && (method == null || i.Method == method));
 
         static void RunInvokes()
         {

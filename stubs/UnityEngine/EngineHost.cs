@@ -80,7 +80,7 @@ namespace UnityEngine
         public static void SetLocation(double latitude, double longitude) => Input.location.Set(latitude, longitude);
         public static void SetHeading(float degrees) => Input.compass.Set(degrees);
         public static void SetGyro(Quaternion attitude) => Input.gyro.attitude = attitude;
-        /// <summary>down=true makes GetMouseButtonDown(0) true for the next frame only; down=false after down, GetMouseButtonUp.</summary>
+        /// <summary>down=true makes GetMouseButtonDown(0) true for the next frame only.</summary>
         public static void SetMouse(Vector3 position, bool down) => Input.SetMouse(position, down);
         public static void PushWebCamFrame(Color32[] pixels, int width, int height) => WebCamTexture.PushFrame(pixels, width, height);
 

@@ -12,7 +12,6 @@ namespace UnityEngine
         internal bool _activeSelf = true, _dontDestroyOnLoad, _isAsset;
         string _tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
         public GameObject(string name, params Type[] components)
         {
@@ -38,7 +37,6 @@ namespace UnityEngine
             Engine.Register(c);
         }
 
-        public GameObject gameObject => this;
         public Transform transform => _transform;
         public int layer { get; set; }
         public string tag { get => _tag; set => _tag = value; }
@@ -66,8 +64,7 @@ namespace UnityEngine
             try
             {
                 foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                    foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                        if (t != null && GetComponent(t) == null) AddComponent(t);
+                    if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
                 if (componentType.IsDefined(typeof(DisallowMultipleComponent), true) && GetComponent(componentType) != null)
                 {
                     Debug.LogError($"Can't add component '{componentType.Name}' to {name} because it disallows multiple components");
@@ -82,7 +79,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => _components.FirstOrDefault(c => !c._destroyed && type.IsInstanceOfType(c));
-        public Component GetComponent(string type) => _components.FirstOrDefault(c => !c._destroyed && c.GetType().Name == type);
         public T[] GetComponents<T>() => _components.Where(c => !c._destroyed && c is T).Cast<T>().ToArray();
         public Component[] GetComponents(Type type) => _components.Where(c => !c._destroyed && type.IsInstanceOfType(c)).ToArray();
 
@@ -95,7 +91,6 @@ namespace UnityEngine
         }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => InChildren(typeof(T), includeInactive).Cast<T>().FirstOrDefault();
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => InChildren(type, includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => InChildren(typeof(T), includeInactive).Cast<T>().ToArray();
         public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
@@ -104,13 +99,6 @@ namespace UnityEngine
             for (var t = _transform; t != null; t = t._parent)
                 if (t.gameObject.activeInHierarchy && t.gameObject.GetComponent(type) is Component c) return c;
             return null;
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (var t = _transform; t != null; t = t._parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
         }
 
         /// <summary>First active object with that name; "a/b" walks a path ("/a/b" from a root).</summary>
@@ -137,6 +125,5 @@ namespace UnityEngine
         public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
         public static GameObject[] FindGameObjectsWithTag(string tag) =>
             Engine.SceneObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
     }
 }

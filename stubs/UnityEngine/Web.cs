@@ -196,7 +196,6 @@ namespace UnityEngine.Networking
         internal UnityWebRequestAsyncOperation(UnityWebRequest request) { webRequest = request; }
         public UnityWebRequest webRequest { get; }
         internal override bool IsDone() => webRequest.isDone;
-        internal override float Progress() => webRequest.downloadProgress;
     }
 
     public static class UnityWebRequestTexture
