@@ -134,9 +134,6 @@ namespace UnityEngine
     {
         public float latitude { get; internal set; }
         public float longitude { get; internal set; }
-        public float horizontalAccuracy { get; internal set; }
-        public float verticalAccuracy { get; internal set; }
-        public double timestamp { get; internal set; }
     }
 
     /// <summary>Start goes Initializing, then Running on the next frame (Failed when the host turned location off).</summary>
@@ -156,8 +153,6 @@ namespace UnityEngine
         internal void Set(double latitude, double longitude)
         {
             _data.latitude = (float)latitude; _data.longitude = (float)longitude;
-            _data.horizontalAccuracy = _data.verticalAccuracy = 5f;
-            _data.timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0;
         }
     }
 
@@ -165,13 +160,7 @@ namespace UnityEngine
     {
         public bool enabled { get; set; }
         public float trueHeading { get; private set; }
-        public float magneticHeading { get; private set; }
-        public double timestamp { get; private set; }
-        internal void Set(float degrees)
-        {
-            trueHeading = magneticHeading = Mathf.Repeat(degrees, 360f);
-            timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0;
-        }
+        internal void Set(float degrees) => trueHeading = Mathf.Repeat(degrees, 360f);
     }
 
     public class Gyroscope
@@ -206,11 +195,7 @@ namespace UnityEngine
         }
     }
 
-    public sealed class GUILayoutOption
-    {
-        internal readonly string Kind; internal readonly float Value;
-        internal GUILayoutOption(string kind, float value) { Kind = kind; Value = value; }
-    }
+    public sealed class GUILayoutOption { }
 
     public class GUILayout
     {
@@ -221,8 +206,8 @@ namespace UnityEngine
             EngineHost.PressGuiButton = null;
             return true;
         }
-        public static GUILayoutOption Width(float width) => new GUILayoutOption("width", width);
-        public static GUILayoutOption Height(float height) => new GUILayoutOption("height", height);
+        public static GUILayoutOption Width(float width) => new GUILayoutOption();
+        public static GUILayoutOption Height(float height) => new GUILayoutOption();
     }
 
     // ---- inspector attributes --------------------------------------------------------------
@@ -231,16 +216,12 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public abstract class PropertyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
-    public class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
+    public class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Class, Inherited = true, AllowMultiple = false)]
-    public class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
+    public class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Class, Inherited = true, AllowMultiple = true)]
-    public class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute(float height) { this.height = height; } }
-    public class TextAreaAttribute : PropertyAttribute
-    {
-        public readonly int minLines, maxLines;
-        public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
-    }
+    public class SpaceAttribute : PropertyAttribute { public SpaceAttribute(float height) { } }
+    public class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute(int minLines, int maxLines) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {

@@ -125,7 +125,7 @@ namespace UnityEngine
             try
             {
                 var result = m.Invoke(target, args);
-                if (result is IEnumerator e && target is MonoBehaviour mb) return StartCoroutine(mb, e, m.Name);
+                if (result is IEnumerator e && target is MonoBehaviour mb) return StartCoroutine(mb, e);
                 return result;
             }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
@@ -153,7 +153,7 @@ namespace UnityEngine
         }
 
         // ---- coroutines -----------------------------------------------------------------
-        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine)
         {
             if (routine == null) { Debug.LogError("Coroutine couldn't be started: routine is null"); return null; }
             if (!mb || !mb._gameObject.activeInHierarchy)
@@ -161,7 +161,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{mb?.name}' is inactive!");
                 return null;
             }
-            var co = new Coroutine { Owner = mb, Root = routine, MethodName = methodName };
+            var co = new Coroutine { Owner = mb };
             co.Stack.Push(routine);
             _coroutines.Add(co);
             Advance(co);

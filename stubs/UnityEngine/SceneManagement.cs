@@ -5,17 +5,13 @@ using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene : IEquatable<Scene>
     {
         internal Scene(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
         public string name { get; }
         public int buildIndex { get; }
-        public bool isLoaded => name != null;
-        public bool IsValid() => name != null;
-        public static bool operator ==(Scene a, Scene b) => a.Equals(b);
-        public static bool operator !=(Scene a, Scene b) => !a.Equals(b);
         public bool Equals(Scene o) => name == o.name && buildIndex == o.buildIndex;
         public override bool Equals(object o) => o is Scene s && Equals(s);
         public override int GetHashCode() => HashCode.Combine(name, buildIndex);
@@ -34,7 +30,6 @@ namespace UnityEngine.SceneManagement
             Engine.RequestSceneLoad(sceneName, IndexOf(sceneName), op);
             return op;
         }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex));
 
         /// <summary>A build index names EngineHost.SceneNames[i] when the host set it, else "Scene&lt;i&gt;".</summary>
         static string NameOf(int index) =>
@@ -56,10 +51,5 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.Assertions
 {
-    public static class Assert
-    {
-        public static void IsTrue(bool condition, string message = null) { if (!condition) Debug.LogError("Assertion failed. " + message); }
-        public static void IsFalse(bool condition, string message = null) => IsTrue(!condition, message);
-        public static void IsNotNull(object value, string message = null) => IsTrue(value != null && !(value is Object o && !o), message);
-    }
+    public static class Assert { }
 }
