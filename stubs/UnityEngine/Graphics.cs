@@ -7,18 +7,14 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, BGRA32 = 14 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, DXT5 = 12 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
 
     public class Texture : Object
     {
         int _width, _height;
         public virtual int width { get => _width; set => _width = value; }
         public virtual int height { get => _height; set => _height = value; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     /// <summary>Color32 pixels, row 0 at the bottom as in Unity; LoadImage/EncodeToPNG speak PNG.</summary>
@@ -26,13 +22,11 @@ namespace UnityEngine
     {
         int _w, _h;
         Color32[] _pixels;
-        public TextureFormat format { get; private set; }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             _w = Math.Max(0, width); _h = Math.Max(0, height);
-            format = textureFormat;
             _pixels = Enumerable.Repeat(new Color32(205, 205, 205, 255), _w * _h).ToArray();
         }
 
@@ -42,20 +36,12 @@ namespace UnityEngine
         public Color GetPixel(int x, int y) => _pixels.Length == 0 ? Color.clear : _pixels[Mathf.Clamp(y, 0, _h - 1) * _w + Mathf.Clamp(x, 0, _w - 1)];
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < _w && y < _h) _pixels[y * _w + x] = color; }
         public Color32[] GetPixels32() => (Color32[])_pixels.Clone();
-        public Color[] GetPixels() => _pixels.Select(p => (Color)p).ToArray();
         public void SetPixels32(Color32[] colors)
         {
             if (colors.Length != _pixels.Length) throw new ArgumentException("Array size must match the texture size");
             colors.CopyTo(_pixels, 0);
         }
-        public void SetPixels(Color[] colors) => SetPixels32(colors.Select(c => (Color32)c).ToArray());
         public void Apply() { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-        public bool Resize(int width, int height)
-        {
-            _w = width; _h = height; _pixels = new Color32[width * height];
-            return true;
-        }
 
         /// <summary>Decodes a PNG into this texture (resizing it); false when the bytes are not a PNG it can read.</summary>
         public bool LoadImage(byte[] data)
@@ -69,29 +55,20 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
-            this.width = width; this.height = height; this.depth = depth; this.format = format;
+            this.width = width; this.height = height;
         }
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-        public bool IsCreated() => _created;
-        bool _created;
-        public bool Create() { _created = true; return true; }
-        public void Release() { _created = false; }
+        public bool Create() => true;
     }
 
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
         Sprite() { }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
+            new Sprite { texture = texture, name = texture?.name ?? "" };
     }
 
     public sealed class Shader : Object
@@ -109,14 +86,7 @@ namespace UnityEngine
     public class Material : Object
     {
         Dictionary<string, object> _props = new Dictionary<string, object>();
-        public Shader shader { get; set; }
-        public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
-        public Material(Material source)
-        {
-            shader = source.shader;
-            name = source.name;
-            _props = new Dictionary<string, object>(source._props);
-        }
+        public Material(Shader shader) { name = shader?.name ?? ""; }
         internal override Object CloneAsset()
         {
             var m = (Material)base.CloneAsset();
@@ -127,7 +97,6 @@ namespace UnityEngine
         T Get<T>(string name, T fallback) => _props.TryGetValue(name, out var v) && v is T t ? t : fallback;
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public bool HasProperty(string name) => _props.ContainsKey(name) || name == "_Color" || name == "_MainTex";
         public void SetColor(string name, Color value) => _props[name] = value;
         public Color GetColor(string name) => Get(name, Color.white);
         public void SetFloat(string name, float value) => _props[name] = value;
@@ -139,7 +108,6 @@ namespace UnityEngine
         public void SetVector(string name, Vector4 value) => _props[name] = value;
         public Vector4 GetVector(string name) => Get(name, Vector4.zero);
         public void SetVectorArray(string name, Vector4[] values) => _props[name] = values.ToArray();
-        public void SetVectorArray(string name, List<Vector4> values) => _props[name] = values.ToArray();
         public Vector4[] GetVectorArray(string name) => Get<Vector4[]>(name, null);
     }
 
@@ -176,24 +144,20 @@ namespace UnityEngine
             }
             set { m_Material = value; _instanced = true; }
         }
-        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer { }
 
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, Depth = 3 }
 
     public sealed class Camera : Behaviour
     {
         [SerializeField] CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
-        [SerializeField] float m_FieldOfView = 60f, m_NearClipPlane = 0.3f, m_FarClipPlane = 1000f;
-        [SerializeField] Color m_BackGroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
+        [SerializeField] float m_FieldOfView = 60f, m_FarClipPlane = 1000f;
         [SerializeField] RenderTexture m_TargetTexture;
         public CameraClearFlags clearFlags { get => m_ClearFlags; set => m_ClearFlags = value; }
         public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
-        public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
         public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
-        public Color backgroundColor { get => m_BackGroundColor; set => m_BackGroundColor = value; }
         public RenderTexture targetTexture { get => m_TargetTexture; set => m_TargetTexture = value; }
 
         /// <summary>The first enabled camera tagged MainCamera, else the first enabled camera.</summary>
@@ -207,7 +171,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera }
 
     public sealed class Canvas : Behaviour
     {
@@ -224,11 +188,7 @@ namespace UnityEngine
         public static void ForceUpdateCanvases() { }
     }
 
-    public class Font : Object
-    {
-        public Font() { }
-        public Font(string name) { this.name = name; }
-    }
+    public class Font : Object { }
 
     public class TextAsset : Object
     {
@@ -236,59 +196,46 @@ namespace UnityEngine
         public TextAsset(string text) { _bytes = System.Text.Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
         public string text => System.Text.Encoding.UTF8.GetString(_bytes);
-        public byte[] bytes => _bytes;
         public override string ToString() => text;
     }
 
     public struct WebCamDevice
     {
-        public WebCamDevice(string name, bool isFrontFacing = false) { this.name = name; this.isFrontFacing = isFrontFacing; }
+        public WebCamDevice(string name) { this.name = name; }
         public string name { get; }
-        public bool isFrontFacing { get; }
     }
 
     /// <summary>Frames come from EngineHost.PushWebCamFrame; devices from EngineHost.WebCamDevices.</summary>
     public sealed class WebCamTexture : Texture
     {
         static Color32[] _frame;
-        static int _frameWidth, _frameHeight, _frameVersion;
-        int _readVersion;
-        internal static void PushFrame(Color32[] pixels, int width, int height) { _frame = pixels; _frameWidth = width; _frameHeight = height; _frameVersion++; }
-        internal static void ResetState() { _frame = null; _frameWidth = _frameHeight = 0; _frameVersion = 0; }
+        static int _frameWidth, _frameHeight;
+        internal static void PushFrame(Color32[] pixels, int width, int height) { _frame = pixels; _frameWidth = width; _frameHeight = height; }
+        internal static void ResetState() { _frame = null; _frameWidth = _frameHeight = 0; }
 
         public static WebCamDevice[] devices => EngineHost.WebCamDevices.ToArray();
         public string deviceName { get; set; }
-        public int requestedWidth { get; set; }
-        public int requestedHeight { get; set; }
         public float requestedFPS { get; set; }
         public bool isPlaying { get; private set; }
         public WebCamTexture() : this("", 640, 480, 30) { }
         public WebCamTexture(int requestedWidth, int requestedHeight) : this("", requestedWidth, requestedHeight, 30) { }
-        public WebCamTexture(string deviceName) : this(deviceName, 640, 480, 30) { }
-        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) : this(deviceName, requestedWidth, requestedHeight, 30) { }
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
         {
             this.deviceName = string.IsNullOrEmpty(deviceName) ? (EngineHost.WebCamDevices.Count > 0 ? EngineHost.WebCamDevices[0].name : "") : deviceName;
-            this.requestedWidth = requestedWidth; this.requestedHeight = requestedHeight; this.requestedFPS = requestedFPS;
+            this.requestedFPS = requestedFPS;
         }
         bool HasFrame => isPlaying && _frame != null;
         public override int width { get => HasFrame ? _frameWidth : 16; set { } }
         public override int height { get => HasFrame ? _frameHeight : 16; set { } }
-        public bool didUpdateThisFrame => HasFrame && _readVersion != _frameVersion;
         public int videoRotationAngle => 0;
         public bool videoVerticallyMirrored => false;
         public void Play() => isPlaying = true;
-        public void Pause() => isPlaying = false;
         public void Stop() => isPlaying = false;
-        public Color32[] GetPixels32()
-        {
-            _readVersion = _frameVersion;
-            return HasFrame ? (Color32[])_frame.Clone() : new Color32[width * height];
-        }
+        public Color32[] GetPixels32() => HasFrame ? (Color32[])_frame.Clone() : new Color32[width * height];
     }
 }
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }
