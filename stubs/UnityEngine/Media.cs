@@ -17,22 +17,13 @@ namespace UnityEngine
     public sealed class AudioSource : AudioBehaviour
     {
         [SerializeField] AudioClip m_audioClip;
-        [SerializeField] bool m_PlayOnAwake = true, m_Loop, m_Mute;
-        [SerializeField] float m_Volume = 1f;
         bool _playing, _paused;
         public readonly List<AudioClip> PlayedOneShots = new List<AudioClip>();
         public AudioClip clip { get => m_audioClip; set => m_audioClip = value; }
-        public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
-        public bool loop { get => m_Loop; set => m_Loop = value; }
-        public bool mute { get => m_Mute; set => m_Mute = value; }
-        public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
         public bool isPlaying => _playing && !_paused;
         public void Play() { _playing = clip != null; _paused = false; }
         public void Pause() => _paused = true;
-        public void UnPause() => _paused = false;
-        public void Stop() { _playing = false; _paused = false; }
         public void PlayOneShot(AudioClip clip) => PlayedOneShots.Add(clip);
-        public void PlayOneShot(AudioClip clip, float volumeScale) => PlayedOneShots.Add(clip);
     }
 
     public sealed class AudioListener : AudioBehaviour
@@ -45,24 +36,18 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         public string CurrentState { get; private set; }
-        public float speed { get; set; } = 1f;
         public void Play(string stateName) => CurrentState = stateName;
-        public void Play(string stateName, int layer) => CurrentState = stateName;
-        public void Play(string stateName, int layer, float normalizedTime) => CurrentState = stateName;
     }
 
     public class Rigidbody : Component
     {
-        [SerializeField] bool m_IsKinematic, m_UseGravity = true;
+        [SerializeField] bool m_IsKinematic;
         public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
-        public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
-        public Vector3 velocity { get; set; }
     }
 
     public class Collider : Component
     {
-        [SerializeField] bool m_Enabled = true, m_IsTrigger;
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
+        [SerializeField] bool m_IsTrigger;
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         /// <summary>World box from the transform's position and scale.</summary>
         public virtual Bounds bounds => new Bounds(transform.position, transform.lossyScale);
@@ -71,8 +56,6 @@ namespace UnityEngine
     public class BoxCollider : Collider
     {
         [SerializeField] Vector3 m_Center, m_Size = Vector3.one;
-        public Vector3 center { get => m_Center; set => m_Center = value; }
-        public Vector3 size { get => m_Size; set => m_Size = value; }
         public override Bounds bounds => new Bounds(transform.TransformPoint(m_Center), Vector3.Scale(m_Size, transform.lossyScale));
     }
 
@@ -83,21 +66,12 @@ namespace UnityEngine
     {
         public Collision(GameObject gameObject) { this.gameObject = gameObject; }
         public GameObject gameObject { get; }
-        public Transform transform => gameObject?.transform;
-        public Collider collider => gameObject?.GetComponent<Collider>();
     }
 
     public sealed class ParticleSystem : Component
     {
         [SerializeField] float m_Duration = 5f;
-        [SerializeField] bool m_EmissionEnabled = true, m_Looping = true;
-        bool _playing;
-        public bool isPlaying => _playing;
-        public void Play() => _playing = true;
-        public void Play(bool withChildren) => _playing = true;
-        public void Stop() => _playing = false;
-        public void Stop(bool withChildren) => _playing = false;
-        public void Pause() => _playing = false;
+        [SerializeField] bool m_EmissionEnabled = true;
         public EmissionModule emission => new EmissionModule(this);
         public MainModule main => new MainModule(this);
 
@@ -113,7 +87,6 @@ namespace UnityEngine
             readonly ParticleSystem _ps;
             internal MainModule(ParticleSystem ps) { _ps = ps; }
             public float duration { get => _ps.m_Duration; set => _ps.m_Duration = value; }
-            public bool loop { get => _ps.m_Looping; set => _ps.m_Looping = value; }
         }
     }
 
@@ -132,13 +105,9 @@ namespace UnityEngine.Video
     {
         public delegate void EventHandler(VideoPlayer source);
         [SerializeField] string m_Url = "";
-        [SerializeField] bool m_PlayOnAwake = true, m_IsLooping;
         public string url { get => m_Url; set => m_Url = value; }
-        public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
-        public bool isLooping { get => m_IsLooping; set => m_IsLooping = value; }
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
-        public RenderTexture targetTexture { get; set; }
         public event EventHandler prepareCompleted;
         public event EventHandler started;
 
@@ -155,7 +124,6 @@ namespace UnityEngine.Video
             isPlaying = true;
             started?.Invoke(this);
         }
-        public void Pause() => isPlaying = false;
         public void Stop() { isPlaying = false; isPrepared = false; }
     }
 }

@@ -52,8 +52,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
-        public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbDELETE = "DELETE";
+        public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD";
 
         readonly Dictionary<string, string> _requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, string> _responseHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -72,13 +71,8 @@ namespace UnityEngine.Networking
         public bool isDone => _done;
         public bool isNetworkError => _done && _networkError;
         public bool isHttpError => _done && !_networkError && responseCode >= 400;
-        public Result result => !_done ? Result.InProgress : _networkError ? Result.ConnectionError : responseCode >= 400 ? Result.ProtocolError : Result.Success;
-        public ulong downloadedBytes => (ulong)Interlocked.Read(ref _received);
         public float downloadProgress => _done ? 1f : _length > 0 ? Math.Min(1f, (float)Interlocked.Read(ref _received) / _length) : 0f;
-        public float uploadProgress => _done || _received > 0 ? 1f : 0f;
 
-        public UnityWebRequest() { }
-        public UnityWebRequest(string url) { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
@@ -87,14 +81,6 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
         public static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, kHttpVerbHEAD);
-        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, kHttpVerbDELETE);
-        /// <summary>The body is sent as given (UTF-8), as application/x-www-form-urlencoded.</summary>
-        public static UnityWebRequest Post(string uri, string postData) =>
-            new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(),
-                new UploadHandlerRaw(string.IsNullOrEmpty(postData) ? null : System.Text.Encoding.UTF8.GetBytes(postData)) { contentType = "application/x-www-form-urlencoded" });
-        public static UnityWebRequest Put(string uri, byte[] bodyData) =>
-            new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
-        public static UnityWebRequest Put(string uri, string bodyData) => Put(uri, System.Text.Encoding.UTF8.GetBytes(bodyData ?? ""));
         public static UnityWebRequest GetAssetBundle(string uri) => GetAssetBundle(uri, 0);
         public static UnityWebRequest GetAssetBundle(string uri, uint crc) =>
             new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerAssetBundle(uri, crc), null);
@@ -102,9 +88,7 @@ namespace UnityEngine.Networking
             new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerAssetBundle(uri, hash, crc), null);
 
         public void SetRequestHeader(string name, string value) => _requestHeaders[name] = value;
-        public string GetRequestHeader(string name) => _requestHeaders.TryGetValue(name, out var v) ? v : null;
         public string GetResponseHeader(string name) { lock (_responseHeaders) return _responseHeaders.TryGetValue(name, out var v) ? v : null; }
-        public Dictionary<string, string> GetResponseHeaders() { lock (_responseHeaders) return _done ? new Dictionary<string, string>(_responseHeaders) : null; }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -179,7 +163,7 @@ namespace UnityEngine.Networking
             }
             finally
             {
-                downloadHandler?.Finish();
+                downloadHandler?.Close();
                 _done = true;
             }
         }
@@ -219,7 +203,6 @@ namespace UnityEngine.Networking
 
     public abstract class DownloadHandler : IDisposable
     {
-        public bool isDone { get; private set; }
         public byte[] data => GetData();
         public string text => GetText();
         protected virtual byte[] GetData() => null;
@@ -227,7 +210,6 @@ namespace UnityEngine.Networking
         internal virtual void Receive(byte[] buffer, int count) { }
         internal virtual void Complete() { }
         internal virtual void Aborted() { }
-        internal void Finish() { Close(); isDone = true; }
         internal virtual void Close() { }
         public virtual void Dispose() { }
     }
@@ -237,7 +219,6 @@ namespace UnityEngine.Networking
         readonly MemoryStream _buffer = new MemoryStream();
         protected override byte[] GetData() { lock (_buffer) return _buffer.ToArray(); }
         internal override void Receive(byte[] buffer, int count) { lock (_buffer) _buffer.Write(buffer, 0, count); }
-        public static string GetContent(UnityWebRequest www) => www.downloadHandler?.text;
     }
 
     /// <summary>Writes the body to a file (its folder is created); removeFileOnAbort deletes it when the request fails.</summary>
@@ -272,7 +253,6 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerTexture : DownloadHandlerBuffer
     {
-        public DownloadHandlerTexture() { }
         public DownloadHandlerTexture(bool readable) { }
         public Texture2D texture { get; private set; }
         internal override void Complete()
@@ -315,7 +295,6 @@ namespace UnityEngine
     {
         readonly ulong _hi, _lo;
         public Hash128(ulong hi, ulong lo) { _hi = hi; _lo = lo; }
-        public bool isValid => _hi != 0 || _lo != 0;
         /// <summary>Up to 32 hex digits; anything unparsable gives the all-zero (invalid) hash.</summary>
         public static Hash128 Parse(string hashString)
         {
@@ -328,8 +307,6 @@ namespace UnityEngine
         public bool Equals(Hash128 o) => _hi == o._hi && _lo == o._lo;
         public override bool Equals(object o) => o is Hash128 h && Equals(h);
         public override int GetHashCode() => HashCode.Combine(_hi, _lo);
-        public static bool operator ==(Hash128 a, Hash128 b) => a.Equals(b);
-        public static bool operator !=(Hash128 a, Hash128 b) => !a.Equals(b);
     }
 
     /// <summary>Downloaded bundles under persistentDataPath/BundleCache/&lt;bundle name&gt;/&lt;hash&gt;; the name is the url's last path segment.</summary>
@@ -344,11 +321,6 @@ namespace UnityEngine
         {
             var dir = Path.Combine(Root, assetBundleName);
             if (Directory.Exists(dir)) Directory.Delete(dir, true);
-            return true;
-        }
-        public static bool ClearCache()
-        {
-            if (Directory.Exists(Root)) Directory.Delete(Root, true);
             return true;
         }
         internal static void Store(string url, Hash128 hash, byte[] bytes)
@@ -389,10 +361,7 @@ namespace UnityEngine
             }
         }
 
-        public string[] GetAllAssetNames() => _files.Keys.ToArray();
-        public bool Contains(string name) => Find(name, typeof(Object)) != null;
         public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public Object LoadAsset(string name, Type type)
         {
             if (_destroyed) return null;
@@ -432,21 +401,12 @@ namespace UnityEngine
         public string url { get; }
         public override bool keepWaiting => !isDone;
         public bool isDone => _request.isDone;
-        public float progress => _request.downloadProgress;
-        public int bytesDownloaded => (int)_request.downloadedBytes;
         /// <summary>Null when it worked; else the network error or "404 Not Found" for an HTTP error.</summary>
         public string error => !isDone ? null : _request.isNetworkError ? _request.error
             : _request.isHttpError ? _request.error?.Replace("HTTP/1.1 ", "") : null;
         public byte[] bytes => isDone ? _request.downloadHandler.data ?? Array.Empty<byte>() : Array.Empty<byte>();
-        public string text => isDone ? _request.downloadHandler.text ?? "" : "";
-        public Dictionary<string, string> responseHeaders => _request.GetResponseHeaders() ?? new Dictionary<string, string>();
-        public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
         public void LoadImageIntoTexture(Texture2D texture) { if (!texture.LoadImage(bytes)) Debug.LogError("LoadImageIntoTexture: could not decode the image"); }
-        public AudioClip GetAudioClip() => GetAudioClip(false);
-        public AudioClip GetAudioClip(bool threeD) => GetAudioClip(threeD, false);
-        public AudioClip GetAudioClip(bool threeD, bool stream) => MakeClip();
         public AudioClip GetAudioClipCompressed() => MakeClip();
-        public AudioClip GetAudioClipCompressed(bool threeD) => MakeClip();
 
         /// <summary>Length from a WAV header when there is one, else the bytes at 128 kbit/s.</summary>
         AudioClip MakeClip()
