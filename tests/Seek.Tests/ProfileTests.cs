@@ -35,11 +35,6 @@ namespace Seek.Tests
         static string Scene => SceneManager.GetActiveScene().name;
         static Texture2D Picture() => new Texture2D(3, 2);
         static string[] DialogTexts => Stage.Texts(GameObject.Find("Dialog(Clone)"));
-        static void Answer(string button)
-        {
-            GameObject.Find("Dialog(Clone)/Panel/" + button).GetComponent<Button>().onClick.Invoke();
-            EngineHost.RunFor(1);
-        }
 
         JToken Row(string list, string id) { lock (_host.Server.Data) return _host.Server.Data[list].FirstOrDefault(r => (string)r["id"] == id); }
         string Ana(string field) { lock (_host.Server.Data) return (string)Row("users", "user-ana")[field]; }
@@ -222,7 +217,7 @@ namespace Seek.Tests
             e.Get<Button>(button).onClick.Invoke();
             EngineHost.RunFor(1);
             Assert.Contains(title, DialogTexts);
-            Answer(answer);
+            Stage.AnswerDialog(answer);
             var url = Ana(field);
             Assert.Contains("/media/", url);
             Assert.Equal(url, typeof(User).GetField(field).GetValue(CurrentUser.GetUser()));
@@ -239,7 +234,7 @@ namespace Seek.Tests
             e.ChangeBannerImage.onClick.Invoke();
             EngineHost.RunFor(1);
             UM_Camera.Instance.DevicePick = Picture();
-            Answer("ButtonThree");
+            Stage.AnswerDialog("ButtonThree");
             Assert.Equal(before, (Ana("profile_image"), Ana("banner_image")));
             Assert.Equal(before, (CurrentUser.GetUser().profile_image, CurrentUser.GetUser().banner_image));
         }
@@ -299,7 +294,7 @@ namespace Seek.Tests
             EngineHost.RunFor(1);
             Assert.Contains("Invalid Email", DialogTexts);
             Assert.Equal(("Ana Alvarez", "ana.pay@seek.test"), (Ana("name"), Ana("cash_out_email")));
-            Answer("ButtonOne");
+            Stage.AnswerDialog("ButtonOne");
             f.email.text = "";
             m.OnClickSave();
             EngineHost.RunFor(1);

@@ -93,12 +93,6 @@ namespace Seek.Tests
 
         static void Says(string part) => Assert.Contains(Stage.Texts(GameObject.Find("Dialog(Clone)")), t => t.Contains(part));
 
-        static void Answer(string button = "ButtonOne")
-        {
-            GameObject.Find("Dialog(Clone)/Panel/" + button).GetComponent<Button>().onClick.Invoke();
-            EngineHost.RunFor(1);
-        }
-
         static void Press(Button button)
         {
             button.onClick.Invoke();
@@ -160,13 +154,13 @@ namespace Seek.Tests
             Tap("Game Voucher");
             Press(_trash);
             Says("This will remove ALL Game Vouchers from your stash.");
-            Answer("ButtonTwo");
+            Stage.AnswerDialog("ButtonTwo");
             Assert.Equal((false, 2), (Modal.activeSelf, Held("ana", "game_voucher")));
             Tap("Game Voucher");
             Press(_trash);
-            Answer();
+            Stage.AnswerDialog();
             Says("All \"Game Voucher\" have been deleted");
-            Answer();
+            Stage.AnswerDialog();
             Assert.Equal((false, null, null), (Modal.activeSelf, Item("ana", "game_voucher"), Amount("Game Voucher")));
         }
 
@@ -177,12 +171,12 @@ namespace Seek.Tests
             Tap("Cash");
             Press(_redeem);
             Says("You must have at least $5.00 to cash out.");
-            Answer();
+            Stage.AnswerDialog();
             Assert.Equal((false, 420, null), (Modal.activeSelf, Held("ben", "cash"), GameObject.Find("Dialog(Clone)")));
             Tap("Seek T-Shirt");
             Press(_redeem);
             Says("Please fill out your paypal/redemption email");
-            Answer();
+            Stage.AnswerDialog();
             EngineHost.Step(2);
             Assert.Equal(("EditProfileScreen", 1), (Scene, Held("ben", "seek_tshirt")));
         }
@@ -211,7 +205,7 @@ namespace Seek.Tests
             Tap(name);
             Press(_redeem);
             Says(name + "\n\n");
-            Answer();
+            Stage.AnswerDialog();
             var texture = (Texture2D)_rp.BarcodeImageRawImage.texture;
             var read = texture == null ? null : new BarcodeReader().Decode(texture.GetPixels32(), texture.width, texture.height);
             Assert.Equal((true, text, barcode, before), (_rp.BarcodeView.activeSelf, _rp.CodeText.text, read?.Text, Held("ana", loot)));
@@ -230,13 +224,13 @@ namespace Seek.Tests
             Open();
             Tap(name);
             Press(_redeem);
-            Answer("ButtonTwo");
+            Stage.AnswerDialog("ButtonTwo");
             Assert.Equal(left + 1, Held("ana", loot));
             Tap(name);
             Press(_redeem);
-            Answer();
+            Stage.AnswerDialog();
             Says(success);
-            Answer();
+            Stage.AnswerDialog();
             Assert.Equal((left, left == 0 ? null : left.ToString()), (Held("ana", loot), Amount(name)));
         }
 
@@ -253,7 +247,7 @@ namespace Seek.Tests
             if (compasses == 1)
             {
                 Says("Your fragments have been combined!");
-                Answer();
+                Stage.AnswerDialog();
             }
             Assert.Null(GameObject.Find("Dialog(Clone)"));
             Assert.Equal((compasses, compasses == 1), (Held(who, "golden_compass"), Amount("Golden Compass") != null));
@@ -270,16 +264,16 @@ namespace Seek.Tests
             }
             CashOut("4.99");
             Says("You have <color=teal>" + 12.5.ToString("C", CultureInfo.CurrentCulture) + "</color> to cash out. Your cashout info is <color=teal>ana.pay@seek.test<");
-            Answer();
+            Stage.AnswerDialog();
             Says("The minimum cash-out is $5.00.");
-            Answer();
+            Stage.AnswerDialog();
             CashOut("5.00");
-            Answer();
+            Stage.AnswerDialog();
             Says("Your cashout was successful");
-            Answer();
+            Stage.AnswerDialog();
             Assert.Equal(("750", 750), (Amount("Cash"), Held("ana", "cash")));
             CashOut("");
-            Answer("ButtonTwo");
+            Stage.AnswerDialog("ButtonTwo");
             EngineHost.Step(2);
             Assert.Equal("EditProfileScreen", Scene);
         }
@@ -323,14 +317,14 @@ namespace Seek.Tests
             _urlOne.onClick.Invoke();
             Assert.Equal(new[] { "https://www.example.org/map" }, EngineHost.OpenedUrls);
             Press(_trash);
-            Answer("ButtonTwo");
+            Stage.AnswerDialog("ButtonTwo");
             Assert.Equal((false, 2), (Modal.activeSelf, Held("ben", "map_piece_1")));
             Fragments[0].ClickFrag();
             Press(_trash);
             Says("This will remove ALL Map Piece 1s from your stash.");
-            Answer();
+            Stage.AnswerDialog();
             Says("All \"Map Piece 1\" have been deleted");
-            Answer();
+            Stage.AnswerDialog();
             Assert.Equal((false, 0, 2, null), (Modal.activeSelf, Held("ben", "map_piece_1"), Fragments.Length, Amount("Map Piece 1")));
         }
 

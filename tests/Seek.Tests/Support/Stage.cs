@@ -129,6 +129,13 @@ namespace Seek.Tests
             throw new MissingFieldException(type.Name, name);
         }
 
+        /// <summary>Presses a button of the open dialog, as the user would, and runs a second of frames.</summary>
+        public static void AnswerDialog(string button = "ButtonOne")
+        {
+            GameObject.Find("Dialog(Clone)/Panel/" + button).GetComponent<Button>().onClick.Invoke();
+            EngineHost.RunFor(1);
+        }
+
         /// <summary>The texts of every active Text under root, for reading what a screen shows.</summary>
         public static string[] Texts(GameObject root) =>
             root.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
