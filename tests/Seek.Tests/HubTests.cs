@@ -102,14 +102,14 @@ namespace Seek.Tests
         }
 
         [Fact] // H2
-        public void ScrollingWithin600UnitsOfTheLastRowAppendsTheNextPageRankedFromOne()
+        public void ScrollingWithin600UnitsOfTheLastRowAppendsTheNextPageRankedOn()
         {
             var groups = Groups("ana");
             groups.transform.GetChild(2).localPosition = new Vector3(0, -2000);
             Scroll(groups, 1300);
             Assert.Equal(3, Rows(groups).Length);
             Scroll(groups, 1500);
-            Assert.Equal(new[] { "Rank: 1 Bold Bears", "Rank: 2 Lone Wolves" }, Rows(groups).Skip(3));
+            Assert.Equal(new[] { "Rank: 4 Bold Bears", "Rank: 5 Lone Wolves" }, Rows(groups).Skip(3));
             Scroll(groups, 5000);
             Assert.Equal(5, Rows(groups).Length);
         }

@@ -136,7 +136,7 @@ namespace Assets.AppScenes.Hub.ScriptsBRIVIRA
                 // Sorts in place by points, highest first. This reorders the passed page,
                 // including the cache.
                 briviRaGroupPage.results.Sort((BRIVIRAGroup x, BRIVIRAGroup y) => y.points.CompareTo(x.points));
-                yield return SetGroups(briviRaGroupPage);                
+                yield return SetGroups(briviRaGroupPage, clearOutList ? 0 : transform.childCount);                
 
                 if (shouldSetupHeader)
                 {
@@ -149,7 +149,7 @@ namespace Assets.AppScenes.Hub.ScriptsBRIVIRA
             }
         }
 
-        IEnumerator SetGroups(BRIVIRAGroupPage briviRaGroupPage)
+        IEnumerator SetGroups(BRIVIRAGroupPage briviRaGroupPage, int rowsShown)
         {
             // The next link follows the page just drawn, so redrawing the cache resets paging to
             // the cache's link.
@@ -157,10 +157,10 @@ namespace Assets.AppScenes.Hub.ScriptsBRIVIRA
             for (int i = 0; i < briviRaGroupPage.results.Count; i++)
             {
                 GameObject taskItem = Instantiate(_rowItem);
-                // Rank is the 1-based position within this page only. The first row of an appended
-                // page also gets rank 1.
-                briviRaGroupPage.results[i].rank = (i + 1);
-                taskItem.GetComponent<RowItemScript>().SetUi(briviRaGroupPage.results[i], (i + 1));
+                // Rank is the 1-based position in the whole list: an appended page goes on from the
+                // rows already shown.
+                briviRaGroupPage.results[i].rank = (rowsShown + i + 1);
+                taskItem.GetComponent<RowItemScript>().SetUi(briviRaGroupPage.results[i], (rowsShown + i + 1));
                 taskItem.transform.SetParent(transform, false);
                 {
                     if (i == briviRaGroupPage.results.Count - 1)
