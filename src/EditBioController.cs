@@ -1,3 +1,4 @@
+using Assets.Scripts.Network;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -19,6 +20,8 @@ public class EditBioController : MonoBehaviour
 
     public void OnClickSave()
     {
+        // Started on the nav bar, so the save outlives this scene.
+        _navBar.StartCoroutine(API.SaveUserProfileData(bio: BioText.text));
         _navBar.NavigateBack();
     }
 

@@ -350,7 +350,10 @@ public class EditProfileScript : MonoBehaviour
     IEnumerator StartImageUpload(UM_ImagePickResult result)
     {
         if (!result.IsSucceeded)
+        {
+            LoadingIndicator.Dismiss();
             yield break;
+        }
 
         var successChecker = new BoolWrapper();
         _media = new Media();

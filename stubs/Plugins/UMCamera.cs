@@ -1,6 +1,8 @@
 // Stand-in for the Ultimate Mobile image picker (UM_Camera / UM_ImagePickResult): the device's gallery and
-// camera hand back the Texture2D that the host's part set as DevicePick, else a failed result.
+// camera hand back the Texture2D that the host's part set as DevicePick, else a failed result, a frame after they
+// open, as a device's picker answers only once the user has picked.
 using System;
+using System.Collections;
 using UnityEngine;
 
 public class UM_ImagePickResult
@@ -46,7 +48,19 @@ public class UM_Camera
 
     private void Pick()
     {
+        var picker = new GameObject("UM_Camera picker").AddComponent<Picker>();
+        picker.StartCoroutine(Answer(picker.gameObject, new UM_ImagePickResult(DevicePick)));
+    }
+
+    private IEnumerator Answer(GameObject picker, UM_ImagePickResult result)
+    {
+        yield return null;
+        UnityEngine.Object.Destroy(picker);
         var handler = OnImagePicked;
-        if (handler != null) handler(new UM_ImagePickResult(DevicePick));
+        if (handler != null) handler(result);
+    }
+
+    private class Picker : MonoBehaviour
+    {
     }
 }

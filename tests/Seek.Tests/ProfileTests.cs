@@ -52,6 +52,12 @@ namespace Seek.Tests
         static ProfileScreenController Profile(string other = null)
         {
             StaticMethodsSeek.UserForProfile = other == null ? null : Other(other);
+            return ProfileScene();
+        }
+
+        /// <summary>The profile scene of StaticMethodsSeek.UserForProfile.</summary>
+        static ProfileScreenController ProfileScene()
+        {
             return Stage.Make<ProfileScreenController>(p =>
             {
                 p.FollowButton.AddComponent<Image>();
@@ -224,15 +230,16 @@ namespace Seek.Tests
             Assert.Equal(3, e.Get<Image>(image).sprite.texture.width);
         }
 
-        [Fact] // C9, C13: a failed pick, and the dialog's Cancel, change nothing
+        [Fact] // C9, C13: a failed pick, and the dialog's Cancel, change nothing and leave no loading indicator
         public void AFailedPickOrCancelChangesNothing()
         {
             var before = (Ana("profile_image"), Ana("banner_image"));
             Profile().OnClickEditProfileImage();
             var e = EditPanel();
-            e.TakePicOrVideo();
+            e.PickAndUPloadMedia();
             e.ChangeBannerImage.onClick.Invoke();
             EngineHost.RunFor(1);
+            Assert.False(GameObject.Find("Canvas").transform.Find("Loading(Clone)").gameObject.activeSelf);
             UM_Camera.Instance.DevicePick = Picture();
             Stage.AnswerDialog("ButtonThree");
             Assert.Equal(before, (Ana("profile_image"), Ana("banner_image")));
@@ -339,7 +346,7 @@ namespace Seek.Tests
         }
 
         [Fact] // C17
-        public void TheBioEditorTrimsToTheMaximumCountsDownAndGoesBack()
+        public void TheBioEditorTrimsToTheMaximumCountsDownSavesAndGoesBack()
         {
             var bio = Stage.Make<BioPanelScript>();
             var b = Stage.Make<EditBioController>(e =>
@@ -354,14 +361,12 @@ namespace Seek.Tests
             Assert.Equal(("Hello ther", "0"), (b.BioText.text, b.RemainingCountText.text));
             b.OnClickSave();
             EngineHost.RunFor(1);
-            Assert.Equal("FeedScene", Scene);
+            Assert.Equal(("FeedScene", "Hello ther"), (Scene, Ana("bio")));
         }
 
         /// <summary>The followers scene with both follow caches filled, as leaving a profile leaves them.</summary>
         static ViewFollowers Followers()
         {
-            ServerHost.Run(API.FetchFollows(false, false, null));
-            ServerHost.Run(API.GetUnresolvedFollows(false, false, null));
             var v = Stage.Make<ViewFollowers>(s =>
             {
                 Stage.Fill(s.ViewFollowersDataHolder.AddComponent<ViewFollowPrefabScript>());
@@ -397,12 +402,17 @@ namespace Seek.Tests
             Assert.Equal(("follow-ben-ana", 1), (string.Join(",", Follows()), Rows(v).Length));
         }
 
-        [Fact] // D3
-        public void ARowOpensThatUsersProfile()
+        [Fact] // D3, then C2 on a mutual follow: the profile's unfollow deletes the user's own follow
+        public void AFollowedYouRowOpensThatUsersProfileWhereUnfollowDeletesTheUsersFollow()
         {
-            Rows(Followers())[2].Get<GameObject>("_imageGo").GetComponent<Button>().onClick.Invoke();
+            Rows(Followers())[1].Get<GameObject>("_imageGo").GetComponent<Button>().onClick.Invoke();
             EngineHost.RunFor(1);
-            Assert.Equal(("user-cy", "ProfileScene"), (StaticMethodsSeek.UserForProfile.id, Scene));
+            Assert.Equal(("user-ben", "ProfileScene"), (StaticMethodsSeek.UserForProfile.id, Scene));
+            var p = ProfileScene();
+            EngineHost.RunFor(1);
+            p.OnClickFollowers();
+            EngineHost.RunFor(1);
+            Assert.Equal(("Follow", "follow-ben-ana,follow-cy-ana"), (FollowText(p), string.Join(",", Follows())));
         }
 
         [Fact] // D4

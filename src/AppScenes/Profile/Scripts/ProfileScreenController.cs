@@ -256,12 +256,13 @@ namespace AppScenes.Profile.Scripts
 
         public void OnClickFollowers()
         {
-            // Unfollow uses _profileUser.follow_id. The button changes at once, before the delete
-            // request completes.
+            // Unfollow deletes the current user's own follow of this user: the cached one, else
+            // _profileUser.follow_id. The button changes at once, before the delete request completes.
             if (_followAttempted)
             {
                 //unfollow
-                StartCoroutine(API.DeleteFollow(this._profileUser.follow_id));
+                StartCoroutine(API.DeleteFollow(StaticMethodsSeek.PeopleCurrentUserFollows
+                    .FirstOrDefault(follow => follow.target.id.Equals(_profileUser.id))?.id ?? this._profileUser.follow_id));
 
                 StaticMethodsSeek.LoadSprite(FollowButton.GetComponent<Image>(), Resources.Load<Sprite>("Images/follow"));
                 _followButtonText.text = "Follow";
@@ -367,7 +368,10 @@ namespace AppScenes.Profile.Scripts
         private IEnumerator StartImageUpload(UM_ImagePickResult result)
         {
 			if (!result.IsSucceeded)
+			{
+				LoadingIndicator.Dismiss();
 				yield break;
+			}
 
 			BoolWrapper successChecker = new BoolWrapper();
 			_media = new Media();
