@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using Assets.Scripts.Network;
 using CustomUI;
 using UnityEngine;
 using UnityEngine.Events;
@@ -108,13 +109,26 @@ public class NavigationBar : MonoBehaviour
     }
 
     /// <summary>
-    /// After sign-in: shows the user's image and opens the main scene the user saw last, else the feed.
+    /// After sign-in: shows the user's image, fills the user's caches and opens the main scene the user
+    /// saw last, else the feed.
     /// </summary>
     public IEnumerator FinishStartup()
     {
         UpdateProfileImage();
         _backStack.Clear();
+        yield return FillUserCaches();
         yield return LoadScene(LastMainScene(), true, null, null, null);
+    }
+
+    /// <summary>
+    /// Fills the caches that the first screens read at once: whom the user follows, who follows the
+    /// user, and the user's inventory.
+    /// </summary>
+    public static IEnumerator FillUserCaches()
+    {
+        yield return API.FetchFollows(false, false, null);
+        yield return API.GetUnresolvedFollows(false, false, null);
+        yield return API.FetchUsersInventory(null, null, false);
     }
 
     /// <summary>

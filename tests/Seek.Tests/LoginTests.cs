@@ -96,15 +96,20 @@ namespace Seek.Tests
 
         static bool Lands(string scene) => EngineHost.RunUntil(() => Scene == scene, 10);
 
-        [Fact] // A2
-        public void SkippingTheWelcomeWaitGoesOnAtTheNextFrame()
+        /// <summary>How many follows, followers and inventory items start-up cached.</summary>
+        static (int, int, int) Cached => (StaticMethodsSeek.PeopleCurrentUserFollows.Count,
+            StaticMethodsSeek.PeopleCurrentlyFollowingUser.Count, StaticMethodsSeek.InventoryItems.Count);
+
+        [Fact] // A2: a stored user's caches are filled before the feed shows
+        public void SkippingTheWelcomeWaitGoesOnOnceTheCachesAreFilled()
         {
+            PlayerPrefsSeek.saveAuthorizationToken("token-ana");
             PlayerPrefsSeek.saveCurrentUserJson("{\"id\":\"user-ana\"}");
             var welcome = Stage.Make<ControllerWelcome>();
             EngineHost.Step();
             welcome.GoToLoginScreenUpdateUser();
-            EngineHost.Step(2);
-            Assert.Equal("FeedScene", Scene);
+            Assert.True(EngineHost.RunUntil(() => Scene == "FeedScene", 0.5f));
+            Assert.Equal((1, 2, 11), Cached);
         }
 
         [Fact] // A3
@@ -112,7 +117,7 @@ namespace Seek.Tests
         {
             SignIn("ana@seek.test", "ana-pass");
             Assert.True(Lands("FeedScene"));
-            Assert.Equal("user-ana", SignedInAs);
+            Assert.Equal(("user-ana", (1, 2, 11)), (SignedInAs, Cached));
             Assert.Equal("Ana Alvarez", CurrentUser.CreateUserFromJSON(PlayerPrefsSeek.getCurrentUserJson()).name);
             Assert.True(EngineHost.RunUntil(() => SeekBundleManager.BundleHeaderDataReady, 5));
         }

@@ -266,7 +266,6 @@ namespace Seek.Tests
         {
             Bar();
             var point = Point("point-bonus", "ben");
-            ServerHost.Run(API.FetchUsersInventory(new List<InventoryItem>()));
             Ar.Call("BeginExperience", Experience(point));
             Assert.Contains("key:1\n\t", Shown());
             Click("Proceed");
@@ -277,15 +276,15 @@ namespace Seek.Tests
             Assert.Equal("ShopScene", Scene);
         }
 
-        [Fact] // I6: one requirement met is enough (DownloadTests launches one without requirements)
+        [Fact] // I6 right after sign-in: one requirement met (2 keys held) is enough (DownloadTests launches one without requirements)
         public void WithARequirementMetTheSceneLoadsFromItsBundle()
         {
             var bar = Bar();
             SeekBundleManager.GetInstance();
             Until(() => SeekBundleManager.IsReady);
             var point = Point("point-bonus");
+            point.requirements[0].amount_required = 2;
             point.requirements = point.requirements.Append(new ArPointRequirement { loot_name = "golden_compass", amount_required = 1 }).ToArray();
-            ServerHost.Run(API.FetchUsersInventory(new List<InventoryItem>()));
             Ar.Call("BeginExperience", Experience(point));
             Click("Proceed");
             Until(() => Scene == "Forest");

@@ -68,10 +68,9 @@ namespace Seek.Tests
 
         static string FollowText(ProfileScreenController p) => p.FollowButton.GetComponentInChildren<Text>().text;
 
-        [Fact] // C1
+        [Fact] // C1, right after sign-in
         public void TheOwnProfileShowsTheUserItsImagesAndBrandAndRefreshesFromTheServer()
         {
-            ServerHost.Run(API.GetUnresolvedFollows(false, false, null));
             lock (_host.Server.Data) Row("users", "user-ana")["bio"] = "Back in town.";
             var p = Profile();
             Assert.Equal(("Ana Alvarez", "Ana Alvarez's Bio", "Chest hunter from the valley.", "@ana", "2 Followers"),
@@ -364,7 +363,7 @@ namespace Seek.Tests
             Assert.Equal(("FeedScene", "Hello ther"), (Scene, Ana("bio")));
         }
 
-        /// <summary>The followers scene with both follow caches filled, as leaving a profile leaves them.</summary>
+        /// <summary>The followers scene, opened first after sign-in.</summary>
         static ViewFollowers Followers()
         {
             var v = Stage.Make<ViewFollowers>(s =>

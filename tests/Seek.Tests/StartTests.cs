@@ -1,4 +1,5 @@
 using AppScenes.Login.Scripts;
+using Seek.Tests.Support;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Utils;
@@ -23,7 +24,9 @@ namespace Seek.Tests
         [InlineData("", "FeedScene")]
         public void WelcomeSendsAStoredUserToTheLastTabAfterTwoSeconds(string lastTab, string expected)
         {
-            PlayerPrefsSeek.saveCurrentUserJson("{\"id\":\"u1\"}");
+            using var host = new ServerHost();
+            PlayerPrefsSeek.saveAuthorizationToken("token-ana");
+            PlayerPrefsSeek.saveCurrentUserJson("{\"id\":\"user-ana\"}");
             PlayerPrefsSeek.saveLastMainNavBarScene(lastTab);
             Stage.Make<ControllerWelcome>();
             EngineHost.RunFor(1.9f);

@@ -26,7 +26,7 @@ namespace Seek.Tests.Support
 
         /// <summary>
         /// Signs a seeded user in through API.LoginUser and API.GetUser: the token and the user JSON are
-        /// stored and CurrentUser is set, as ControllerLogin leaves them.
+        /// stored, CurrentUser is set and the start-up caches are filled, as ControllerLogin leaves them.
         /// </summary>
         public User SignIn(string email, string password)
         {
@@ -36,7 +36,9 @@ namespace Seek.Tests.Support
             var userJson = new UserJson(authInfo.id);
             Run(API.GetUser(userJson));
             PlayerPrefsSeek.saveCurrentUserJson(userJson.json);
-            return CurrentUser.CreateCurrentUserFromJSON(userJson.json);
+            var user = CurrentUser.CreateCurrentUserFromJSON(userJson.json);
+            Run(NavigationBar.FillUserCaches());
+            return user;
         }
 
         /// <summary>Runs a coroutine on a fresh GameObject through the engine's frame loop until it ends.</summary>

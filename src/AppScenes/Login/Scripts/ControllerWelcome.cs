@@ -10,8 +10,8 @@ namespace AppScenes.Login.Scripts
 	public class ControllerWelcome : MonoBehaviour
 	{
 		/// <summary>
-		/// Holds a logged-in user on this screen until 2 seconds pass or GoToLoginScreenUpdateUser
-		/// is called.
+		/// Holds a logged-in user on this screen until the user's caches are filled and 2 seconds pass
+		/// or GoToLoginScreenUpdateUser is called.
 		/// </summary>
 		private bool _waitingForUserApproval = true;
 
@@ -36,6 +36,8 @@ namespace AppScenes.Login.Scripts
 		{
 			if (PlayerPrefsSeek.isUserLoggedIn())
 			{
+				yield return NavigationBar.FillUserCaches();
+
 				// Checks once per frame.
 				while (_waitingForUserApproval)
 				{
