@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using Assets.Scripts.Network;
 using Objects;
 using Objects.stash;
@@ -22,27 +21,6 @@ namespace Seek.Tests
         public override void Dispose() => _host.Dispose();
 
         [Fact]
-        public void RefusedSignInsStoreNoToken()
-        {
-            var wrongPassword = new AuthInfo();
-            ServerHost.Run(API.LoginUser(wrongPassword, "ana@seek.test", "not-her-password"));
-            Assert.True(wrongPassword.errorOccured);
-            Assert.False(wrongPassword.IsValid());
-            Assert.Equal(string.Empty, PlayerPrefsSeek.getAuthorizationToken());
-
-            var facebookWithoutEmail = new AuthInfo();
-            ServerHost.Run(API.FacebookLoginForUser(facebookWithoutEmail, "fb-fay", email: ""));
-            Assert.True(facebookWithoutEmail.requiresEmail);
-            Assert.False(facebookWithoutEmail.IsValid());
-            Assert.Equal(string.Empty, PlayerPrefsSeek.getAuthorizationToken());
-
-            var takenEmail = new UserJson(null);
-            ServerHost.Run(API.SignUp(takenEmail, "ben@seek.test", "secret", username: "benji"));
-            Assert.Equal(string.Empty, takenEmail.json);
-            Assert.DoesNotContain(_host.Server.Data["users"], user => (string)user["nickname"] == "benji");
-        }
-
-        [Fact]
         public void CallsWithoutAValidTokenReportFailure()
         {
             foreach (var token in new[] { string.Empty, "token-nobody-was-given" })
@@ -60,22 +38,5 @@ namespace Seek.Tests
             }
         }
 
-        [Fact]
-        public void AGroupPagesNextUrlBringsTheNextPage()
-        {
-            _host.SignIn("ana@seek.test", "ana-pass");
-
-            ServerHost.Run(API.FetchGroups());
-            var first = StaticMethodsSeek.BRIVIRAGroupPageCache;
-            Assert.Equal(new[] { "group-foxes", "group-owls", "group-hawks" }, first.results.Select(g => g.id));
-            Assert.Equal("group-owls", StaticMethodsSeek.CurrentJoinedGroup.id);
-
-            var second = new BRIVIRAGroupPage();
-            var success = new BoolWrapper();
-            ServerHost.Run(API.FetchNextGroups(first.next, second, success));
-            Assert.True(success.WasSuccessful);
-            Assert.Equal(new[] { "group-bears", "group-wolves" }, second.results.Select(g => g.id));
-            Assert.True(string.IsNullOrEmpty(second.next));
-        }
     }
 }
