@@ -5,8 +5,7 @@ public enum Ease
 {
     Linear,
     EaseIn,
-    EaseOut,
-    EaseInOut
+    EaseOut
 }
 
 /// <summary>
@@ -41,8 +40,6 @@ public static class AnimatorExecutive
                 return t * t;
             case Ease.EaseOut:
                 return t * (2 - t);
-            case Ease.EaseInOut:
-                return t * t * (3 - 2 * t);
             default:
                 return t;
         }

@@ -1,6 +1,6 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity): a plain sign-in stand-in. FB.Init always
 // succeeds; a login succeeds only when the host's part has set HostLoginToken (the token the user signs
-// in with), otherwise it reports a cancelled login.
+// in with), otherwise the login is cancelled.
 using System.Collections.Generic;
 
 namespace Facebook.Unity
@@ -13,8 +13,6 @@ namespace Facebook.Unity
 
     public interface IResult
     {
-        string Error { get; }
-        bool Cancelled { get; }
     }
 
     public interface ILoginResult : IResult
@@ -36,8 +34,6 @@ namespace Facebook.Unity
 
     internal class LoginResult : ILoginResult
     {
-        public string Error { get; set; }
-        public bool Cancelled { get; set; }
         public AccessToken AccessToken { get; set; }
     }
 
@@ -67,7 +63,6 @@ namespace Facebook.Unity
             {
                 IsLoggedIn = false;
                 AccessToken.CurrentAccessToken = null;
-                result.Cancelled = true;
             }
             else
             {

@@ -18,13 +18,9 @@ namespace MalbersAnimations
         /// <summary>The last movement asked for.</summary>
         public Vector3 MoveDirection { get; private set; }
 
-        /// <summary>Whether the last movement was given as a direction.</summary>
-        public bool MoveIsDirection { get; private set; }
-
         public void Move(Vector3 move, bool direction = true)
         {
             MoveDirection = move;
-            MoveIsDirection = direction;
         }
     }
 }

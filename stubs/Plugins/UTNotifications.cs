@@ -46,12 +46,6 @@ namespace NotificationsLibrary.UTNotifications.Src
         public string Text;
         /// <summary>Seconds from scheduling to the first trigger; 0 for a notification posted at once.</summary>
         public int TriggerInSeconds;
-        /// <summary>Set only for repeating notifications.</summary>
-        public DateTime? FirstTrigger;
-        public int IntervalSeconds;
-        public IDictionary<string, string> UserData;
-        public string Profile;
-        public int BadgeNumber;
     }
 
     public class LocalNotificationsManager : Manager
@@ -86,23 +80,20 @@ namespace NotificationsLibrary.UTNotifications.Src
         public override void PostLocalNotification(string title, string text, int id, IDictionary<string, string> userData = null, string notificationProfile = null, int badgeNumber = -1)
         {
             Posted.RemoveAll(n => n.Id == id);
-            Posted.Add(Create(0, title, text, id, userData, notificationProfile, badgeNumber));
+            Posted.Add(Create(0, title, text, id));
             if (badgeNumber >= 0) Badge = badgeNumber;
         }
 
         public override void ScheduleNotification(int triggerInSeconds, string title, string text, int id, IDictionary<string, string> userData = null, string notificationProfile = null, int badgeNumber = -1)
         {
             Scheduled.RemoveAll(n => n.Id == id);
-            Scheduled.Add(Create(triggerInSeconds, title, text, id, userData, notificationProfile, badgeNumber));
+            Scheduled.Add(Create(triggerInSeconds, title, text, id));
         }
 
         public override void ScheduleNotificationRepeating(DateTime firstTriggerDateTime, int intervalSeconds, string title, string text, int id, IDictionary<string, string> userData = null, string notificationProfile = null, int badgeNumber = -1)
         {
-            var notification = Create((int)Math.Max(0, (firstTriggerDateTime - DateTime.Now).TotalSeconds), title, text, id, userData, notificationProfile, badgeNumber);
-            notification.FirstTrigger = firstTriggerDateTime;
-            notification.IntervalSeconds = intervalSeconds;
             Scheduled.RemoveAll(n => n.Id == id);
-            Scheduled.Add(notification);
+            Scheduled.Add(Create((int)Math.Max(0, (firstTriggerDateTime - DateTime.Now).TotalSeconds), title, text, id));
         }
 
         public override void CancelNotification(int id)
@@ -137,13 +128,9 @@ namespace NotificationsLibrary.UTNotifications.Src
             Badge = bandgeNumber;
         }
 
-        private static LocalNotification Create(int triggerInSeconds, string title, string text, int id, IDictionary<string, string> userData, string profile, int badgeNumber)
+        private static LocalNotification Create(int triggerInSeconds, string title, string text, int id)
         {
-            return new LocalNotification
-            {
-                Id = id, Title = title, Text = text, TriggerInSeconds = triggerInSeconds,
-                UserData = userData, Profile = profile, BadgeNumber = badgeNumber
-            };
+            return new LocalNotification { Id = id, Title = title, Text = text, TriggerInSeconds = triggerInSeconds };
         }
     }
 }
