@@ -248,10 +248,7 @@ public class NavigationBar : MonoBehaviour
         {
             return;
         }
-        foreach (var behaviour in _sceneController.GetComponents<MonoBehaviour>())
-        {
-            behaviour.GetType().GetMethod("NavBarOnClickCustom")?.Invoke(behaviour, null);
-        }
+        _sceneController.SendMessage("NavBarOnClickCustom", SendMessageOptions.DontRequireReceiver);
     }
 
     public void SetHeaderTitle(string title)

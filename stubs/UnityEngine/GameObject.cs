@@ -1,10 +1,12 @@
-// Stand-in for Unity's engine: GameObject (components, active state, tags, Find).
+// Stand-in for Unity's engine: GameObject (components, active state, tags, Find, SendMessage).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
+    public enum SendMessageOptions { DontRequireReceiver = 1 }
+
     public sealed class GameObject : Object
     {
         internal readonly List<Component> _components = new List<Component>();
@@ -122,6 +124,8 @@ namespace UnityEngine
             }
             return null;
         }
+        /// <summary>Calls that method on every component of this object that has it.</summary>
+        public void SendMessage(string methodName, SendMessageOptions options) => Engine.Send(this, methodName, null);
         public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
         public static GameObject[] FindGameObjectsWithTag(string tag) =>
             Engine.SceneObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
