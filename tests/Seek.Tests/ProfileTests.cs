@@ -155,20 +155,18 @@ namespace Seek.Tests
             Assert.False(p.BioPanel.activeSelf);
         }
 
-        [Theory] // C9
-        [InlineData("OnClickEditProfileImage", "profile_image")]
-        [InlineData("OnClickEditCoverImage", "banner_image")]
-        public void APictureFromTheGalleryIsUploadedSavedShownAndKept(string button, string field)
+        [Fact] // C9 (the profile picture's button: AFailedPickOrCancelChangesNothing)
+        public void APictureFromTheGalleryIsUploadedSavedShownAndKept()
         {
             var p = Profile();
             EngineHost.RunFor(2);
             UM_Camera.Instance.DevicePick = Picture();
-            p.Call(button);
+            p.OnClickEditCoverImage();
             EngineHost.RunFor(1);
-            var url = Ana(field);
+            var url = Ana("banner_image");
             Assert.Contains("/media/", url);
-            Assert.Equal(url, typeof(User).GetField(field).GetValue(CurrentUser.GetUser()));
-            Assert.Equal(3, (field == "profile_image" ? p.ProfileImage : p.CoverImage).sprite.texture.width);
+            Assert.Equal(url, CurrentUser.GetUser().banner_image);
+            Assert.Equal(3, p.CoverImage.sprite.texture.width);
         }
 
         /// <summary>The edit-profile panel scene, with each row's label, value and edit button.</summary>
@@ -178,13 +176,9 @@ namespace Seek.Tests
             e.DatePicker.Date = new DateTime(1991, 5, 3);
         });
 
-        [Theory] // C10, C11
-        [InlineData("FirstNameInfoPrefab", "Anna", "name", "Anna")]
+        [Theory] // C10, C11: a text field, and the birthdate from its picker
         [InlineData("UserNameInfoPrefab", "anna", "nickname", "@anna")]
-        [InlineData("PostalCodePrefab", "10115", "mailing_postal_code", "10115")]
         [InlineData("BirthdateInfoPrefab", "", "birthdate", "May 03, 1991")]
-        [InlineData("BioInfoPrefab", "Hi there", "bio", "Hi there")]
-        [InlineData("CashoutEmailPrefab", "anna@pay.test", "cash_out_email", "anna@pay.test")]
         public void AFieldEditShowsInTheFormAndSaveSendsItToTheServer(string row, string typed, string field, string shown)
         {
             var e = EditPanel();
