@@ -74,9 +74,9 @@ public class ShopScreenController : MonoBehaviour, IPullToRefreshListener
 
     public IEnumerator Init(bool forceUpdate, bool showApiLoadingIndicator = true)
     {
-        BoolWrapper successChecker = new BoolWrapper();
+        BoolWrapper successChecker = new BoolWrapper { WasSuccessful = true };
         // The inventory is fetched only when the cache is empty or a refresh is forced. When the
-        // fetch is skipped, the checker is never handed to an API call.
+        // fetch is skipped, the checker stays true and the balances come from the cache.
         if (StaticMethodsSeek.InventoryItems.Count == 0 || forceUpdate)
         {
             var successChecker1 = successChecker;

@@ -143,8 +143,8 @@ namespace Seek.Tests
             Assert.Equal(1100, Held("coin"));
         }
 
-        [Fact] // G5
-        public void TheSalePanelClosesAndLeavingTheShopRefreshesTheInventoryCache()
+        [Fact] // G5; then G1 and G4 on the second visit, from that cache
+        public void TheSalePanelClosesAndLeavingTheShopRefreshesTheInventoryCacheThatTheNextVisitShowsAndBuysWith()
         {
             EngineHost.Build(() => Object.Instantiate(Resources.Load<GameObject>("Prefabs/NavigationBar")));
             var shop = Open();
@@ -156,6 +156,13 @@ namespace Seek.Tests
             Object.Destroy(shop.gameObject);
             EngineHost.RunFor(1);
             Assert.Equal(900, StaticMethodsSeek.InventoryItems.First(i => i.loot_type.internal_name == "coin").amount);
+
+            shop = Open();
+            Assert.Equal(("900", "300"), (Text(shop, "CoinText"), Text(shop, "DustText")));
+            Offers(shop)[0].SaleItem();
+            shop.BuySaleItem();
+            EngineHost.RunFor(1);
+            Assert.Equal((800, 3), (Held("coin"), Held("key")));
         }
     }
 }
