@@ -132,7 +132,7 @@ namespace Seek.Tests
             Assert.Equal(7, ServerPosts);
         }
 
-        [Theory] // E5: blocking ben hides his posts; the server refuses a block of oneself
+        [Theory] // E5: blocking ben hides his posts; the server refuses a block of oneself, and OK closes that dialog
         [InlineData("post-gif", "post-weblink,post-image,post-video,post-ar")]
         [InlineData("post-image", "Can't block user at this time")]
         public void BlockingThePosterRecordsTheBlockAndRefreshesTheFeed(string post, string shown)
@@ -141,6 +141,8 @@ namespace Seek.Tests
             Options(post, "ButtonThree");
             Assert.Contains(shown, Stage.Texts(_canvas.gameObject).Append(string.Join(",", Ids)));
             Assert.Equal(post == "post-gif", _host.Server.Data["blocks"].Any(b => (string)b["blocked_user"] == "user-ben"));
+            if (post == "post-image") Stage.AnswerDialog();
+            Assert.Null(GameObject.Find("Dialog(Clone)"));
         }
 
         [Fact] // E6

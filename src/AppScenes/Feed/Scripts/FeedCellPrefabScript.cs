@@ -352,15 +352,15 @@ namespace AppScenes.Feed.Scripts
             // PresentPostOptions.
             yield return API.AddBlock(_currentPost.user_id, successChecker);
 
+            // The error dialog appears only on failure, before the refresh, which destroys this cell and
+            // so this coroutine. A null resolution is passed because no answer is read.
+            if (!successChecker.WasSuccessful)
+                yield return Dialog.Show(null, "Oops!", "Can't block user at this time", string.Empty, string.Empty,
+                    string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, false, false, false, false, true, false, false,
+                    TouchScreenKeyboardType.Default);
+
             // Refresh Feed
             transform.parent.gameObject.GetComponent<FeedScript>().RefreshFeed();
-
-            // The error dialog appears only on failure. A null resolution is passed because no
-            // answer is read.
-            if (successChecker.WasSuccessful) yield break;
-            yield return Dialog.Show(null, "Oops!", "Can't block user at this time", string.Empty, string.Empty,
-                string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, false, false, false, false, true, false, false,
-                TouchScreenKeyboardType.Default);
         }
     }
 }
