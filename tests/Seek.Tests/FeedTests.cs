@@ -146,12 +146,16 @@ namespace Seek.Tests
         }
 
         [Fact] // E6
-        public void SharingAPostDoesNothing()
+        public void SharingAPostPostsItsTextAndMediaAsTheUser()
         {
-            Open("ana");
-            Cell("post-image").GetComponent<FeedCellPrefabScript>().SharePost();
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/NavigationBar"));
+            _host.Server.Data["posts"].First(p => (string)p["id"] == "post-ar")["text"] = "A portal by the lake";
+            Open("cy");
+            Cell("post-ar").GetComponent<FeedCellPrefabScript>().SharePost();
             EngineHost.Step(2);
-            Assert.Equal(7, ServerPosts);
+            var shared = _host.Server.Data["posts"].Last();
+            Assert.Equal(("user-cy", "A portal by the lake", _host.Server.BaseUrl + "images/placeholder.png", "ar", "SpaceBattle"),
+                ((string)shared["user"], (string)shared["text"], (string)shared["media_url"], (string)shared["media_content_type"], (string)shared["ar_link"]));
         }
 
         /// <summary>The first tap downloads and plays, the next pauses, the next plays again.</summary>

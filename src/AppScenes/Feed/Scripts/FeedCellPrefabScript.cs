@@ -51,6 +51,8 @@ namespace AppScenes.Feed.Scripts
         public void SharePost()
         {
             if (_currentPost == null) return;
+            StaticMethodsSeek.SharePost(CurrentUser.GetUser().id, string.Empty, _currentPost.text, _currentPost.media_url,
+                _currentPost.media_content_type, _currentPost.ar_link, string.Empty, string.Empty, true);
         }
 
         /// <summary>
