@@ -73,6 +73,14 @@ namespace Seek.Tests
             Assert.Equal(new[] { "post-weblink:StickyHeader", "post-image:Media/ImageDisplay", "post-gif:Media/Gif", "post-video:Media/Video",
                 "post-ar:Media/ImageDisplay,LaunchReality", "post-audio:Media/Audio", "post-text:" }, shown);
 
+            // the gif plays its two frames: 6x4 red for 0.3 s, then blue
+            var gif = Cell("post-gif").Find("Media/Gif/GifImage").GetComponent<RawImage>();
+            Assert.True(EngineHost.RunUntil(() => gif.texture != null, 5));
+            Color32 Shown() => ((Texture2D)gif.texture).GetPixels32()[0];
+            Assert.Equal((6, 4, new Color32(255, 0, 0, 255)), (gif.texture.width, gif.texture.height, Shown()));
+            EngineHost.RunFor(0.3f);
+            Assert.Equal(new Color32(0, 0, 255, 255), Shown());
+
             var image = Cell("post-image");
             var photo = image.Find("Media/ImageDisplay/Image").GetComponent<Image>();
             Assert.Equal((true, (float)Screen.width), (photo.sprite != null, photo.rectTransform.sizeDelta.x));
