@@ -278,6 +278,14 @@ namespace Seek.Tests
             Assert.Equal("EditProfileScreen", Scene);
         }
 
+        [Fact] // F7: cy holds no cash
+        public void CashOutWithNoCashHeldShowsNone()
+        {
+            Open("cy");
+            Press(NavigationBar.GetInstance().Get<Button>("_customRightButton"));
+            Says("You have <color=teal>$0.00</color> to cash out.");
+        }
+
         [Fact] // F8 (from F2's fragment branch)
         public void AFragmentOpensItsSetWithWonAndMissingCellsInFragmentOrder()
         {

@@ -91,8 +91,8 @@ namespace AppScenes.Stash.Scripts
         {
             var resolution = new DialogResolution();
 
-            // If no cash item is found, this empty item stays in place of one.
-            var cash = new InventoryItem();
+            // If no cash item is found, this empty item (its loot type blank) stays in place of one.
+            var cash = new InventoryItem { loot_type = new LootType() };
             foreach (var item in StaticMethodsSeek.InventoryItems)
             {
                 if (item.loot_type.internal_name != "cash") continue;
