@@ -4,6 +4,7 @@ using System.Linq;
 using AppScenes._Nav.Scripts;
 using AppScenes.Custom_UI_Prefabs;
 using AppScenes.Profile.Scripts;
+using AppScenes.Stash.Scripts;
 using AssemblyCSharp;
 using CustomUI;
 using Objects;
@@ -20,12 +21,6 @@ namespace Seek.Tests
     public class SharedUiTests : EngineTest
     {
         class Runner : MonoBehaviour { }
-
-        class CashOut : MonoBehaviour
-        {
-            public int Taps;
-            public void NavBarOnClickCustom() => Taps++;
-        }
 
         class Listener : IPullToRefreshListener
         {
@@ -89,6 +84,8 @@ namespace Seek.Tests
         [Fact] // B1
         public void NavBarSettingsMakeTheBarAndSetItUpForTheirScene()
         {
+            using var host = new ServerHost();
+            host.SignIn("ben@seek.test", "ben-pass");
             PlayerPrefsSeek.savePlayerSelectedFPS(30);
             EngineHost.RegisterScene("StashScreen", () => Stage.Make<NavBarSettings>(s =>
             {
@@ -97,7 +94,7 @@ namespace Seek.Tests
                 s.LeftButton = NavigationBar.LeftButtonStyle.Back;
                 s.RightButton = NavigationBar.RightButtonStyle.Custom;
                 s.CustomText = "Cash out";
-                s.ScreenController.AddComponent<CashOut>();
+                Stage.Fill(s.ScreenController.AddComponent<StashDataListView>());
             }));
             SceneManager.LoadScene("StashScreen");
             EngineHost.Step(3);
@@ -106,7 +103,8 @@ namespace Seek.Tests
             Assert.Equal((false, true, false), (bar.IsNavBarVisible, At(bar, "Header/BackButton").activeSelf, At(bar, "Header/Search").activeSelf));
             Assert.Equal(30, Application.targetFrameRate);
             Click(bar, "Header/CustomButton");
-            Assert.Equal(1, Object.FindObjectOfType<CashOut>().Taps);
+            EngineHost.Step();
+            Assert.Contains("Pay Pal", Stage.Texts(GameObject.Find("Dialog(Clone)")));
         }
 
         [Fact] // B1
