@@ -28,7 +28,11 @@ namespace Seek.Tests
         public FeedTests()
         {
             _host = new ServerHost();
+            Map();
         }
+
+        /// <summary>Points img.youtube.com, where the video cells load their thumbnails, and the hosts given at the server.</summary>
+        void Map(string more = "") => Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "img.youtube.com=" + _host.Server.BaseUrl + more);
 
         public override void Dispose()
         {
@@ -66,7 +70,6 @@ namespace Seek.Tests
         [Fact] // E1
         public void EachPostLaysOutItsOwnMediaUserLineTextAndReaction()
         {
-            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "img.youtube.com=" + _host.Server.BaseUrl);
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/NavigationBar"));
             Open("ben");
             var shown = _feed.transform.Cast<Transform>().Select(c => Id(c) + ":" + string.Join(",", Media.Where(m => c.Find(m).gameObject.activeSelf)));
@@ -240,7 +243,7 @@ namespace Seek.Tests
         [Fact] // E8
         public void TheArButtonDownloadsTheRealityThenLaunchesIt()
         {
-            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "bundles.example=" + _host.Server.BaseUrl);
+            Map(",bundles.example=" + _host.Server.BaseUrl);
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/NavigationBar"));
             SeekBundleManager.GetInstance();
             Assert.True(EngineHost.RunUntil(() => SeekBundleManager.IsReady, 5));
@@ -250,7 +253,7 @@ namespace Seek.Tests
 
             using (var half = new HalfServer())
             {
-                Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "bundles.example=" + half.Url);
+                Map(",bundles.example=" + half.Url);
                 EngineHost.WaitForWebRequests = false;
                 Click(button);
                 Assert.True(Until(() => Text(button, "Text") == "Downloading...  50%"));
