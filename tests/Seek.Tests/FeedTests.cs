@@ -28,7 +28,11 @@ namespace Seek.Tests
         public FeedTests()
         {
             _host = new ServerHost();
+            Map();
         }
+
+        /// <summary>Points img.youtube.com, where the video cells load their thumbnails, and the hosts given at the server.</summary>
+        void Map(string more = "") => Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "img.youtube.com=" + _host.Server.BaseUrl + more);
 
         public override void Dispose()
         {
@@ -66,12 +70,19 @@ namespace Seek.Tests
         [Fact] // E1
         public void EachPostLaysOutItsOwnMediaUserLineTextAndReaction()
         {
-            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "img.youtube.com=" + _host.Server.BaseUrl);
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/NavigationBar"));
             Open("ben");
             var shown = _feed.transform.Cast<Transform>().Select(c => Id(c) + ":" + string.Join(",", Media.Where(m => c.Find(m).gameObject.activeSelf)));
             Assert.Equal(new[] { "post-weblink:StickyHeader", "post-image:Media/ImageDisplay", "post-gif:Media/Gif", "post-video:Media/Video",
                 "post-ar:Media/ImageDisplay,LaunchReality", "post-audio:Media/Audio", "post-text:" }, shown);
+
+            // the gif plays its two frames: 6x4 red for 0.3 s, then blue
+            var gif = Cell("post-gif").Find("Media/Gif/GifImage").GetComponent<RawImage>();
+            Assert.True(EngineHost.RunUntil(() => gif.texture != null, 5));
+            Color32 Shown() => ((Texture2D)gif.texture).GetPixels32()[0];
+            Assert.Equal((6, 4, new Color32(255, 0, 0, 255)), (gif.texture.width, gif.texture.height, Shown()));
+            EngineHost.RunFor(0.3f);
+            Assert.Equal(new Color32(0, 0, 255, 255), Shown());
 
             var image = Cell("post-image");
             var photo = image.Find("Media/ImageDisplay/Image").GetComponent<Image>();
@@ -132,7 +143,7 @@ namespace Seek.Tests
             Assert.Equal(7, ServerPosts);
         }
 
-        [Theory] // E5: blocking ben hides his posts; the server refuses a block of oneself
+        [Theory] // E5: blocking ben hides his posts; the server refuses a block of oneself, and OK closes that dialog
         [InlineData("post-gif", "post-weblink,post-image,post-video,post-ar")]
         [InlineData("post-image", "Can't block user at this time")]
         public void BlockingThePosterRecordsTheBlockAndRefreshesTheFeed(string post, string shown)
@@ -141,15 +152,21 @@ namespace Seek.Tests
             Options(post, "ButtonThree");
             Assert.Contains(shown, Stage.Texts(_canvas.gameObject).Append(string.Join(",", Ids)));
             Assert.Equal(post == "post-gif", _host.Server.Data["blocks"].Any(b => (string)b["blocked_user"] == "user-ben"));
+            if (post == "post-image") Stage.AnswerDialog();
+            Assert.Null(GameObject.Find("Dialog(Clone)"));
         }
 
         [Fact] // E6
-        public void SharingAPostDoesNothing()
+        public void SharingAPostPostsItsTextAndMediaAsTheUser()
         {
-            Open("ana");
-            Cell("post-image").GetComponent<FeedCellPrefabScript>().SharePost();
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/NavigationBar"));
+            _host.Server.Data["posts"].First(p => (string)p["id"] == "post-ar")["text"] = "A portal by the lake";
+            Open("cy");
+            Cell("post-ar").GetComponent<FeedCellPrefabScript>().SharePost();
             EngineHost.Step(2);
-            Assert.Equal(7, ServerPosts);
+            var shared = _host.Server.Data["posts"].Last();
+            Assert.Equal(("user-cy", "A portal by the lake", _host.Server.BaseUrl + "images/placeholder.png", "ar", "SpaceBattle"),
+                ((string)shared["user"], (string)shared["text"], (string)shared["media_url"], (string)shared["media_content_type"], (string)shared["ar_link"]));
         }
 
         /// <summary>The first tap downloads and plays, the next pauses, the next plays again.</summary>
@@ -226,7 +243,7 @@ namespace Seek.Tests
         [Fact] // E8
         public void TheArButtonDownloadsTheRealityThenLaunchesIt()
         {
-            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "bundles.example=" + _host.Server.BaseUrl);
+            Map(",bundles.example=" + _host.Server.BaseUrl);
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/NavigationBar"));
             SeekBundleManager.GetInstance();
             Assert.True(EngineHost.RunUntil(() => SeekBundleManager.IsReady, 5));
@@ -236,7 +253,7 @@ namespace Seek.Tests
 
             using (var half = new HalfServer())
             {
-                Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "bundles.example=" + half.Url);
+                Map(",bundles.example=" + half.Url);
                 EngineHost.WaitForWebRequests = false;
                 Click(button);
                 Assert.True(Until(() => Text(button, "Text") == "Downloading...  50%"));
