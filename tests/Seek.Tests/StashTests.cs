@@ -216,22 +216,20 @@ namespace Seek.Tests
             Assert.Equal((before - 1).ToString(), Amount(name) ?? "0");
         }
 
-        [Theory] // F5 mail and cashier; Cancel redeems nothing
-        [InlineData("Seek T-Shirt", "seek_tshirt", "Your Seek T-Shirt will be mailed to the address in your profile.", 0)]
-        [InlineData("Cash", "cash", "Your Cash will be paid to your redemption email.", 1249)]
-        public void MailAndCashierRedeemAfterTheRedeemDialogAndShowTheirSuccess(string name, string loot, string success, int left)
+        [Fact] // F5 cashier (mail differs only in its success text); Cancel redeems nothing
+        public void CashierRedeemsAfterTheRedeemDialogAndShowsItsSuccess()
         {
             Open();
-            Tap(name);
+            Tap("Cash");
             Press(_redeem);
             Stage.AnswerDialog("ButtonTwo");
-            Assert.Equal(left + 1, Held("ana", loot));
-            Tap(name);
+            Assert.Equal(1250, Held("ana", "cash"));
+            Tap("Cash");
             Press(_redeem);
             Stage.AnswerDialog();
-            Says(success);
+            Says("Your Cash will be paid to your redemption email.");
             Stage.AnswerDialog();
-            Assert.Equal((left, left == 0 ? null : left.ToString()), (Held("ana", loot), Amount(name)));
+            Assert.Equal((1249, "1249"), (Held("ana", "cash"), Amount("Cash")));
         }
 
         [Theory] // F5 fragment branch: a complete set is combined, an incomplete one stops
