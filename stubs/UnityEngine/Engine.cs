@@ -354,6 +354,8 @@ namespace UnityEngine
                 foreach (var p in _posted.Where(p => p.frame < FrameCount).ToList()) { _posted.Remove(p); Guard(p.action); }
                 RunInvokes();
                 CallAll("LateUpdate");
+                CallAll("OnGUI");
+                EngineHost.PressGuiButton = null;
                 ResumeCoroutines(true);
                 RunDestroys();
                 RunSceneLoads();

@@ -21,7 +21,7 @@ namespace UnityEngine
         public static int ScreenWidth = 1080, ScreenHeight = 1920;
         public static bool LocationEnabledByUser = true;
         public static bool SupportsGyroscope = true;
-        /// <summary>GUILayout.Button returns true once for the button with this text.</summary>
+        /// <summary>A tap on the OnGUI button with this text in the next frame: GUILayout.Button returns true for it once.</summary>
         public static string PressGuiButton;
 
         /// <summary>Destroys everything (without callbacks) and puts every piece of engine state back to its start.</summary>

@@ -226,7 +226,7 @@ namespace Seek.Tests
             Assert.Contains(EngineHost.Errors, e => e.Contains("IndexOutOfRange"));
         }
 
-        [Fact] // O8
+        [Fact] // O8 (I17)
         public void HeadTrackingFollowsTheGyroAndBackLoadsTheFirstScene()
         {
             var head = Stage.Make<HeadTrackingBehaviour>();
@@ -239,11 +239,9 @@ namespace Seek.Tests
             Assert.True(Input.gyro.enabled);
             Assert.True(new Quaternion(0.1f, 0.3f, -0.3f, -0.9f) == head.transform.localRotation);
 
-            EngineHost.Send(head.gameObject, "OnGUI");
             EngineHost.Step();
             Assert.Equal(-1, SceneManager.GetActiveScene().buildIndex);
             EngineHost.PressGuiButton = "Back";
-            EngineHost.Send(head.gameObject, "OnGUI");
             EngineHost.Step();
             Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
         }
