@@ -17,7 +17,7 @@ namespace UnityEngine
         public virtual int height { get => _height; set => _height = value; }
     }
 
-    /// <summary>Color32 pixels, row 0 at the bottom as in Unity; LoadImage/EncodeToPNG speak PNG.</summary>
+    /// <summary>Color32 pixels, row 0 at the bottom as in Unity; LoadImage reads PNG and JPG, EncodeToPNG writes PNG.</summary>
     public sealed class Texture2D : Texture
     {
         int _w, _h;
@@ -43,14 +43,36 @@ namespace UnityEngine
         }
         public void Apply() { }
 
-        /// <summary>Decodes a PNG into this texture (resizing it); false when the bytes are not a PNG it can read.</summary>
+        /// <summary>Decodes a PNG or JPG (StbImageSharp) into this texture, resizing it; false when the bytes are neither.</summary>
         public bool LoadImage(byte[] data)
         {
-            if (!Png.TryDecode(data, out var w, out var h, out var pixels)) return false;
-            _w = w; _h = h; _pixels = pixels;
+            if (data == null || data.Length < 8 || !(data[0] == 0x89 && data[1] == 'P' || data[0] == 0xFF && data[1] == 0xD8)) return false;
+            StbImageSharp.ImageResult image;
+            try { image = StbImageSharp.ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha); }
+            catch (Exception) { return false; }
+            _w = image.Width; _h = image.Height; _pixels = new Color32[_w * _h];
+            for (var i = 0; i < _pixels.Length; i++)
+            {
+                var o = FlipRow(i) * 4;
+                _pixels[i] = new Color32(image.Data[o], image.Data[o + 1], image.Data[o + 2], image.Data[o + 3]);
+            }
             return true;
         }
-        public byte[] EncodeToPNG() => Png.Encode(_w, _h, _pixels);
+        /// <summary>PNG bytes through StbImageWriteSharp.</summary>
+        public byte[] EncodeToPNG()
+        {
+            var rgba = new byte[_pixels.Length * 4];
+            for (var i = 0; i < _pixels.Length; i++)
+            {
+                var p = _pixels[FlipRow(i)];
+                rgba[i * 4] = p.r; rgba[i * 4 + 1] = p.g; rgba[i * 4 + 2] = p.b; rgba[i * 4 + 3] = p.a;
+            }
+            var png = new System.IO.MemoryStream();
+            new StbImageWriteSharp.ImageWriter().WritePng(rgba, _w, _h, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, png);
+            return png.ToArray();
+        }
+        /// <summary>The same pixel with the rows counted from the other end (the codecs go top-down).</summary>
+        int FlipRow(int i) => (_h - 1 - i / _w) * _w + i % _w;
     }
 
     public class RenderTexture : Texture

@@ -82,7 +82,8 @@ namespace Seek.Tests
 
             var ar = Cell("post-ar");
             Assert.Equal((true, "SpaceBattle"), (ar.Find("Media/ImageDisplay/Image").GetComponent<Image>().sprite != null, ar.GetComponent<ARLauncher>().ArName));
-            Assert.NotNull(Cell("post-video").Find("Media/Video").GetComponent<RawImage>().texture);
+            var thumbnail = Cell("post-video").Find("Media/Video").GetComponent<RawImage>().texture; // the video's JPG
+            Assert.Equal((48, 36), (thumbnail.width, thumbnail.height));
 
             Click(image, "header/name");
             Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "ProfileScene", 5));
