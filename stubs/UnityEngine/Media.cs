@@ -100,7 +100,8 @@ namespace UnityEngine
 
 namespace UnityEngine.Video
 {
-    /// <summary>Prepare raises prepareCompleted on the next frame; Play sets isPlaying.</summary>
+    /// <summary>Prepare raises prepareCompleted on the next frame; Play sets isPlaying. A file URL (file:// or a path)
+    /// prepares and plays only while its file exists; otherwise the player stays unprepared, as on Unity's error.</summary>
     public sealed class VideoPlayer : Behaviour
     {
         public delegate void EventHandler(VideoPlayer source);
@@ -116,10 +117,12 @@ namespace UnityEngine.Video
         {
             if (isPrepared || _preparing) return;
             _preparing = true;
-            Engine.Post(() => { _preparing = false; if (!this) return; isPrepared = true; prepareCompleted?.Invoke(this); });
+            Engine.Post(() => { _preparing = false; if (!this || !Playable) return; isPrepared = true; prepareCompleted?.Invoke(this); });
         }
+        bool Playable => Uri.TryCreate(url, UriKind.Absolute, out var uri) && !uri.IsFile || System.IO.File.Exists(uri?.LocalPath ?? url);
         public void Play()
         {
+            if (!Playable) return;
             isPrepared = true;
             isPlaying = true;
             started?.Invoke(this);

@@ -504,17 +504,19 @@ namespace Seek.Tests
             Assert.True(won.activeSelf);
         }
 
-        [Fact] // I15
-        public void AMissing360VideoIsDownloadedThenPreparedAndPlayed()
+        [Theory] // I15: a video that storage doesn't hold either leaves no file and doesn't play
+        [InlineData("portal-360.mp4", true)]
+        [InlineData("gone.mp4", false)]
+        public void AMissing360VideoIsDownloadedThenPreparedAndPlayed(string file, bool held)
         {
             var video = Stage.Make<Portal360VideoPlayback>(p =>
             {
-                p.VideoFile = "portal-360.mp4";
+                p.VideoFile = file;
                 p.gameObject.AddComponent<VideoPlayer>();
             }).GetComponent<VideoPlayer>();
-            Until(() => video.isPlaying);
-            Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "files/experiences/portal-360.mp4")),
-                File.ReadAllBytes(video.url));
+            Assert.Equal(held, EngineHost.RunUntil(() => video.isPlaying, 5));
+            Assert.Equal(held, File.Exists(video.url));
+            if (held) Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "files/experiences/portal-360.mp4")), File.ReadAllBytes(video.url));
         }
 
         [Fact] // I16
