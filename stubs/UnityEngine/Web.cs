@@ -71,7 +71,8 @@ namespace UnityEngine.Networking
         public bool isDone => _done;
         public bool isNetworkError => _done && _networkError;
         public bool isHttpError => _done && !_networkError && responseCode >= 400;
-        public float downloadProgress => _done ? 1f : _length > 0 ? Math.Min(1f, (float)Interlocked.Read(ref _received) / _length) : 0f;
+        /// <summary>1 for a request that succeeded; otherwise (still running or failed) the part of the body received.</summary>
+        public float downloadProgress => _done && error == null ? 1f : _length > 0 ? Math.Min(1f, (float)Interlocked.Read(ref _received) / _length) : 0f;
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)

@@ -124,7 +124,7 @@ namespace Seek.Tests
             Assert.Equal(state != null, row.Get<Button>("_secondaryActionButton").gameObject.activeSelf);
         }
 
-        [Fact] // K3
+        [Fact] // K3, K2
         public void DownloadRetriesAfterAnErrorThenFetchesDependenciesAndLaunches()
         {
             Ready(true);
@@ -134,7 +134,7 @@ namespace Seek.Tests
             MapBundles("http://127.0.0.1:1");
             row.OnClickPrimaryAction();
             EngineHost.Step(3);
-            Assert.StartsWith("Error Downloading!", Info(row));
+            Assert.Equal("Error Downloading!  0.00 B / 291.00 B", Info(row)); // K2: a refused download received nothing
 
             MapBundles(_host.Server.BaseUrl);
             row.OnClickPrimaryAction();
