@@ -82,7 +82,9 @@ namespace UnityEngine
         public static void SetGyro(Quaternion attitude) => Input.gyro.attitude = attitude;
         /// <summary>down=true makes GetMouseButtonDown(0) true for the next frame only.</summary>
         public static void SetMouse(Vector3 position, bool down) => Input.SetMouse(position, down);
-        public static void PushWebCamFrame(Color32[] pixels, int width, int height) => WebCamTexture.PushFrame(pixels, width, height);
+        /// <summary>The camera's next frame, turned by rotationAngle (clockwise degrees) and maybe mirrored vertically, as the device reports it.</summary>
+        public static void PushWebCamFrame(Color32[] pixels, int width, int height, int rotationAngle = 0, bool verticallyMirrored = false) =>
+            WebCamTexture.PushFrame(pixels, width, height, rotationAngle, verticallyMirrored);
 
         /// <summary>Like SendMessage: calls that method (OnMouseDown, OnCollisionEnter ...) on every component of the object that has it.</summary>
         public static void Send(GameObject target, string message, object arg = null) => Engine.Send(target, message, arg);

@@ -227,13 +227,15 @@ namespace UnityEngine
         public string name { get; }
     }
 
-    /// <summary>Frames come from EngineHost.PushWebCamFrame; devices from EngineHost.WebCamDevices.</summary>
+    /// <summary>Frames, with their rotation and mirroring, come from EngineHost.PushWebCamFrame; devices from EngineHost.WebCamDevices.</summary>
     public sealed class WebCamTexture : Texture
     {
         static Color32[] _frame;
-        static int _frameWidth, _frameHeight;
-        internal static void PushFrame(Color32[] pixels, int width, int height) { _frame = pixels; _frameWidth = width; _frameHeight = height; }
-        internal static void ResetState() { _frame = null; _frameWidth = _frameHeight = 0; }
+        static int _frameWidth, _frameHeight, _frameRotation;
+        static bool _frameMirrored;
+        internal static void PushFrame(Color32[] pixels, int width, int height, int rotation, bool mirrored) =>
+            (_frame, _frameWidth, _frameHeight, _frameRotation, _frameMirrored) = (pixels, width, height, rotation, mirrored);
+        internal static void ResetState() => PushFrame(null, 0, 0, 0, false);
 
         public static WebCamDevice[] devices => EngineHost.WebCamDevices.ToArray();
         public string deviceName { get; set; }
@@ -249,8 +251,8 @@ namespace UnityEngine
         bool HasFrame => isPlaying && _frame != null;
         public override int width { get => HasFrame ? _frameWidth : 16; set { } }
         public override int height { get => HasFrame ? _frameHeight : 16; set { } }
-        public int videoRotationAngle => 0;
-        public bool videoVerticallyMirrored => false;
+        public int videoRotationAngle => HasFrame ? _frameRotation : 0;
+        public bool videoVerticallyMirrored => HasFrame && _frameMirrored;
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
         public Color32[] GetPixels32() => HasFrame ? (Color32[])_frame.Clone() : new Color32[width * height];

@@ -305,11 +305,13 @@ namespace Seek.Tests
             var back = Stage.Make<MobileBackCamera>(m => m.BackgroundCanvas.gameObject.AddComponent<CanvasScaler>());
             var feed = new WebCamTexture();
             feed.Play();
-            EngineHost.PushWebCamFrame(new Color32[1280 * 720], 1280, 720);
+            EngineHost.PushWebCamFrame(new Color32[1280 * 720], 1280, 720, 90, true);
             back.SetCameraTexture(feed);
             EngineHost.Step();
             Assert.Equal(new Vector2(375, 667), back.BackgroundCanvas.GetComponent<CanvasScaler>().referenceResolution);
             Assert.Equal((feed, 1280 / 720f), (back.BackgroundTexture.texture, back.BackgroundFitter.aspectRatio));
+            var turned = back.BackgroundTexture.rectTransform; // a feed turned 90° and mirrored: turned back and flipped
+            Assert.Equal((270, new Vector3(1, -1, 1)), (Mathf.RoundToInt(turned.localEulerAngles.z), turned.localScale));
         }
 
         [Fact] // F14
