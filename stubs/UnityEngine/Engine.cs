@@ -18,7 +18,7 @@ namespace UnityEngine
         sealed class PendingDestroy { public Object Obj; public double At; }
         static readonly List<PendingDestroy> _destroys = new List<PendingDestroy>();
         static readonly List<(int frame, Action action)> _posted = new List<(int, Action)>();
-        static readonly Queue<(string name, int index, AsyncOperation op)> _sceneLoads = new Queue<(string, int, AsyncOperation)>();
+        static readonly Queue<(string name, int index, AsyncOperation op, int frame)> _sceneLoads = new Queue<(string, int, AsyncOperation, int)>();
         internal static readonly Dictionary<string, Action> SceneBuilders = new Dictionary<string, Action>();
 
         static int _buildDepth;
@@ -317,13 +317,15 @@ namespace UnityEngine
         }
 
         // ---- scenes ---------------------------------------------------------------------
-        internal static void RequestSceneLoad(string name, int index, AsyncOperation op) => _sceneLoads.Enqueue((name, index, op));
+        /// <summary>A request from the host between frames (a tap ...) belongs to the next frame, as input does.</summary>
+        internal static void RequestSceneLoad(string name, int index, AsyncOperation op) => _sceneLoads.Enqueue((name, index, op, InFrame ? FrameCount : FrameCount + 1));
 
+        /// <summary>LoadScene loads at the end of the frame that asked; an async load completes at the end of the next frame.</summary>
         static void RunSceneLoads()
         {
-            while (_sceneLoads.Count > 0)
+            while (_sceneLoads.Count > 0 && (_sceneLoads.Peek().op == null || _sceneLoads.Peek().frame < FrameCount))
             {
-                var (name, index, op) = _sceneLoads.Dequeue();
+                var (name, index, op, _) = _sceneLoads.Dequeue();
                 foreach (var go in SceneObjects())
                     if (go._transform._parent == null && !go._dontDestroyOnLoad) DestroyNow(go, true);
                 ActiveScene = new Scene(name, index);

@@ -1,5 +1,6 @@
 // Stand-in for Unity's engine: scenes. Scenes are not written; a scene is what EngineHost.RegisterScene says it holds.
-// Loading happens at the end of the frame: everything not DontDestroyOnLoad goes, the builder runs, sceneLoaded fires.
+// LoadScene loads at the end of the frame, LoadSceneAsync at the end of the next: everything not DontDestroyOnLoad goes,
+// the builder runs, sceneLoaded fires.
 using System;
 using UnityEngine.Events;
 

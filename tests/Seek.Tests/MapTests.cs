@@ -50,7 +50,7 @@ namespace Seek.Tests
         static MonoBehaviour Ar => // ARExperienceManager is internal to the app
             (MonoBehaviour)typeof(ArPoint).Assembly.GetType("ARExperienceManager").GetMethod("GetInstance").Invoke(null, null);
         static ArExperience Playing { get => Ar.Get<ArExperience>("ArExperience"); set => Ar.Set("ArExperience", value); }
-        static void End(bool back, bool reward = false) => Ar.StartCoroutine((IEnumerator)Ar.Call("EndExperience", back, reward));
+        static void End(bool back) => Ar.StartCoroutine((IEnumerator)Ar.Call("EndExperience", back, false));
         static ArExperience Experience(ArPoint point, string scene = "Forest") =>
             new ArExperience { ArPoint = point, SceneName = scene, LoadingTitle = "Forest Walk" };
         static JToken Row(JToken list, string id) => list.First(r => (string)r["id"] == id || (string)r["loot"] == id);
@@ -292,16 +292,17 @@ namespace Seek.Tests
             Assert.Equal((60, "MapScene"), (Application.targetFrameRate, bar.Get<List<string>>("_backStack").Single()));
         }
 
-        [Fact] // I7
+        [Fact] // I7: ended from the experience scene, which Close leaves; the manager still cleans up
         public void EndingWithARewardOpensThePointAndShowsItsLoot()
         {
+            PlayerPrefsSeek.savePlayerSelectedFPS(24);
             var bar = Bar();
             At(Lat, Lon);
             Playing = Experience(Point("point-wooden"), "ChestOpenAr");
             bar.PushCurrentSceneToNavigateBackStack();
             SceneManager.LoadScene("ChestOpenAr");
             EngineHost.Step();
-            End(true, true);
+            Stage.Make<ArExperienceController>().EndExperienceAfter(0);
             Until(() => Shown().Contains("Close"));
             var loot = new[] { "Wooden Chest", "x25", "x1" };
             Assert.Equal(loot, Shown().Intersect(loot));
@@ -309,7 +310,7 @@ namespace Seek.Tests
 
             Click("Close");
             EngineHost.Step(3);
-            Assert.Equal("MapScene", Scene);
+            Assert.Equal(("MapScene", 24), (Scene, Application.targetFrameRate));
             Assert.Null(GameObject.Find("Seek Experience Manager"));
         }
 

@@ -164,7 +164,7 @@ namespace Seek.Tests
             Assert.Equal(new[] { "Hub", "Post", "Shop" }, bar.GetCompass().CompassActionItems.Select(b => TextAt(b, "Text")));
             Click(bar, "CompassItems/Item0");
             Assert.Equal("Feed", TextAt(bar, "LoadingDialog/Title"));
-            EngineHost.Step(2);
+            EngineHost.Step(3);
             Assert.Equal("HubSceneBRIVIRA", Scene);
             Assert.False(At(bar, "LoadingDialog").activeSelf);
         }
