@@ -14,6 +14,8 @@ server.Start(Path.Combine(AppContext.BaseDirectory, "seed.json"));
 PlayerPrefsSeek.saveUrlBase(server.BaseUrl);
 Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "bundles.example=" + server.BaseUrl);
 SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("Scene: " + scene.name);
+// The player's build list (the scenes it can load), as far as this start goes: the launch scene first.
+EngineHost.SceneNames.AddRange(new[] { "Welcome", "SignIn", "FeedScene" });
 
 // The SignIn scene: the navigation bar, and the sign-in form whose button calls LoginButtonPressed.
 ControllerLogin login = null;

@@ -7,6 +7,7 @@ namespace UnityEngine
 {
     public static class EngineHost
     {
+        /// <summary>The build list: the scenes SceneManager may load by name, and LoadScene(i) loads the i-th.</summary>
         public static List<string> SceneNames = new List<string>();
         public static readonly List<string> OpenedUrls = new List<string>();
         public static readonly List<string> Logs = new List<string>();
@@ -47,6 +48,7 @@ namespace UnityEngine
             AudioListener.pause = false; AudioListener.volume = 1f;
             Resources.ClearCache();
             Networking.WebRequests.Clear();
+            AssetBundle.ResetState();
             SceneManagement.SceneManager.ResetState();
         }
 

@@ -338,7 +338,16 @@ namespace UnityEngine
     {
         readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Object> _loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+        static readonly List<AssetBundle> _loadedBundles = new List<AssetBundle>();
         AssetBundle() { }
+
+        /// <summary>The scenes of the bundles not yet unloaded: a bundle's "&lt;Name&gt;.unity" entries.</summary>
+        internal static List<string> LoadedSceneNames()
+        {
+            lock (_loadedBundles) return _loadedBundles.SelectMany(b => b._files.Keys)
+                .Where(k => k.EndsWith(".unity", StringComparison.OrdinalIgnoreCase)).Select(Path.GetFileNameWithoutExtension).ToList();
+        }
+        internal static void ResetState() { lock (_loadedBundles) _loadedBundles.Clear(); }
 
         internal static AssetBundle FromBytes(byte[] data, string url)
         {
@@ -353,6 +362,7 @@ namespace UnityEngine
                     s.CopyTo(ms);
                     bundle._files[e.FullName] = ms.ToArray();
                 }
+                lock (_loadedBundles) _loadedBundles.Add(bundle);
                 return bundle;
             }
             catch (InvalidDataException)
@@ -385,6 +395,7 @@ namespace UnityEngine
         {
             if (unloadAllLoadedObjects) foreach (var o in _loaded.Values) if (o) o._destroyed = true;
             _loaded.Clear();
+            lock (_loadedBundles) _loadedBundles.Remove(this);
             _destroyed = true;
         }
     }

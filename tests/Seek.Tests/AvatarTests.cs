@@ -95,7 +95,7 @@ namespace Seek.Tests
         [Fact] // L4
         public void SaveGoesBackToTheScenePushedLast()
         {
-            NavigationBar.RestartWithScene("Profile");
+            NavigationBar.RestartWithScene("ProfileScene");
             EngineHost.Step();
             NavigationBar.GetInstance().PushCurrentSceneToNavigateBackStack();
             SceneManager.LoadScene("AvatarEditor");
@@ -104,7 +104,7 @@ namespace Seek.Tests
             Assert.Equal("AvatarEditor", Scene);
             _ed.OnClickSave();
             EngineHost.Step(2);
-            Assert.Equal("Profile", Scene);
+            Assert.Equal("ProfileScene", Scene);
         }
     }
 }

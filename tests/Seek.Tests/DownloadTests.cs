@@ -134,11 +134,11 @@ namespace Seek.Tests
             MapBundles("http://127.0.0.1:1");
             row.OnClickPrimaryAction();
             EngineHost.Step(3);
-            Assert.Equal("Error Downloading!  0.00 B / 291.00 B", Info(row)); // K2: a refused download received nothing
+            Assert.Equal("Error Downloading!  0.00 B / 295.00 B", Info(row)); // K2: a refused download received nothing
 
             MapBundles(_host.Server.BaseUrl);
             row.OnClickPrimaryAction();
-            Assert.True(EngineHost.RunUntil(() => Info(row) == "291.00 B", 5));
+            Assert.True(EngineHost.RunUntil(() => Info(row) == "295.00 B", 5));
             Assert.True(Directory.Exists(Data("BundleCache", "spacebattle")) && Directory.Exists(Data("BundleCache", "spaceships")));
 
             row.OnClickPrimaryAction();
@@ -157,8 +157,8 @@ namespace Seek.Tests
             battle.OnClickPrimaryAction();
             forest.OnClickPrimaryAction();
             EngineHost.Step(2);
-            Assert.Equal("Downloading...  0.00 B / 291.00 B", Info(battle));
-            Assert.Equal("Download Queued...  0.00 B / 160.00 B", Info(forest));
+            Assert.Equal("Downloading...  0.00 B / 295.00 B", Info(battle));
+            Assert.Equal("Download Queued...  0.00 B / 164.00 B", Info(forest));
             forest.OnClickSecondaryAction();
             EngineHost.Step();
             Assert.Equal("", Info(forest));
@@ -187,7 +187,7 @@ namespace Seek.Tests
             forest.OnToggleDetails();
             Assert.True(forest.Get<GameObject>("_detailsPanel").activeSelf);
             forest.OnClickPrimaryAction();
-            Assert.True(EngineHost.RunUntil(() => Info(forest) == "160.00 B", 5));
+            Assert.True(EngineHost.RunUntil(() => Info(forest) == "164.00 B", 5));
             Assert.True(File.Exists(Data("videos", "forest-intro.mp4")));
             Assert.Contains("Forest Walk", PlayerPrefs.GetString(PlayerPrefsSeek.KeyDownloadList));
 

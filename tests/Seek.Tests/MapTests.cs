@@ -37,6 +37,7 @@ namespace Seek.Tests
             _host = new ServerHost();
             var to = _host.Server.BaseUrl;
             Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "bundles.example=" + to + ",storage.example=" + to);
+            foreach (var played in new[] { "ChestOpenAr", "Commuter" }) EngineHost.RegisterScene(played, () => { }); // as if their bundles were loaded
         }
 
         public override void Dispose()

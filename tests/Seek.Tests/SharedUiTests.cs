@@ -132,21 +132,21 @@ namespace Seek.Tests
         [Fact] // B2
         public void CloseSceneGoesBackThroughThePushedScenesThenToTheLastTab()
         {
-            var bar = Bar("Map");
+            var bar = Bar("MapScene");
             var settings = Stage.Make<NavBarSettings>();
             bar.PushCurrentSceneToNavigateBackStack();
             bar.LoadSceneAsync("AvatarEditor");
             EngineHost.Step(2);
             settings.CloseScene();
             EngineHost.Step(2);
-            Assert.Equal("Map", Scene);
+            Assert.Equal("MapScene", Scene);
             settings.CloseScene();
             EngineHost.Step(2);
             Assert.Equal("FeedScene", Scene);
             Click(bar, "NavBar/StashScreen");
             bar.PushCurrentSceneToNavigateBackStack();
             bar.RemoveLastSceneFromNavigationBackStack();
-            bar.LoadSceneAsync("Settings");
+            bar.LoadSceneAsync("SettingsScene");
             EngineHost.Step(2);
             settings.CloseScene();
             EngineHost.Step(2);

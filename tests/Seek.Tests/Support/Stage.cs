@@ -18,6 +18,9 @@ namespace Seek.Tests
         protected EngineTest()
         {
             EngineHost.Reset();
+            // The app's build list, the launch scene first; the experiences' scenes come in bundles.
+            EngineHost.SceneNames.AddRange(new[] { "Welcome", "SignIn", "FeedScene", "ProfileScene", "EditProfileScreen", "ViewFollowers", "SettingsScene",
+                "StashScreen", "ShopScene", "MapScene", "HubSceneBRIVIRA", "DownloadScreen", "NewPost", "AvatarEditor", "My Portal", "scene_brivira_reward" });
             _statics ??= new[] { typeof(Utils.PlayerPrefsSeek).Assembly, typeof(PlayerPrefsX).Assembly }
                 .SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters)
                 .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
