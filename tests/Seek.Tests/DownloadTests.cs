@@ -213,6 +213,9 @@ namespace Seek.Tests
             Assert.Contains(EngineHost.Errors, e => e.StartsWith("SeekBundleManager.LoadSceneFromBundle: Error downloading bundle! (Cannot connect"));
 
             MapBundles(_host.Server.BaseUrl);
+            SeekBundleManager.GetInstance().LoadSceneFromBundle("Ghost"); // no manifest lists it: no bundle to load it from
+            EngineHost.Step(3);
+            Assert.Equal("SeekBundleManager.LoadSceneFromBundle: Error downloading bundle! ()", EngineHost.Errors[^1]);
             SeekBundleManager.GetInstance().LoadSceneFromBundle("SpaceBattle");
             Assert.True(EngineHost.RunUntil(() => Scene == "SpaceBattle", 5));
             var ships = DownloadManager.GetDownloadPackage("SpaceBattle").BundleList[0];

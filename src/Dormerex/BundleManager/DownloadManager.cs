@@ -105,7 +105,7 @@ namespace Dormerex.BundleManager
 
         /// <summary>
         /// Starts the first queued package once those ahead of it are done, then polls every bundle of
-        /// each started package: any error fails the package, all done completes it. Progress is the
+        /// each started package: any error (or no bundle at all) fails the package, all done completes it. Progress is the
         /// bundles' progress weighted by their header sizes.
         /// </summary>
         public static void Update()
@@ -125,7 +125,7 @@ namespace Dormerex.BundleManager
                 ulong total = 0;
                 double received = 0;
                 var complete = true;
-                var error = false;
+                var error = package.BundleList.Count == 0;
                 foreach (var bundle in package.BundleList)
                 {
                     bundle.Update();
