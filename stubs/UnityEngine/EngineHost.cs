@@ -7,6 +7,7 @@ namespace UnityEngine
 {
     public static class EngineHost
     {
+        /// <summary>The build list: the scenes SceneManager may load by name, and LoadScene(i) loads the i-th.</summary>
         public static List<string> SceneNames = new List<string>();
         public static readonly List<string> OpenedUrls = new List<string>();
         public static readonly List<string> Logs = new List<string>();
@@ -21,7 +22,7 @@ namespace UnityEngine
         public static int ScreenWidth = 1080, ScreenHeight = 1920;
         public static bool LocationEnabledByUser = true;
         public static bool SupportsGyroscope = true;
-        /// <summary>GUILayout.Button returns true once for the button with this text.</summary>
+        /// <summary>A tap on the OnGUI button with this text in the next frame: GUILayout.Button returns true for it once.</summary>
         public static string PressGuiButton;
 
         /// <summary>Destroys everything (without callbacks) and puts every piece of engine state back to its start.</summary>
@@ -47,6 +48,7 @@ namespace UnityEngine
             AudioListener.pause = false; AudioListener.volume = 1f;
             Resources.ClearCache();
             Networking.WebRequests.Clear();
+            AssetBundle.ResetState();
             SceneManagement.SceneManager.ResetState();
         }
 
@@ -82,7 +84,9 @@ namespace UnityEngine
         public static void SetGyro(Quaternion attitude) => Input.gyro.attitude = attitude;
         /// <summary>down=true makes GetMouseButtonDown(0) true for the next frame only.</summary>
         public static void SetMouse(Vector3 position, bool down) => Input.SetMouse(position, down);
-        public static void PushWebCamFrame(Color32[] pixels, int width, int height) => WebCamTexture.PushFrame(pixels, width, height);
+        /// <summary>The camera's next frame, turned by rotationAngle (clockwise degrees) and maybe mirrored vertically, as the device reports it.</summary>
+        public static void PushWebCamFrame(Color32[] pixels, int width, int height, int rotationAngle = 0, bool verticallyMirrored = false) =>
+            WebCamTexture.PushFrame(pixels, width, height, rotationAngle, verticallyMirrored);
 
         /// <summary>Like SendMessage: calls that method (OnMouseDown, OnCollisionEnter ...) on every component of the object that has it.</summary>
         public static void Send(GameObject target, string message, object arg = null) => Engine.Send(target, message, arg);

@@ -17,7 +17,7 @@ namespace UnityEngine
         public virtual int height { get => _height; set => _height = value; }
     }
 
-    /// <summary>Color32 pixels, row 0 at the bottom as in Unity; LoadImage/EncodeToPNG speak PNG.</summary>
+    /// <summary>Color32 pixels, row 0 at the bottom as in Unity; LoadImage reads PNG and JPG, EncodeToPNG writes PNG.</summary>
     public sealed class Texture2D : Texture
     {
         int _w, _h;
@@ -43,14 +43,36 @@ namespace UnityEngine
         }
         public void Apply() { }
 
-        /// <summary>Decodes a PNG into this texture (resizing it); false when the bytes are not a PNG it can read.</summary>
+        /// <summary>Decodes a PNG or JPG (StbImageSharp) into this texture, resizing it; false when the bytes are neither.</summary>
         public bool LoadImage(byte[] data)
         {
-            if (!Png.TryDecode(data, out var w, out var h, out var pixels)) return false;
-            _w = w; _h = h; _pixels = pixels;
+            if (data == null || data.Length < 8 || !(data[0] == 0x89 && data[1] == 'P' || data[0] == 0xFF && data[1] == 0xD8)) return false;
+            StbImageSharp.ImageResult image;
+            try { image = StbImageSharp.ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha); }
+            catch (Exception) { return false; }
+            _w = image.Width; _h = image.Height; _pixels = new Color32[_w * _h];
+            for (var i = 0; i < _pixels.Length; i++)
+            {
+                var o = FlipRow(i) * 4;
+                _pixels[i] = new Color32(image.Data[o], image.Data[o + 1], image.Data[o + 2], image.Data[o + 3]);
+            }
             return true;
         }
-        public byte[] EncodeToPNG() => Png.Encode(_w, _h, _pixels);
+        /// <summary>PNG bytes through StbImageWriteSharp.</summary>
+        public byte[] EncodeToPNG()
+        {
+            var rgba = new byte[_pixels.Length * 4];
+            for (var i = 0; i < _pixels.Length; i++)
+            {
+                var p = _pixels[FlipRow(i)];
+                rgba[i * 4] = p.r; rgba[i * 4 + 1] = p.g; rgba[i * 4 + 2] = p.b; rgba[i * 4 + 3] = p.a;
+            }
+            var png = new System.IO.MemoryStream();
+            new StbImageWriteSharp.ImageWriter().WritePng(rgba, _w, _h, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, png);
+            return png.ToArray();
+        }
+        /// <summary>The same pixel with the rows counted from the other end (the codecs go top-down).</summary>
+        int FlipRow(int i) => (_h - 1 - i / _w) * _w + i % _w;
     }
 
     public class RenderTexture : Texture
@@ -205,13 +227,15 @@ namespace UnityEngine
         public string name { get; }
     }
 
-    /// <summary>Frames come from EngineHost.PushWebCamFrame; devices from EngineHost.WebCamDevices.</summary>
+    /// <summary>Frames, with their rotation and mirroring, come from EngineHost.PushWebCamFrame; devices from EngineHost.WebCamDevices.</summary>
     public sealed class WebCamTexture : Texture
     {
         static Color32[] _frame;
-        static int _frameWidth, _frameHeight;
-        internal static void PushFrame(Color32[] pixels, int width, int height) { _frame = pixels; _frameWidth = width; _frameHeight = height; }
-        internal static void ResetState() { _frame = null; _frameWidth = _frameHeight = 0; }
+        static int _frameWidth, _frameHeight, _frameRotation;
+        static bool _frameMirrored;
+        internal static void PushFrame(Color32[] pixels, int width, int height, int rotation, bool mirrored) =>
+            (_frame, _frameWidth, _frameHeight, _frameRotation, _frameMirrored) = (pixels, width, height, rotation, mirrored);
+        internal static void ResetState() => PushFrame(null, 0, 0, 0, false);
 
         public static WebCamDevice[] devices => EngineHost.WebCamDevices.ToArray();
         public string deviceName { get; set; }
@@ -227,8 +251,8 @@ namespace UnityEngine
         bool HasFrame => isPlaying && _frame != null;
         public override int width { get => HasFrame ? _frameWidth : 16; set { } }
         public override int height { get => HasFrame ? _frameHeight : 16; set { } }
-        public int videoRotationAngle => 0;
-        public bool videoVerticallyMirrored => false;
+        public int videoRotationAngle => HasFrame ? _frameRotation : 0;
+        public bool videoVerticallyMirrored => HasFrame && _frameMirrored;
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
         public Color32[] GetPixels32() => HasFrame ? (Color32[])_frame.Clone() : new Color32[width * height];

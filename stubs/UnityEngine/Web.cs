@@ -71,7 +71,8 @@ namespace UnityEngine.Networking
         public bool isDone => _done;
         public bool isNetworkError => _done && _networkError;
         public bool isHttpError => _done && !_networkError && responseCode >= 400;
-        public float downloadProgress => _done ? 1f : _length > 0 ? Math.Min(1f, (float)Interlocked.Read(ref _received) / _length) : 0f;
+        /// <summary>1 for a request that succeeded; otherwise (still running or failed) the part of the body received.</summary>
+        public float downloadProgress => _done && error == null ? 1f : _length > 0 ? Math.Min(1f, (float)Interlocked.Read(ref _received) / _length) : 0f;
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
@@ -337,7 +338,16 @@ namespace UnityEngine
     {
         readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, Object> _loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+        static readonly List<AssetBundle> _loadedBundles = new List<AssetBundle>();
         AssetBundle() { }
+
+        /// <summary>The scenes of the bundles not yet unloaded: a bundle's "&lt;Name&gt;.unity" entries.</summary>
+        internal static List<string> LoadedSceneNames()
+        {
+            lock (_loadedBundles) return _loadedBundles.SelectMany(b => b._files.Keys)
+                .Where(k => k.EndsWith(".unity", StringComparison.OrdinalIgnoreCase)).Select(Path.GetFileNameWithoutExtension).ToList();
+        }
+        internal static void ResetState() { lock (_loadedBundles) _loadedBundles.Clear(); }
 
         internal static AssetBundle FromBytes(byte[] data, string url)
         {
@@ -352,6 +362,7 @@ namespace UnityEngine
                     s.CopyTo(ms);
                     bundle._files[e.FullName] = ms.ToArray();
                 }
+                lock (_loadedBundles) _loadedBundles.Add(bundle);
                 return bundle;
             }
             catch (InvalidDataException)
@@ -384,6 +395,7 @@ namespace UnityEngine
         {
             if (unloadAllLoadedObjects) foreach (var o in _loaded.Values) if (o) o._destroyed = true;
             _loaded.Clear();
+            lock (_loadedBundles) _loadedBundles.Remove(this);
             _destroyed = true;
         }
     }

@@ -37,6 +37,7 @@ namespace Seek.Tests
             _host = new ServerHost();
             var to = _host.Server.BaseUrl;
             Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "bundles.example=" + to + ",storage.example=" + to);
+            foreach (var played in new[] { "ChestOpenAr", "Commuter" }) EngineHost.RegisterScene(played, () => { }); // as if their bundles were loaded
         }
 
         public override void Dispose()
@@ -50,7 +51,7 @@ namespace Seek.Tests
         static MonoBehaviour Ar => // ARExperienceManager is internal to the app
             (MonoBehaviour)typeof(ArPoint).Assembly.GetType("ARExperienceManager").GetMethod("GetInstance").Invoke(null, null);
         static ArExperience Playing { get => Ar.Get<ArExperience>("ArExperience"); set => Ar.Set("ArExperience", value); }
-        static void End(bool back, bool reward = false) => Ar.StartCoroutine((IEnumerator)Ar.Call("EndExperience", back, reward));
+        static void End(bool back) => Ar.StartCoroutine((IEnumerator)Ar.Call("EndExperience", back, false));
         static ArExperience Experience(ArPoint point, string scene = "Forest") =>
             new ArExperience { ArPoint = point, SceneName = scene, LoadingTitle = "Forest Walk" };
         static JToken Row(JToken list, string id) => list.First(r => (string)r["id"] == id || (string)r["loot"] == id);
@@ -291,16 +292,17 @@ namespace Seek.Tests
             Assert.Equal((60, "MapScene"), (Application.targetFrameRate, bar.Get<List<string>>("_backStack").Single()));
         }
 
-        [Fact] // I7
+        [Fact] // I7: ended from the experience scene, which Close leaves; the manager still cleans up
         public void EndingWithARewardOpensThePointAndShowsItsLoot()
         {
+            PlayerPrefsSeek.savePlayerSelectedFPS(24);
             var bar = Bar();
             At(Lat, Lon);
             Playing = Experience(Point("point-wooden"), "ChestOpenAr");
             bar.PushCurrentSceneToNavigateBackStack();
             SceneManager.LoadScene("ChestOpenAr");
             EngineHost.Step();
-            End(true, true);
+            Stage.Make<ArExperienceController>().EndExperienceAfter(0);
             Until(() => Shown().Contains("Close"));
             var loot = new[] { "Wooden Chest", "x25", "x1" };
             Assert.Equal(loot, Shown().Intersect(loot));
@@ -308,7 +310,7 @@ namespace Seek.Tests
 
             Click("Close");
             EngineHost.Step(3);
-            Assert.Equal("MapScene", Scene);
+            Assert.Equal(("MapScene", 24), (Scene, Application.targetFrameRate));
             Assert.Null(GameObject.Find("Seek Experience Manager"));
         }
 
@@ -503,17 +505,19 @@ namespace Seek.Tests
             Assert.True(won.activeSelf);
         }
 
-        [Fact] // I15
-        public void AMissing360VideoIsDownloadedThenPreparedAndPlayed()
+        [Theory] // I15: a video that storage doesn't hold either leaves no file and doesn't play
+        [InlineData("portal-360.mp4", true)]
+        [InlineData("gone.mp4", false)]
+        public void AMissing360VideoIsDownloadedThenPreparedAndPlayed(string file, bool held)
         {
             var video = Stage.Make<Portal360VideoPlayback>(p =>
             {
-                p.VideoFile = "portal-360.mp4";
+                p.VideoFile = file;
                 p.gameObject.AddComponent<VideoPlayer>();
             }).GetComponent<VideoPlayer>();
-            Until(() => video.isPlaying);
-            Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "files/experiences/portal-360.mp4")),
-                File.ReadAllBytes(video.url));
+            Assert.Equal(held, EngineHost.RunUntil(() => video.isPlaying, 5));
+            Assert.Equal(held, File.Exists(video.url));
+            if (held) Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "files/experiences/portal-360.mp4")), File.ReadAllBytes(video.url));
         }
 
         [Fact] // I16

@@ -130,21 +130,21 @@ namespace Seek.Tests
         [Fact] // B2
         public void CloseSceneGoesBackThroughThePushedScenesThenToTheLastTab()
         {
-            var bar = Bar("Map");
+            var bar = Bar("MapScene");
             var settings = Stage.Make<NavBarSettings>();
             bar.PushCurrentSceneToNavigateBackStack();
             bar.LoadSceneAsync("AvatarEditor");
             EngineHost.Step(2);
             settings.CloseScene();
             EngineHost.Step(2);
-            Assert.Equal("Map", Scene);
+            Assert.Equal("MapScene", Scene);
             settings.CloseScene();
             EngineHost.Step(2);
             Assert.Equal("FeedScene", Scene);
             Click(bar, "NavBar/StashScreen");
             bar.PushCurrentSceneToNavigateBackStack();
             bar.RemoveLastSceneFromNavigationBackStack();
-            bar.LoadSceneAsync("Settings");
+            bar.LoadSceneAsync("SettingsScene");
             EngineHost.Step(2);
             settings.CloseScene();
             EngineHost.Step(2);
@@ -162,7 +162,7 @@ namespace Seek.Tests
             Assert.Equal(new[] { "Hub", "Post", "Shop" }, bar.GetCompass().CompassActionItems.Select(b => TextAt(b, "Text")));
             Click(bar, "CompassItems/Item0");
             Assert.Equal("Feed", TextAt(bar, "LoadingDialog/Title"));
-            EngineHost.Step(2);
+            EngineHost.Step(3);
             Assert.Equal("HubSceneBRIVIRA", Scene);
             Assert.False(At(bar, "LoadingDialog").activeSelf);
         }
@@ -303,11 +303,13 @@ namespace Seek.Tests
             var back = Stage.Make<MobileBackCamera>(m => m.BackgroundCanvas.gameObject.AddComponent<CanvasScaler>());
             var feed = new WebCamTexture();
             feed.Play();
-            EngineHost.PushWebCamFrame(new Color32[1280 * 720], 1280, 720);
+            EngineHost.PushWebCamFrame(new Color32[1280 * 720], 1280, 720, 90, true);
             back.SetCameraTexture(feed);
             EngineHost.Step();
             Assert.Equal(new Vector2(375, 667), back.BackgroundCanvas.GetComponent<CanvasScaler>().referenceResolution);
             Assert.Equal((feed, 1280 / 720f), (back.BackgroundTexture.texture, back.BackgroundFitter.aspectRatio));
+            var turned = back.BackgroundTexture.rectTransform; // a feed turned 90° and mirrored: turned back and flipped
+            Assert.Equal((270, new Vector3(1, -1, 1)), (Mathf.RoundToInt(turned.localEulerAngles.z), turned.localScale));
         }
 
         [Fact] // F14
