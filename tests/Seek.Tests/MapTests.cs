@@ -385,10 +385,12 @@ namespace Seek.Tests
                 Object.FindObjectsOfType<PrizeScreenController>().Length));
         }
 
-        [Fact] // I10
+        [Fact] // I10, on to the chest scene from its bundle
         public void AQrCodeInTheCameraStartsTheChestExperienceOnce()
         {
             var bar = Bar();
+            SeekBundleManager.GetInstance();
+            Until(() => SeekBundleManager.IsReady);
             var qr = Stage.Make<QRCode>();
             EngineHost.Step();
             var code = new ZXing.MultiFormatWriter().encode("any text", ZXing.BarcodeFormat.QR_CODE, 120, 120);
@@ -401,6 +403,7 @@ namespace Seek.Tests
                 (Playing.SceneName, Playing.ArPoint.id, Playing.ArPoint.type.retrieval_radius));
             Assert.False(((WebCamTexture)qr.BackgroundTexture.texture).isPlaying);
             Assert.Single(bar.Get<List<string>>("_backStack"));
+            Until(() => Scene == "ChestOpenAr");
         }
 
         [Fact] // I11: the map drops the server's chests around the player; the overlay feeds the nearest 100 to the material
