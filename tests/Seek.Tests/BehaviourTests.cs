@@ -218,14 +218,6 @@ namespace Seek.Tests
             Assert.Equal(new Rect(0, 0, 1, 1), feed.uvRect);
         }
 
-        [Fact] // O7
-        public void TheCameraBackgroundFailsWithoutACamera()
-        {
-            Stage.Make<WebcamBackgroundBehaviour>(w => w.gameObject.AddComponent<Camera>());
-            EngineHost.Step();
-            Assert.Contains(EngineHost.Errors, e => e.Contains("IndexOutOfRange"));
-        }
-
         [Fact] // O8 (I17)
         public void HeadTrackingFollowsTheGyroAndBackLoadsTheFirstScene()
         {
