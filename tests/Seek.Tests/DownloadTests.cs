@@ -124,7 +124,7 @@ namespace Seek.Tests
             Assert.Equal(state != null, row.Get<Button>("_secondaryActionButton").gameObject.activeSelf);
         }
 
-        [Fact] // K3, K2
+        [Fact] // K3, K2 (O24: the row updates each frame)
         public void DownloadRetriesAfterAnErrorThenFetchesDependenciesAndLaunches()
         {
             Ready(true);

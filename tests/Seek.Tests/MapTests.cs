@@ -357,7 +357,7 @@ namespace Seek.Tests
             Assert.Contains("Forest Walk", Shown());
         }
 
-        [Fact] // I9
+        [Fact] // I9 (O15, O16)
         public void TheChestFollowsTheCameraAndATapOpensItOnceWithItsReward()
         {
             PlayerPrefsSeek.SaveArEnabled(false);
@@ -406,7 +406,7 @@ namespace Seek.Tests
             Until(() => Scene == "ChestOpenAr");
         }
 
-        [Fact] // I11: the map drops the server's chests around the player; the overlay feeds the nearest 100 to the material
+        [Fact] // I11 (O18): the map drops the server's chests around the player; the overlay feeds the nearest 100 to the material
         public void TheRadiusOverlayFeedsTheMapMaterial()
         {
             PlayerPrefsSeek.SaveShouldShowRadiusOnMap(true);

@@ -151,7 +151,7 @@ namespace Seek.Tests
             Assert.Equal("StashScreen", Scene);
         }
 
-        [Fact] // B3
+        [Fact] // B3 (O19)
         public void TheCompassMenuOpensAndItsHubItemLoadsTheHub()
         {
             var bar = Bar("FeedScene");
@@ -167,7 +167,7 @@ namespace Seek.Tests
             Assert.False(At(bar, "LoadingDialog").activeSelf);
         }
 
-        [Fact] // B4
+        [Fact] // B4 (O19)
         public void TheNeedleFollowsTheHeadingUntilTheButtonTurnsToClose()
         {
             var needle = Bar("FeedScene").GetCompass().transform;
