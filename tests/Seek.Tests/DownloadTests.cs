@@ -23,17 +23,15 @@ namespace Seek.Tests
         public DownloadTests()
         {
             _host = new ServerHost();
-            MapBundles(_host.Server.BaseUrl);
         }
 
         public override void Dispose()
         {
-            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", null);
             _stall?.Stop();
             _host.Dispose();
         }
 
-        static void MapBundles(string to) => Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "bundles.example=" + to);
+        void MapBundles(string to) => _host.MapHosts(to);
         static string Scene => SceneManager.GetActiveScene().name;
         static string Info(DownloadEntryController row) => row.Get<Text>("_experienceInfo").text;
         static string Data(params string[] path) => Path.Combine(Application.persistentDataPath, Path.Combine(path));

@@ -28,17 +28,9 @@ namespace Seek.Tests
         public FeedTests()
         {
             _host = new ServerHost();
-            Map();
         }
 
-        /// <summary>Points img.youtube.com, where the video cells load their thumbnails, and the hosts given at the server.</summary>
-        void Map(string more = "") => Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "img.youtube.com=" + _host.Server.BaseUrl + more);
-
-        public override void Dispose()
-        {
-            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", null);
-            _host.Dispose();
-        }
+        public override void Dispose() => _host.Dispose();
 
         static readonly string[] Media = { "StickyHeader", "Media/ImageDisplay", "Media/Gif", "Media/Video", "Media/Audio", "LaunchReality" };
         static string Id(Transform cell) => cell.GetComponent<FeedCellPrefabScript>().Get<Post>("_currentPost").id;
@@ -244,7 +236,6 @@ namespace Seek.Tests
         [Fact] // E8
         public void TheArButtonDownloadsTheRealityThenLaunchesIt()
         {
-            Map(",bundles.example=" + _host.Server.BaseUrl);
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/NavigationBar"));
             SeekBundleManager.GetInstance();
             Assert.True(EngineHost.RunUntil(() => SeekBundleManager.IsReady, 5));
@@ -254,7 +245,7 @@ namespace Seek.Tests
 
             using (var half = new HalfServer())
             {
-                Map(",bundles.example=" + half.Url);
+                _host.MapHosts(half.Url);
                 EngineHost.WaitForWebRequests = false;
                 Click(button);
                 Assert.True(Until(() => Text(button, "Text") == "Downloading...  50%"));

@@ -22,14 +22,9 @@ namespace Seek.Tests
         public LoginTests()
         {
             _host = new ServerHost();
-            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "bundles.example=" + _host.Server.BaseUrl);
         }
 
-        public override void Dispose()
-        {
-            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", null);
-            _host.Dispose();
-        }
+        public override void Dispose() => _host.Dispose();
 
         static string Scene => SceneManager.GetActiveScene().name;
         static Transform Dialog => GameObject.Find("Dialog(Clone)")?.transform;

@@ -35,16 +35,10 @@ namespace Seek.Tests
         public MapTests()
         {
             _host = new ServerHost();
-            var to = _host.Server.BaseUrl;
-            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "bundles.example=" + to + ",storage.example=" + to);
             foreach (var played in new[] { "ChestOpenAr", "Commuter" }) EngineHost.RegisterScene(played, () => { }); // as if their bundles were loaded
         }
 
-        public override void Dispose()
-        {
-            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", null);
-            _host.Dispose();
-        }
+        public override void Dispose() => _host.Dispose();
 
         static string Scene => SceneManager.GetActiveScene().name;
         static Location Loc(double lat, double lon) => new Location { latitude = lat, longitude = lon };

@@ -10,7 +10,8 @@ namespace Seek.Tests.Support
 {
     /// <summary>
     /// The host's part for the game server: starts the server stand-in in-process on a fresh load of
-    /// stubs/SeekServer/seed.json, points PlayerPrefsSeek's UrlBase at it and stops it on dispose.
+    /// stubs/SeekServer/seed.json, points PlayerPrefsSeek's UrlBase and the fixed hosts it serves at it, and
+    /// stops it on dispose.
     /// Create it after EngineHost.Reset(). SignIn leaves the app as a login does.
     /// </summary>
     public sealed class ServerHost : IDisposable
@@ -21,8 +22,13 @@ namespace Seek.Tests.Support
         {
             Server.Start(Path.Combine(AppContext.BaseDirectory, "seed.json"));
             PlayerPrefsSeek.saveUrlBase(Server.BaseUrl);
+            MapHosts();
             CurrentUser.CreateCurrentUserFromJSON(null);
         }
+
+        /// <summary>Points the fixed hosts that the code names (UNITY_HOST_MAP) at the server, bundles.example at bundles when given.</summary>
+        public void MapHosts(string bundles = null) => Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "bundles.example=" +
+            (bundles ?? Server.BaseUrl) + ",img.youtube.com=" + Server.BaseUrl + ",storage.example=" + Server.BaseUrl);
 
         /// <summary>
         /// Signs a seeded user in through API.LoginUser and API.GetUser: the token and the user JSON are
@@ -57,7 +63,11 @@ namespace Seek.Tests.Support
             mark();
         }
 
-        public void Dispose() => Server.Stop();
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", null);
+            Server.Stop();
+        }
 
         private class CoroutineRunner : MonoBehaviour
         {
