@@ -406,6 +406,11 @@ namespace Seek.Tests
             p.OnClickFollowers();
             EngineHost.RunFor(1);
             Assert.Equal(("Follow", "follow-ben-ana,follow-cy-ana"), (FollowText(p), string.Join(",", Follows())));
+            p.OnClickFollowers(); // follow again, then unfollow that new follow
+            EngineHost.RunFor(1);
+            p.OnClickFollowers();
+            EngineHost.RunFor(1);
+            Assert.Equal("follow-ben-ana,follow-cy-ana", string.Join(",", Follows()));
         }
 
         [Fact] // D4

@@ -256,13 +256,15 @@ namespace AppScenes.Profile.Scripts
 
         public void OnClickFollowers()
         {
-            // Unfollow deletes the current user's own follow of this user: the cached one, else
-            // _profileUser.follow_id. The button changes at once, before the delete request completes.
+            // Unfollow deletes the current user's own follow of this user: the cached one (which leaves
+            // the cache), else _profileUser.follow_id. The button changes at once, before the delete
+            // request completes.
             if (_followAttempted)
             {
                 //unfollow
-                StartCoroutine(API.DeleteFollow(StaticMethodsSeek.PeopleCurrentUserFollows
-                    .FirstOrDefault(follow => follow.target.id.Equals(_profileUser.id))?.id ?? this._profileUser.follow_id));
+                Follow follow = StaticMethodsSeek.PeopleCurrentUserFollows.FirstOrDefault(f => f.target.id.Equals(_profileUser.id));
+                StaticMethodsSeek.PeopleCurrentUserFollows.Remove(follow);
+                StartCoroutine(API.DeleteFollow(follow?.id ?? this._profileUser.follow_id));
 
                 StaticMethodsSeek.LoadSprite(FollowButton.GetComponent<Image>(), Resources.Load<Sprite>("Images/follow"));
                 _followButtonText.text = "Follow";
