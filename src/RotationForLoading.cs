@@ -16,6 +16,10 @@ public class RotationForLoading : MonoBehaviour
         // degrees.
         InvokeRepeating("RotateGameObject", 0, 0.01f);
     }
+    private void OnDisable()
+    {
+        CancelInvoke("RotateGameObject");
+    }
     void RotateGameObject()
     {
         transform.Rotate(new Vector3(0, 0, -2) * Time.deltaTime * speed);

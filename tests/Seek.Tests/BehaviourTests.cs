@@ -398,17 +398,20 @@ namespace Seek.Tests
         }
 
         [Fact] // O21
-        public void TheLoadingRotationShrinksAndSpinsFasterEachTimeItIsEnabled()
+        public void TheLoadingRotationShrinksAndSpinsAtOneRateHoweverOftenItIsEnabled()
         {
             var loading = Stage.Make<RotationForLoading>();
             Assert.Equal(Vector3.one * 0.3f, loading.transform.localScale);
-            float Turn() { var before = loading.transform.rotation; EngineHost.Step(); return Quaternion.Angle(before, loading.transform.rotation); }
+            float Turn() { var before = loading.transform.rotation; EngineHost.RunFor(0.1f); return Quaternion.Angle(before, loading.transform.rotation); }
             EngineHost.Step();
             var once = Turn();
             Assert.True(once > 1f);
             loading.enabled = false;
+            Assert.Equal(0f, Turn(), 2);
             loading.enabled = true;
-            Assert.Equal(2 * once, Turn(), 2);
+            loading.gameObject.SetActive(false);
+            loading.gameObject.SetActive(true);
+            Assert.Equal(once, Turn(), 0);
         }
 
         [Fact] // O22
