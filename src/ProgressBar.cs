@@ -50,13 +50,13 @@ public class ProgressBar : MonoBehaviour
         {
             // NOTE: We'll just sweep it up - there should besome configuration around this though
             //       eventually.
-            _curProgress = Mathf.Lerp(_percent, _curProgress, Time.deltaTime);
+            _curProgress = Mathf.Lerp(_curProgress, _percent, Time.deltaTime);
 
             // Update the max progress anchor with the new progress value and update the UI object's
             // anchor max with our updated anchor.
             _progressAnchorMax.x = _curProgress;
-            // The lerp above keeps only deltaTime of the gap. Moving from 0 toward 0.5 at 0.016 s
-            // per frame gives 0.492, so the bar gets close in a single frame.
+            // The lerp above closes deltaTime of the gap each frame. Moving from 0 toward 0.5 at
+            // 0.016 s per frame gives 0.008, so the bar sweeps up over several frames.
             ProgressArea.anchorMax = _progressAnchorMax;
         }
     }

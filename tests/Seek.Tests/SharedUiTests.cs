@@ -293,7 +293,7 @@ namespace Seek.Tests
             EngineHost.Step();
             bar.ProgressPercent = 0.5f;
             bar.ProgressPercent = 1.2f;
-            EngineHost.RunFor(1);
+            EngineHost.RunFor(8);
             Assert.Equal(0.5f, bar.ProgressArea.anchorMax.x, 3);
         }
 
