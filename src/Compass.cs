@@ -99,12 +99,14 @@ public class Compass : MonoBehaviour
         while (elapsedTime < seconds)
         {
             // The step is a fixed angle per frame (0.5 s gives 4° per frame), not scaled by frame
-            // time. At that rate a 45° turn takes about 12 frames.
+            // time. At that rate a 45° turn takes about 12 frames; a slower device ends on the
+            // final rotation after the loop.
             transform.localRotation = Quaternion.RotateTowards(transform.localRotation, finalRotation, seconds * 8);
             elapsedTime += Time.deltaTime;
             yield return new WaitForEndOfFrame();
         }
 
+        transform.localRotation = finalRotation;
         _compassAnimating = false;
     }
 
@@ -120,9 +122,8 @@ public class Compass : MonoBehaviour
             return;
         }
 
-        // The rotation starts before the visibility check, so it runs even when the nav bar is
-        // hidden and the menu does not toggle.
-        if (_navigationBar.CompassStyle != NavigationBar.CompassButtonStyle.Compass)
+        // The rotation runs only when the nav bar is visible, where the menu toggles with it.
+        if (_navigationBar.CompassStyle != NavigationBar.CompassButtonStyle.Compass && _navigationBar.IsNavBarVisible)
         {
             StartCoroutine(RotateCompass(0.5f));
         }
