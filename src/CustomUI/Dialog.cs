@@ -16,8 +16,8 @@ namespace CustomUI
     public class Dialog : MonoBehaviour
     {
         /// <summary>
-        /// Shared by every open dialog. Show resets it to NotSet, and any button listener sets it,
-        /// which ends the wait in Show.
+        /// Shared by every open dialog. Show resets it to NotSet, and any button listener sets it;
+        /// each dialog's own buttons then copy it for that dialog's wait in Show.
         /// </summary>
         private static DialogButtonOption _option;
 
@@ -135,9 +135,15 @@ namespace CustomUI
                 slideController.Show(true);
             }
 
-            // Polls every 0.05 s with no timeout. The coroutine stays here until some button
-            // listener sets _option.
-            while (_option == DialogButtonOption.NotSet)
+            // This dialog's own buttons copy the clicked option, so a click on another dialog
+            // does not end this wait.
+            var option = DialogButtonOption.NotSet;
+            foreach (var key in new[] { KeyButtonOne, KeyButtonTwo, KeyButtonThree })
+                _dialog.Find(key).GetComponent<Button>().onClick.AddListener(() => option = _option);
+
+            // Polls every 0.05 s with no timeout. The coroutine stays here until one of its
+            // buttons is clicked.
+            while (option == DialogButtonOption.NotSet)
             {
                 // listen for a button click
                 yield return new WaitForSeconds(0.05f);
@@ -147,7 +153,7 @@ namespace CustomUI
             {
                 // The result is built fresh and then copied into the caller's object. Inputs that
                 // were not shown therefore overwrite earlier values with null.
-                var theResult = new DialogResolution(_option);
+                var theResult = new DialogResolution(option);
 
                 if (showInputOne && i1 != null)
                 {
@@ -171,6 +177,10 @@ namespace CustomUI
             {
                 // Hide dialog first before destroying object
                 slideController.Hide(true);
+                while (dialogPrefab != null && dialogPrefab.activeSelf)
+                {
+                    yield return null;
+                }
             }
 
             Destroy(dialogPrefab);

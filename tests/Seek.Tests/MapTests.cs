@@ -267,7 +267,7 @@ namespace Seek.Tests
             EngineHost.RunFor(0.5f);
             Assert.Contains("You don't meet the requirements!", Shown());
             Click("Go To Shop");
-            EngineHost.Step(3);
+            EngineHost.RunFor(0.4f);
             Assert.Equal("ShopScene", Scene);
         }
 

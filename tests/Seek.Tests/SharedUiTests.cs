@@ -55,7 +55,7 @@ namespace Seek.Tests
             Assert.Equal(("Name?", "Your name"), (TextAt(dialog, "Panel/Title"), TextAt(dialog, "Panel/InputOne/Placeholder")));
             At(dialog, "Panel/InputOne").GetComponent<InputField>().text = "Ana";
             Click(dialog, "Panel/ButtonOne");
-            EngineHost.RunFor(0.2f);
+            EngineHost.RunFor(0.4f);
             Assert.Equal((DialogButtonOption.Ok, "Ana"), (answer.Option, answer.InputOneText));
             Assert.Null(canvas.transform.Find("Dialog(Clone)"));
         }
@@ -229,7 +229,7 @@ namespace Seek.Tests
             Assert.Equal(new[] { false, false, true, true, false },
                 new[] { "Title", "Message", "ButtonOne", "ButtonTwo", "ButtonThree" }.Select(n => At(panel, n).activeSelf));
             Click(panel, "ButtonTwo");
-            EngineHost.RunFor(0.2f);
+            EngineHost.RunFor(0.4f);
             Assert.Null(canvas.transform.Find("Dialog(Clone)"));
         }
 
