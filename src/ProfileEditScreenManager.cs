@@ -63,6 +63,9 @@ public class ProfileEditScreenManager : MonoBehaviour {
        }
        if (email == null)
            email = string.Empty;
+       // CurrentUser as it is now: a failed save replaces the one read at Start, and interests picked
+       // after it go to the new one.
+       user = CurrentUser.GetUser();
        user.cash_out_email = email;
 
        user.name = profileScreen.firstName.text;

@@ -301,6 +301,23 @@ namespace Seek.Tests
             Assert.Equal(("Anna", ""), (Ana("name"), Ana("cash_out_email")));
         }
 
+        [Fact] // C14 refused (a taken nickname), C15, then C14 again: the interest picked in between stays
+        public void AnInterestPickedAfterARefusedSaveSurvivesTheNextSave()
+        {
+            var i = Interests();
+            var (m, f) = (Form(i), Form(i).profileScreen);
+            EngineHost.RunFor(1);
+            f.nickname.text = "ben";
+            m.OnClickSave();
+            EngineHost.RunFor(1);
+            Stage.AnswerDialog("ButtonOne");
+            Tap(i, "chooseInterestParent", "Hiking");
+            f.nickname.text = "anna";
+            m.OnClickSave();
+            EngineHost.RunFor(1);
+            Assert.Equal(("anna", "1,3,4"), (Ana("nickname"), string.Join(",", CurrentUser.GetUser().interests)));
+        }
+
         static string List(ProfileInterestManager i, string parent) => string.Join(",", Stage.Texts(i.Get<GameObject>(parent)));
 
         static void Tap(ProfileInterestManager i, string parent, string name)
