@@ -39,7 +39,11 @@ public class LatestLevel
         {
             string name = achievement.name;
             string justNumbers = new string(name.Where(char.IsDigit).ToArray());
-            level = Convert.ToInt16(justNumbers);
+            // A name without digits keeps the level copied above.
+            if (justNumbers.Length > 0)
+            {
+                level = Convert.ToInt16(justNumbers);
+            }
         }
     }
 }

@@ -209,6 +209,14 @@ namespace Seek.Tests
             Assert.Equal(new[] { "120 wooden_chest", "15 bonus_chest" }, StatRows(stats, "globalDataScrollParent"));
         }
 
+        [Fact] // H8: an achievement name without digits keeps the level that the server sends
+        public void ALevelNamedWithoutDigitsShowsTheServersLevel()
+        {
+            var level = _host.Server.Data["user_stats"]["user-ana"]["latest_level"];
+            (level["level"], level["achievement"]["name"]) = (2, "Newcomer");
+            Assert.Equal("2", Stats().Level.text);
+        }
+
         [Fact] // H9
         public void PullingTheStatsDownReloadsThem()
         {
