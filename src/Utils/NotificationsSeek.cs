@@ -69,7 +69,7 @@ namespace Utils
             
             // A push tagged with the bonus-chest id shows the fixed bonus-chest text and ignores
             // any title or body it carries.
-            if (receivedPush.Message.Data != null && (receivedPush.Message.Data["id"].Equals(ScheduledNotificationIdBonusChest.ToString())))
+            if (receivedPush.Message.Data != null && receivedPush.Message.Data.ContainsKey("id") && (receivedPush.Message.Data["id"].Equals(ScheduledNotificationIdBonusChest.ToString())))
             {
                 StartCoroutine(CustomUI.Dialog.Show(null, BonusChestTitle, BonusChestMessage));
                 return;

@@ -51,14 +51,15 @@ namespace Seek.Tests
             Assert.Equal(("user-ben", "token-of-bens-phone"), ((string)device["user"], (string)device["registration_id"]));
         }
 
-        [Theory] // M2: a plain push, one tagged with the bonus-chest id, one with another id, one that opened the app
+        [Theory] // M2: a plain push, one with empty data, one tagged with the bonus-chest id, one with another id, one that opened the app
         [InlineData(null, false, "Ben follows you", "Say hi")]
+        [InlineData("", false, "Ben follows you", "Say hi")]
         [InlineData(BonusId, false, "Bonus Chest Available!", "Your Bonus Chest is available to Open!")]
         [InlineData("7", false, "Ben follows you", "Say hi")]
         [InlineData(BonusId, true, null, null)]
         public void APushWhileTheAppRunsShowsItsTextsInADialog(string id, bool opened, string title, string body)
         {
-            var texts = Push(id == null ? null : new Dictionary<string, string> { ["id"] = id }, opened);
+            var texts = Push(id == null ? null : id == "" ? new Dictionary<string, string>() : new Dictionary<string, string> { ["id"] = id }, opened);
             if (title == null) Assert.Empty(texts);
             else Assert.Subset(texts.ToHashSet(), new HashSet<string> { title, body });
         }
