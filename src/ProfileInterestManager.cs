@@ -170,6 +170,8 @@ public class ProfileInterestManager : MonoBehaviour {
         profile.UpdateProfileData();
     }
     public void LoadPreviousUser() {
+        // The user's picture, as the edit form loaded it from the user's profile_image.
+        userImage = profileEdit.GetComponent<ProfileEditScreenManager>().profileScreen.profileImgeContainer.sprite;
         ProfileScreen profileScreen = new ProfileScreen(CurrentUser.GetUser().name, userImage);
         profile.profileScreen = profileScreen;
         profile.UpdateProfileData();

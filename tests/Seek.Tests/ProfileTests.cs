@@ -351,8 +351,11 @@ namespace Seek.Tests
             i.ProfileEditScreen(false);
             Assert.False(i.Get<GameObject>("profileEdit").activeSelf);
             i.ProfileEditScreen(true);
+            EngineHost.RunFor(1);
             i.LoadPreviousUser();
             Assert.Equal((true, "Ana Alvarez"), (i.Get<GameObject>("profileEdit").activeSelf, Header(i).text));
+            var picture = Form(i).profileScreen.profileImgeContainer.sprite;
+            Assert.True(picture != null && picture == i.Get<ProfileData>("profile").Get<Image>("profileImage").sprite);
         }
 
         [Fact] // C17
