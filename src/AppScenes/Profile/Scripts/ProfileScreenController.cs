@@ -33,6 +33,7 @@ namespace AppScenes.Profile.Scripts
         private bool _doneSettingBannerImage;
         private int _timeout;
         private bool _followAttempted;
+        private bool _followInProgress;
         public GameObject BioPanel;
         public TextMeshProUGUI BioText;
         public Text BioTitle;
@@ -201,8 +202,6 @@ namespace AppScenes.Profile.Scripts
             StartCoroutine(LoadBannerImage());
             StartCoroutine(LoadProfileImage());
 
-            _doneSettingProfileImage = true;
-
             ProfileName.text = StaticMethodsSeek.ThisStringIsNullOrWhiteSpace(user.name) ? user.name : user.name;
 
             if (!StaticMethodsSeek.ThisStringIsNullOrWhiteSpace(user.name))
@@ -234,9 +233,8 @@ namespace AppScenes.Profile.Scripts
             }
 
 
-            // A null nickname concatenates as empty, giving "@".
             Nickname.text = "@" + user.nickname;
-            if (string.IsNullOrEmpty(Nickname.text))
+            if (string.IsNullOrEmpty(user.nickname))
             {
                 Nickname.text = "@ProfileHandle";
             }
@@ -258,7 +256,10 @@ namespace AppScenes.Profile.Scripts
         {
             // Unfollow deletes the current user's own follow of this user: the cached one (which leaves
             // the cache), else _profileUser.follow_id. The button changes at once, before the delete
-            // request completes.
+            // request completes. A tap while a follow request runs is ignored: its follow id is not
+            // known yet.
+            if (_followInProgress)
+                return;
             if (_followAttempted)
             {
                 //unfollow
@@ -273,13 +274,13 @@ namespace AppScenes.Profile.Scripts
             {
                 StartCoroutine(AddFollowerAndRefreshUser());
             }
-            // This flips straight away, before AddFollow finishes, so a second tap during the
-            // request takes the unfollow branch.
+            // This flips straight away, before AddFollow finishes.
             _followAttempted = !_followAttempted;
         }
 
         private IEnumerator AddFollowerAndRefreshUser()
         {
+            _followInProgress = true;
             yield return API.AddFollow(_profileUser.id);
 
             StaticMethodsSeek.LoadSprite(FollowButton.GetComponent<Image>(), Resources.Load<Sprite>("Images/following"));
@@ -296,6 +297,7 @@ namespace AppScenes.Profile.Scripts
 
             //assign a new MinimalUser with a populated follow_id
             _profileUser = tempUser;
+            _followInProgress = false;
         }
 
         public void OnClickShowViewFollowers()
