@@ -11,6 +11,8 @@ public class AvatarController : MonoBehaviour
     public GameObject AvatarMesh;
     public GameObject HairAttachPoint;
     private GameObject _curHair;
+    // The copy of the current hair's material that a hair colour made, destroyed with that hair.
+    private Material _curHairMaterial;
 
     // Textures
     public const string SkinTexture = "_SkinTex";
@@ -121,6 +123,7 @@ public class AvatarController : MonoBehaviour
             // Destroy is deferred to the end of the frame, so old and new hair coexist for that
             // frame.
             Destroy(_curHair);
+            Destroy(_curHairMaterial);
         }
 
         // Instantiate new hair model attachment
@@ -141,6 +144,7 @@ public class AvatarController : MonoBehaviour
         // A hair model must already be active, or _curHair is null and this throws. Reading
         // .material gives this hair its own copy, so other hair instances keep their colour.
         var mat = _curHair.GetComponentInChildren<MeshRenderer>().material;
+        _curHairMaterial = mat;
         mat.SetColor(HairColor, color);
     }
 
