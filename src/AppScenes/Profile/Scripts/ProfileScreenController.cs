@@ -202,6 +202,8 @@ namespace AppScenes.Profile.Scripts
             StartCoroutine(LoadBannerImage());
             StartCoroutine(LoadProfileImage());
 
+            _doneSettingProfileImage = true;
+
             ProfileName.text = StaticMethodsSeek.ThisStringIsNullOrWhiteSpace(user.name) ? user.name : user.name;
 
             if (!StaticMethodsSeek.ThisStringIsNullOrWhiteSpace(user.name))
