@@ -174,6 +174,21 @@ namespace Seek.Tests
             Assert.Null(StaticMethodsSeek.CurrentJoinedGroup);
         }
 
+        [Fact] // H6, H5: the server fails the leave (its group is gone)
+        public void AFailedLeaveKeepsTheGroupSoAJoinElsewhereIsNotSent()
+        {
+            var groups = Groups("ana");
+            var owls = _host.Server.Data["groups"].First(g => (string)g["id"] == "group-owls");
+            owls.Remove();
+            Click(groups, 1, "_bLeaveGroup");
+            Stage.AnswerDialog();
+            Click(groups, 0, "_bJoinGroup");
+            Stage.AnswerDialog();
+            Assert.Equal(new[] { "user-cy" }, Members("group-foxes"));
+            Assert.Equal("Rank: 2 Night Owls (joined)", Rows(groups)[1]);
+            Assert.Equal("group-owls", StaticMethodsSeek.CurrentJoinedGroup.id);
+        }
+
         [Fact]
         public void ARefusedJoinChangesNothing()
         {

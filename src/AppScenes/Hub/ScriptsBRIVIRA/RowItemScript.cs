@@ -109,6 +109,12 @@ namespace AppScenes.Hub.ScriptsBRIVIRA
 				Debug.Log("trying to leave other briviraGroup");
 
 				yield return LeaveGroupResetButtons(StaticMethodsSeek.CurrentJoinedGroup);
+
+				// A failed leave keeps the user in the old group, so the join is not sent.
+				if (StaticMethodsSeek.CurrentJoinedGroup != null)
+				{
+					yield break;
+				}
 			}
 			else
 			{
@@ -137,8 +143,6 @@ namespace AppScenes.Hub.ScriptsBRIVIRA
 		
 		private IEnumerator LeaveGroup(BRIVIRAGroup group)
 		{
-			StaticMethodsSeek.CurrentJoinedGroup = null;
-
 			var successChecker = new BoolWrapper();
 
 			yield return API.LeaveGroup(group, successChecker);
@@ -147,6 +151,9 @@ namespace AppScenes.Hub.ScriptsBRIVIRA
 			{
 				yield break;
 			}
+
+			// Cleared only after the server accepts the leave.
+			StaticMethodsSeek.CurrentJoinedGroup = null;
 
 			// Join reappears only after a successful leave.
 			_bJoinGroup.gameObject.SetActive(true);
@@ -167,6 +174,8 @@ namespace AppScenes.Hub.ScriptsBRIVIRA
 			{
 				yield break;
 			}
+
+			StaticMethodsSeek.CurrentJoinedGroup = null;
 
 			Debug.Log("before for each");
 			// Shows Join on every sibling row. Each sibling needs a child named "bJoinGroup", or
