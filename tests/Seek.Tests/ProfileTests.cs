@@ -385,6 +385,17 @@ namespace Seek.Tests
             Assert.Equal("Cy Chen <color=#5B5B5Bff>@cy</color>", Rows(v).Single().Get<Text>("TextFollower").text);
         }
 
+        [Fact] // D1: ben has no nickname
+        public void TheSearchPassesOverAUserWithoutANickname()
+        {
+            lock (_host.Server.Data) Row("users", "user-ben")["nickname"] = null;
+            var v = Followers();
+            NavigationBar.GetInstance()._inputFieldSearch.text = "CY";
+            v.FilterResults();
+            EngineHost.Step();
+            Assert.Equal("Cy Chen <color=#5B5B5Bff>@cy</color>", Rows(v).Single().Get<Text>("TextFollower").text);
+        }
+
         [Fact] // D2
         public void RemoveAndUnfollowDeleteTheFollowsOnTheServer()
         {

@@ -51,13 +51,13 @@ namespace AppScenes.ViewFollowers.Scripts
             if (_searchBarText.Length > 0)
             {
                 // Case-insensitive substring match on the name or nickname of either side of the
-                // follow.
+                // follow. A missing (null) name or nickname matches nothing.
                 IEnumerable<Follow> query = _follows.Where(newData =>
                 {
-                    return newData.target.name.ToLower().Contains(_searchBarText.ToLower())
-                           || newData.target.nickname.ToLower().Contains(_searchBarText.ToLower())
-                           || newData.user.name.ToLower().Contains(_searchBarText.ToLower())
-                           || newData.user.nickname.ToLower().Contains(_searchBarText.ToLower());
+                    return (newData.target.name ?? string.Empty).ToLower().Contains(_searchBarText.ToLower())
+                           || (newData.target.nickname ?? string.Empty).ToLower().Contains(_searchBarText.ToLower())
+                           || (newData.user.name ?? string.Empty).ToLower().Contains(_searchBarText.ToLower())
+                           || (newData.user.nickname ?? string.Empty).ToLower().Contains(_searchBarText.ToLower());
                 });
                 SetupFilteredTable(query);
             }
