@@ -148,7 +148,7 @@ namespace Seek.Tests
             EngineHost.RunFor(0.5f);
             Assert.Equal(3, Rows(search).Length);
             Scroll(search, 0);
-            Assert.Equal(new[] { "Rank: 1 Bold Bears", "Rank: 2 Lone Wolves" }, Rows(search).Skip(3));
+            Assert.Equal(new[] { "Rank: 4 Bold Bears", "Rank: 5 Lone Wolves" }, Rows(search).Skip(3));
         }
 
         [Fact] // H5, H7

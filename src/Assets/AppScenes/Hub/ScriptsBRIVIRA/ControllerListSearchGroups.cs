@@ -57,10 +57,10 @@ namespace Assets.AppScenes.Hub.ScriptsBRIVIRA
 				_noItemsText.SetActive(false);
 
 				// Highest points first; SetGroups then writes each group's rank as its position
-				// within this page.
+				// in the whole list, so an appended page goes on from the rows already shown.
 				briviRaGroupPage.results.Sort((x, y) => y.points.CompareTo(x.points));
 
-				yield return SetGroups(briviRaGroupPage);
+				yield return SetGroups(briviRaGroupPage, clearListNewSearch ? 0 : transform.childCount);
 			}
 			else
 			{
@@ -68,15 +68,15 @@ namespace Assets.AppScenes.Hub.ScriptsBRIVIRA
 			}
 		}
 
-		private IEnumerator SetGroups(BRIVIRAGroupPage briviRaGroupPage)
+		private IEnumerator SetGroups(BRIVIRAGroupPage briviRaGroupPage, int rowsShown)
 		{
 			for (int row = 0; row < briviRaGroupPage.results.Count; row++)
 			{
 				GameObject rowItemObject = Instantiate(_rowItem);
 
-				briviRaGroupPage.results[row].rank = row + 1;
+				briviRaGroupPage.results[row].rank = rowsShown + row + 1;
 
-				rowItemObject.GetComponent<RowItemScript>().SetUi(briviRaGroupPage.results[row], row + 1);
+				rowItemObject.GetComponent<RowItemScript>().SetUi(briviRaGroupPage.results[row], rowsShown + row + 1);
 
 				rowItemObject.transform.SetParent(transform, false);
 
