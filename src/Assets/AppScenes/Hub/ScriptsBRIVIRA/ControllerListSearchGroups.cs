@@ -62,7 +62,7 @@ namespace Assets.AppScenes.Hub.ScriptsBRIVIRA
 
 				yield return SetGroups(briviRaGroupPage, clearListNewSearch ? 0 : transform.childCount);
 			}
-			else
+			else if (clearListNewSearch)
 			{
 				_noItemsText.SetActive(true);
 			}
