@@ -290,8 +290,10 @@ namespace Seek.Tests
             Open("ben");
             Tap("Map Piece 1");
             Assert.Equal((true, false, "Treasure Map\n\n1/3"), (_frags.gameObject.activeSelf, Modal.activeSelf, _frags.Get<Text>("_textFragsLeftTitle").text));
-            Assert.Equal(new[] { ("x2", false, "The map's north part."), ("x0", true, "The map's middle part."), ("x0", true, "The map's south part.") },
-                Fragments.Select(f => (f.Get<Text>("_textAmount").text, f.Get<Image>("_imageMissingCover").gameObject.activeSelf, f.Get<string>("_description"))));
+            Assert.Equal(new[] { ("Map Piece 1", "x2", false, "The map's north part."), ("Map Piece 2", "x0", true, "The map's middle part."),
+                    ("Map Piece 3", "x0", true, "The map's south part.") },
+                Fragments.Select(f => (f.Get<Text>("_textFragName").text, f.Get<Text>("_textAmount").text,
+                    f.Get<Image>("_imageMissingCover").gameObject.activeSelf, f.Get<string>("_description"))));
             Assert.All(Fragments, f => Assert.NotNull(f.Get<Image>("_fragImage").sprite));
         }
 

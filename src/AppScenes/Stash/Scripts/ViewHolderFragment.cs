@@ -53,7 +53,7 @@ namespace AppScenes.Stash.Scripts
                     _fragImage,
                     _imageUrl, false, -1f, true, true));
             _textAmount.text = "x0";
-            _textFragName.text = this.name;
+            _textFragName.text = _name;
             _imageMissingCover.gameObject.SetActive(true);
         }
 
@@ -77,7 +77,7 @@ namespace AppScenes.Stash.Scripts
                     _imageUrl, false, -1f, true, true));
 
             _textAmount.text = "x" + won.amount;
-            _textFragName.text = this.name;
+            _textFragName.text = _name;
         }
 
         void DeleteFragItemClick()
