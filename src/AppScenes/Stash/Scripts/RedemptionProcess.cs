@@ -302,7 +302,7 @@ namespace AppScenes.Stash.Scripts
                     break;
             }
 
-            yield return API.PostRedeemOffer(prizeList, _lootType.internal_name, code);
+            yield return API.PostRedeemOffer(prizeList, _lootType.internal_name, code, successChecker);
 
             if (successChecker.WasSuccessful &&
                 _lootType.GetPathwayType() == LootType.RedemptionPathway.Unique_Codes)
@@ -315,13 +315,13 @@ namespace AppScenes.Stash.Scripts
             }
 
             // The amount is read before any reload, so a count of 1 removes the cell and 2 keeps
-            // it.
-            if (_inventoryItem.amount < 2)
+            // it. A failed redeem keeps the cell.
+            if (successChecker.WasSuccessful && _inventoryItem.amount < 2)
             {
                 Destroy(PrizeCell);
             }
             
-            if (_lootType.GetPathwayType() == LootType.RedemptionPathway.Satchel)
+            if (successChecker.WasSuccessful && _lootType.GetPathwayType() == LootType.RedemptionPathway.Satchel)
             {
                 string message = "Your Collected Prizes";
                 List<InventoryItem> prizes = prizeList;
@@ -329,8 +329,8 @@ namespace AppScenes.Stash.Scripts
                 yield return PrizeDialog.Show(message, lootList: prizes);
             }
 
-            if (_lootType.GetPathwayType() == LootType.RedemptionPathway.Mail ||
-                _lootType.GetPathwayType() == LootType.RedemptionPathway.Cashier)
+            if (successChecker.WasSuccessful && (_lootType.GetPathwayType() == LootType.RedemptionPathway.Mail ||
+                _lootType.GetPathwayType() == LootType.RedemptionPathway.Cashier))
             {
                 DialogResolution resolution = new DialogResolution();
                 // Only mail and cashier get a success message here; code pathways already showed

@@ -188,9 +188,9 @@ namespace Assets.Scripts.Network
         }
 
         /// <summary>Redeems one unit; prizes receives what a satchel held.</summary>
-        public static IEnumerator PostRedeemOffer(List<InventoryItem> prizes, string internalName, string code)
+        public static IEnumerator PostRedeemOffer(List<InventoryItem> prizes, string internalName, string code, BoolWrapper success = null)
         {
-            yield return Send("POST", "inventory/redeem/", new { internal_name = internalName, code }, answer => Fill(prizes, answer));
+            yield return Send("POST", "inventory/redeem/", new { internal_name = internalName, code }, answer => Fill(prizes, answer), success);
         }
 
         /// <summary>amount is in dollars, as the user typed it.</summary>
