@@ -148,7 +148,7 @@ namespace Seek.Tests
             EngineHost.RunFor(0.5f);
             Assert.Equal(3, Rows(search).Length);
             Scroll(search, 0);
-            Assert.Equal(new[] { "Rank: 1 Bold Bears", "Rank: 2 Lone Wolves" }, Rows(search).Skip(3));
+            Assert.Equal(new[] { "Rank: 4 Bold Bears", "Rank: 5 Lone Wolves" }, Rows(search).Skip(3));
         }
 
         [Fact] // H5, H7
@@ -172,6 +172,21 @@ namespace Seek.Tests
             Assert.Equal("Rank: 2 Night Owls", Rows(groups)[1]);
             Assert.Empty(Header(groups));
             Assert.Null(StaticMethodsSeek.CurrentJoinedGroup);
+        }
+
+        [Fact] // H6, H5: the server fails the leave (its group is gone)
+        public void AFailedLeaveKeepsTheGroupSoAJoinElsewhereIsNotSent()
+        {
+            var groups = Groups("ana");
+            var owls = _host.Server.Data["groups"].First(g => (string)g["id"] == "group-owls");
+            owls.Remove();
+            Click(groups, 1, "_bLeaveGroup");
+            Stage.AnswerDialog();
+            Click(groups, 0, "_bJoinGroup");
+            Stage.AnswerDialog();
+            Assert.Equal(new[] { "user-cy" }, Members("group-foxes"));
+            Assert.Equal("Rank: 2 Night Owls (joined)", Rows(groups)[1]);
+            Assert.Equal("group-owls", StaticMethodsSeek.CurrentJoinedGroup.id);
         }
 
         [Fact]
