@@ -143,10 +143,7 @@ internal class ARExperienceManager : MonoBehaviour
         var requirements = arExperience.ArPoint.requirements;
         foreach (var req in requirements)
         {
-            if (requirementString == string.Empty)
-            {
-                requirementString += req.loot_name + ":" + req.amount_required + "\n\t";
-            }
+            requirementString += req.loot_name + ":" + req.amount_required + "\n\t";
         }
 
         var resolution = new CustomUI.DialogResolution();
@@ -161,7 +158,7 @@ internal class ARExperienceManager : MonoBehaviour
 
         // Loot names match internal names case-insensitively, and the held amount must be at least
         // the required amount.
-        if (!requirements.Any(requirement => Utils.StaticMethodsSeek.InventoryItems.Any(inventoryItem =>
+        if (!requirements.All(requirement => Utils.StaticMethodsSeek.InventoryItems.Any(inventoryItem =>
                 requirement.loot_name.ToLower().Equals(inventoryItem.loot_type.internal_name.ToLower()) &&
                 requirement.amount_required <= inventoryItem.amount)))
         {

@@ -256,13 +256,14 @@ namespace Seek.Tests
             Assert.False(screen.Get<GameObject>("chestDetailsInfo").activeSelf || screen.gameObject.activeSelf);
         }
 
-        [Fact] // I6
+        [Fact] // I6: ana holds the key but not the compass; both requirements are listed
         public void UnmetRequirementsShowBothDialogsAndGoToShopOpensTheShop()
         {
             Bar();
-            var point = Point("point-bonus", "ben");
+            var point = Point("point-bonus");
+            point.requirements = point.requirements.Append(new ArPointRequirement { loot_name = "golden_compass", amount_required = 1 }).ToArray();
             Ar.Call("BeginExperience", Experience(point));
-            Assert.Contains("key:1\n\t", Shown());
+            Assert.Contains("key:1\n\tgolden_compass:1\n\t", Shown());
             Click("Proceed");
             EngineHost.RunFor(0.5f);
             Assert.Contains("You don't meet the requirements!", Shown());
@@ -271,7 +272,7 @@ namespace Seek.Tests
             Assert.Equal("ShopScene", Scene);
         }
 
-        [Fact] // I6 right after sign-in: one requirement met (2 keys held) is enough (DownloadTests launches one without requirements)
+        [Fact] // I6 right after sign-in: the requirement met (2 keys held) (DownloadTests launches one without requirements)
         public void WithARequirementMetTheSceneLoadsFromItsBundle()
         {
             var bar = Bar();
@@ -279,7 +280,6 @@ namespace Seek.Tests
             Until(() => SeekBundleManager.IsReady);
             var point = Point("point-bonus");
             point.requirements[0].amount_required = 2;
-            point.requirements = point.requirements.Append(new ArPointRequirement { loot_name = "golden_compass", amount_required = 1 }).ToArray();
             Ar.Call("BeginExperience", Experience(point));
             Click("Proceed");
             Until(() => Scene == "Forest");
