@@ -32,8 +32,12 @@ public class AudioRun : MonoBehaviour
         AudioListener.pause = false;
         AudioListener.volume = 1f;
         loading.SetActive(false);
-        audioPlay.Play();
-        playing.SetActive(true);
+        // A click during the download paused it, so the clip waits for the next click.
+        if (audioPlayerState[url])
+        {
+            audioPlay.Play();
+            playing.SetActive(true);
+        }
     }
     public void Click()
     {

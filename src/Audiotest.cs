@@ -25,13 +25,17 @@ public class Audiotest : MonoBehaviour
     }
     System.Collections.IEnumerator DownloadAndPlay(string url, AudioSource audioPlay)
     {
+        // The source is registered before the request finishes, so a click during the download
+        // already finds it.
+        audioPlayerInstances.Add(url, audioPlay);
         WWW www = new WWW(url);
         yield return www;
-        // The source is registered only once the download has finished. Click looks it up on every
-        // later toggle.
-        audioPlayerInstances.Add(url, audioPlay);
         audioPlay.clip = www.GetAudioClipCompressed();
-        audioPlay.Play();
+        // A click during the download paused it, so the clip waits for the next click.
+        if (audioPlayerState[url])
+        {
+            audioPlay.Play();
+        }
     }
     public void Click()
     {

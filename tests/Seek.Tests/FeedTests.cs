@@ -187,6 +187,19 @@ namespace Seek.Tests
 
             var test = Stage.Make<Audiotest>(a => a.audioUrl.text = _host.Server.BaseUrl + "audio/placeholder.wav");
             TapsPlayPauseAndPlay(test.gameObject, test.Click, test.playIcon);
+
+            // A second tap while the audio still downloads pauses it: it comes paused, and the next tap plays it.
+            var run = Stage.Make<AudioRun>(a => a.audioUrl.text = test.audioUrl.text);
+            var second = Stage.Make<Audiotest>(a => a.audioUrl.text = test.audioUrl.text);
+            foreach (var (player, tap, playIcon) in new[] { (run.gameObject, (Action)run.Click, run.playIcon), (second.gameObject, second.Click, second.playIcon) })
+            {
+                tap();
+                tap();
+                Assert.True(EngineHost.RunUntil(() => player.GetComponent<AudioSource>().clip != null, 5));
+                Assert.Equal((false, true), (player.GetComponent<AudioSource>().isPlaying, playIcon.activeSelf));
+                tap();
+                Assert.True(player.GetComponent<AudioSource>().isPlaying);
+            }
         }
 
         /// <summary>Serves each file of the server's folder in two halves, the second once released.</summary>
