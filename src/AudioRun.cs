@@ -28,6 +28,7 @@ public class AudioRun : MonoBehaviour
         WWW www = new WWW(url);
         yield return www;
         audioPlay.clip = www.GetAudioClipCompressed();
+        www.Dispose();
         // Unpauses the global listener and sets full volume before playing.
         AudioListener.pause = false;
         AudioListener.volume = 1f;
@@ -42,7 +43,6 @@ public class AudioRun : MonoBehaviour
     public void Click()
     {
         string url = audioUrl.text;
-        AudioSource audioPlay = gameObject.AddComponent<AudioSource>();
         if (audioPlayerState.ContainsKey(url))
         {
             // Flips between playing (true) and paused (false) for this URL.
@@ -53,6 +53,7 @@ public class AudioRun : MonoBehaviour
             loading.SetActive(true);
             playIcon.SetActive(false);
             audioPlayerState.Add(url, true);
+            AudioSource audioPlay = gameObject.AddComponent<AudioSource>();
             StartCoroutine(DownloadAndPlay(url, audioPlay));
             return;
         }

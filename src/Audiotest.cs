@@ -31,6 +31,7 @@ public class Audiotest : MonoBehaviour
         WWW www = new WWW(url);
         yield return www;
         audioPlay.clip = www.GetAudioClipCompressed();
+        www.Dispose();
         // A click during the download paused it, so the clip waits for the next click.
         if (audioPlayerState[url])
         {
@@ -42,7 +43,6 @@ public class Audiotest : MonoBehaviour
         // Unpauses the global listener on every click, including clicks that pause.
         AudioListener.pause = false;
         AudioListener.volume = 1f;
-        AudioSource audioPlay = gameObject.AddComponent<AudioSource>();
         string url = audioUrl.text;
         if (audioPlayerState.ContainsKey(url))
         {
@@ -54,6 +54,7 @@ public class Audiotest : MonoBehaviour
             playIcon.SetActive(false);
             audioPlayerState.Add(url, true);
             Debug.Log(url);
+            AudioSource audioPlay = gameObject.AddComponent<AudioSource>();
             StartCoroutine(DownloadAndPlay(url, audioPlay));
             return;
         }
