@@ -94,12 +94,12 @@ public static class ArPointManager
       NotificationsSeek.CreateScheduledNotificationsForBonusChest(28800);
     }
     
-    if (CooldownCacheData.ContainsKey(point.id))
+    if (CooldownCacheData.ContainsKey(point.id) && CooldownCacheData[point.id] > DateTime.Now)
       return;
 
 
     var date = DateTime.Now.AddSeconds(point.type.cooldown);
-    CooldownCacheData.Add(point.id, date);
+    CooldownCacheData[point.id] = date;
     
     SaveToJsonFile();
   }

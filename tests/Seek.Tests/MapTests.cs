@@ -140,6 +140,13 @@ namespace Seek.Tests
             ServerHost.Run(ArPointManager.GetPoints(new List<ArPoint>(), new Location()));
             Assert.InRange((ArPointManager.CooldownCacheData["b1"] - DateTime.Now).TotalSeconds, 590, 600);
             Assert.False(bonus.shouldShow());
+
+            // The next start reads a cooldown that has ended since; collecting the chest again starts a new one.
+            File.WriteAllText(Application.persistentDataPath + "/cache/arPointCooldown.json", "{\"b1\":\"" + DateTime.Now.AddHours(-1) + "\"}");
+            ArPointManager.CooldownCacheData.Clear();
+            ServerHost.Run(ArPointManager.GetPoints(new List<ArPoint>(), new Location()));
+            ArPointManager.StoreCoolDown(bonus);
+            Assert.False(bonus.shouldShow());
         }
 
         [Theory] // I0: the time window and the cooldown's end
