@@ -195,7 +195,9 @@ public class DownloadScreenController : MonoBehaviour
         
         _popupPanel.SetActive(true);
         // The panel is activated before the grow starts, so it is visible from the first frame at
-        // scale 0.
+        // scale 0. A shrink still running (the only coroutines here scale the dialog) is stopped,
+        // so it cannot deactivate the panel later.
+        StopAllCoroutines();
         StartCoroutine(ScalePopUpDialog(true));
     }
     
@@ -205,7 +207,7 @@ public class DownloadScreenController : MonoBehaviour
     public void HidePopUpDialog()
     {
         // The panel stays active for the whole shrink and is only deactivated when the animation
-        // ends.
+        // ends, unless the dialog is shown again meanwhile.
         StartCoroutine(ScalePopUpDialog(false));
     }
 
@@ -258,13 +260,14 @@ public class DownloadScreenController : MonoBehaviour
     /// </summary>
     public void OnClickPopUpYes()
     {
+        // The dialog hides before the callback, so a dialog that the callback shows stays.
+        HidePopUpDialog();
+        
         // The "Yes" callback may be null. The dialog hides either way.
         if (_callbackPopUpYes != null)
         {
             _callbackPopUpYes();
         }
-        
-        HidePopUpDialog();
     }
     
     /// <summary>
@@ -273,13 +276,13 @@ public class DownloadScreenController : MonoBehaviour
     /// </summary>
     public void OnClickPopUpNo()
     {
+        HidePopUpDialog();
+        
         // The "No" callback is optional, so it is null unless ShowPopUpDialog was given one.
         if (_callbackPopUpNo != null)
         {
             _callbackPopUpNo();
         }
-        
-        HidePopUpDialog();
     }
 
 

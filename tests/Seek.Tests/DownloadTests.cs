@@ -165,6 +165,11 @@ namespace Seek.Tests
             battle.OnClickSecondaryAction();
             Assert.Equal("Are you sure you want to cancel?", screen.Get<Text>("_popupBodyText").text);
             screen.OnClickPopUpNo();
+            EngineHost.RunFor(1);
+            battle.OnClickSecondaryAction(); // asked again while the last pop-up shrinks: it stays
+            EngineHost.RunFor(2.1f);
+            Assert.Equal((true, Vector3.one), (screen.Get<GameObject>("_popupPanel").activeSelf, screen.Get<GameObject>("_popupDialog").transform.localScale));
+            screen.OnClickPopUpNo();
             EngineHost.RunFor(2.1f);
             Assert.False(screen.Get<GameObject>("_popupPanel").activeSelf);
             Assert.StartsWith("Downloading...", Info(battle));
