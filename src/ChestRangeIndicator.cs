@@ -74,13 +74,13 @@ public class ChestRangeIndicator : MonoBehaviour
     Vector3 playerLoc = _player.transform.position;
     float bonusRadius = PlayerPrefsSeek.getRadiusBoosterAmount();
 
-    if (_points == null || _points.Length < Count)
+    if (_points == null)
     {
       return;
     }
 
     //fill and send positions to shader
-    for (int i = 0; i < positions.Length; i++)
+    for (int i = 0; i < _points.Length; i++)
     {
       ArPointHandler point = _points[i];
       if (point == null)
@@ -97,7 +97,7 @@ public class ChestRangeIndicator : MonoBehaviour
     }
 
     //send positions
-    material.SetInt("_Points_Length", Count);
+    material.SetInt("_Points_Length", _points.Length);
     material.SetVectorArray("_Points", positions);
     material.SetVector("_PlayerPosition", playerLoc);
     material.SetFloat("_PlayerBonusRadius", (bonusRadius * UnityUnitsPerMeter));

@@ -407,14 +407,16 @@ namespace Seek.Tests
             Until(() => Scene == "ChestOpenAr");
         }
 
-        [Fact] // I11 (O18): the map drops the server's chests around the player; the overlay feeds the nearest 100 to the material
-        public void TheRadiusOverlayFeedsTheMapMaterial()
+        [Theory] // I11 (O18): the map drops the server's chests around the player; the overlay feeds the nearest 100 (or all there are) to the material
+        [InlineData(99, 100)]
+        [InlineData(1, 2)]
+        public void TheRadiusOverlayFeedsTheMapMaterial(int copies, int fed)
         {
             PlayerPrefsSeek.SaveShouldShowRadiusOnMap(true);
             PlayerPrefsSeek.saveRadiusBoosterAmount(10);
             _host.SignIn("ana@seek.test", "ana-pass");
             var points = (JArray)_host.Server.Data["ar_points"];
-            for (var i = 1; i < 99; i++)
+            for (var i = 1; i < copies; i++)
             {
                 var copy = (JObject)points[0].DeepClone();
                 copy["id"] = "copy" + i;
@@ -435,7 +437,7 @@ namespace Seek.Tests
             EngineHost.RunFor(10.1f);
 
             var k = ChestRangeIndicator.UnityUnitsPerMeter;
-            Assert.Equal((100, 100, 40 * k, 10 * k), (drop.GetComponentsInChildren<ArPointHandler>().Length, material.GetInt("_Points_Length"),
+            Assert.Equal((fed, fed, 40 * k, 10 * k), (drop.GetComponentsInChildren<ArPointHandler>().Length, material.GetInt("_Points_Length"),
                 material.GetVectorArray("_Points")[0].w, material.GetFloat("_PlayerBonusRadius")));
             Vector3 at = material.GetVector("_PlayerPosition");
             Assert.Equal(drop.Get<MapCharacterLocationController>("_player").transform.position, at);
