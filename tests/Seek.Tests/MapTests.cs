@@ -566,6 +566,11 @@ namespace Seek.Tests
             EngineHost.Send(b.gameObject, "OnTriggerExit", body);
             Walk(b, 10, -0.2f, -0.5f);
             Assert.Equal(new Vector3(0, 0, -0.5f), player.transform.position);
+
+            EngineHost.Send(a.gameObject, "OnTriggerExit", body);
+            b.transform.rotation = Quaternion.Euler(0, 90, 0); // the twin turned a quarter right: the player comes out a quarter left
+            Walk(a, 0, -0.5f, -0.2f);
+            Assert.Equal(270, player.transform.eulerAngles.y, 3);
         }
     }
 }

@@ -95,10 +95,10 @@ namespace Dormerex.Portal
         {
             Debug.Log("Teleport from " + name + " to " + _connectedPortal.name);
             // Calc the angle we should rotation our player at
-            float angle = -Quaternion.Angle(this.transform.rotation, _connectedPortal.transform.rotation);
-            // Quaternion.Angle is unsigned, 0 to 180. Portals facing opposite ways give 180, so
-            // the turn is 0; portals with the same rotation give 0, so the player turns 180
-            // degrees.
+            float angle = _connectedPortal.transform.eulerAngles.y - this.transform.eulerAngles.y;
+            // The signed yaw from this portal to the connected one. Portals facing opposite ways
+            // give 180, so the turn is a full 360; portals with the same rotation give 0, so the
+            // player turns 180 degrees; a connected portal turned 90 right turns the player 90 left.
             angle += 180;
 
             // Calculate the distance from our player to the portal
