@@ -162,8 +162,21 @@ namespace Dormerex.Portal
         {
             _previousPositions.Remove(other);
             // Leaving this portal lifts the lock set when the player arrived through its connected
-            // portal.
-            TeleportLocked = false;
+            // portal. Other colliders leaving do not.
+            if (other.GetComponentInParent<CyvoTec.UniversalArCharacterController>() != null)
+            {
+                TeleportLocked = false;
+            }
+        }
+
+        /*
+         * Release the render texture and material made for this portal in CreateCamera.
+         */
+        private void OnDestroy()
+        {
+            Material portalMaterial = GetComponent<Renderer>().material;
+            Destroy(portalMaterial.mainTexture);
+            Destroy(portalMaterial);
         }
 
         private void LateUpdate()
