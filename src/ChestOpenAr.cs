@@ -82,9 +82,9 @@ public class ChestOpenAr : MonoBehaviour
         var tempTransform = charControllerInstance.GetGroundPlaneTransform();
 
         Vector3 offset = Vector3.Normalize(new Vector3(
-            Camera.main.transform.forward.x, tempTransform.transform.position.y, Camera.main.transform.forward.z)) * 8f;
-        // With AR on, the chest sits 8 units ahead of the camera and 2.5 units below the ground
-        // plane's height.
+            Camera.main.transform.forward.x, 0, Camera.main.transform.forward.z)) * 8f;
+        // With AR on, the chest sits 8 units ahead of the camera on the level and 2.5 units below
+        // the ground plane's height.
         _currentChest.transform.position = new Vector3(Camera.main.transform.position.x,
             tempTransform.transform.position.y - 2.5f, Camera.main.transform.position.z) + offset;
 
@@ -99,7 +99,7 @@ public class ChestOpenAr : MonoBehaviour
 			Camera.main.transform.position.y, Camera.main.transform.position.z) + offset;
 		}
 
-        _currentChest.transform.rotation = Quaternion.Euler(0, 180 + Camera.main.transform.rotation.y, 0);
+        _currentChest.transform.rotation = Quaternion.Euler(0, 180 + Camera.main.transform.eulerAngles.y, 0);
         _currentChest.transform.localScale = _startScale * _currentChestType.Scale;
     }
 

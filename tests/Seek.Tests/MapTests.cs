@@ -376,6 +376,7 @@ namespace Seek.Tests
             Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0);
             EngineHost.Step();
             Assert.True(chest.transform.position == new Vector3(8, 0, 0) && chest.transform.localScale == Vector3.one * 2);
+            Assert.Equal(270, chest.transform.eulerAngles.y, 3); // facing the camera
 
             var lid = chest.GetComponentInChildren<ChestOpener>().gameObject;
             EngineHost.Send(lid, "OnMouseDown");
@@ -384,6 +385,16 @@ namespace Seek.Tests
             EngineHost.Step(3);
             Assert.Equal(("Take 001", 1225, 1), (chest.GetComponent<Animator>().CurrentState, Coins,
                 Object.FindObjectsOfType<PrizeScreenController>().Length));
+        }
+
+        [Fact] // I9 with AR on: 8 units ahead on the level, 2.5 below the ground plane (which is 1.5 below the camera)
+        public void WithArTheChestStandsAheadBelowTheGroundPlane()
+        {
+            PlayerPrefsSeek.SaveArEnabled(true);
+            var model = Stage.Go("Capsule");
+            Stage.Make<ChestOpenAr>(c => c.ChestTypes = new[] { new ChestOpenAr.ChestObjectType { ChestPrefab = model } });
+            EngineHost.Step();
+            Assert.Equal(new Vector3(0, -4, 8), GameObject.Find("Capsule(Clone)").transform.position);
         }
 
         [Fact] // I10, on to the chest scene from its bundle
