@@ -34,7 +34,8 @@ public class ChestOpenAr : MonoBehaviour
 
     private void Update()
     {
-        if (!arEnabled)
+        // With no chest types none was made, so there is nothing to place.
+        if (!arEnabled && _currentChest != null)
         {
             PlaceChest();
         }

@@ -164,7 +164,8 @@ public class SpaceShipBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// Until 10 s have passed, the current mode, initially NearestTarget, is kept.
+    /// Until 10 s have passed, the current mode, initially NearestTarget, is kept; after that it
+    /// is kept until a re-pick draws a new one.
     /// </summary>
     private TargetBehavior SelectBehavior()
     {
@@ -191,7 +192,7 @@ public class SpaceShipBehaviour : MonoBehaviour
                 random -= _behaviorWeights[i];
             }
         }
-        return TargetBehavior.RandomLocation;
+        return _curBehavior;
     }
 
     private Vector3 SelectNearestTarget()

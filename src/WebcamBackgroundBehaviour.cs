@@ -19,6 +19,8 @@ public class WebcamBackgroundBehaviour : MonoBehaviour {
 
 	    if (_webcamTexture == null)
 	    {
+	        // Without a camera (or access to one) there is no feed to show.
+	        if (WebCamTexture.devices.Length == 0) return;
             // Requests the first camera device at screen size and 30 fps.
             _webcamTexture = new WebCamTexture(WebCamTexture.devices[0].name, Screen.width, Screen.height, 30);
             
@@ -27,6 +29,14 @@ public class WebcamBackgroundBehaviour : MonoBehaviour {
 	    _rawImage.material.mainTexture = _webcamTexture;
 
         _webcamTexture.Play();
+	}
+
+	/// <summary>
+	/// Stops the camera with the scene; Start plays the kept texture again.
+	/// </summary>
+	private void OnDestroy()
+	{
+	    if (_webcamTexture != null) _webcamTexture.Stop();
 	}
 
     private GameObject CreateCanvas()
