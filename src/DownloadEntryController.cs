@@ -272,7 +272,7 @@ public class DownloadEntryController : MonoBehaviour
             progress = _package.DownloadProgress;
         }
 
-        return FilesizeToString((ulong) Mathf.FloorToInt(_filesize * progress)) + " / " + FilesizeToString(_filesize);
+        return FilesizeToString((ulong) (_filesize * progress)) + " / " + FilesizeToString(_filesize);
     }
 
     private static readonly string[] Units = {"B", "KB", "MB", "GB", "TB", "PB", "EB"};

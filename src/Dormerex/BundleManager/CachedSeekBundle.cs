@@ -426,8 +426,11 @@ namespace Dormerex.BundleManager
 
         private string CalculateMD5(byte[] data)
         {
-            MD5 md5 = MD5.Create();
-            byte[] hashBytes = md5.ComputeHash(data);
+            byte[] hashBytes;
+            using (MD5 md5 = MD5.Create())
+            {
+                hashBytes = md5.ComputeHash(data);
+            }
 
             // The bytes AB 01 become "AB-01" and then "ab01". An MD5 gives 32 such characters.
             return BitConverter.ToString(hashBytes).Replace("-", string.Empty).ToLowerInvariant(); 
