@@ -25,20 +25,24 @@ public class Audiotest : MonoBehaviour
     }
     System.Collections.IEnumerator DownloadAndPlay(string url, AudioSource audioPlay)
     {
+        // The source is registered before the request finishes, so a click during the download
+        // already finds it.
+        audioPlayerInstances.Add(url, audioPlay);
         WWW www = new WWW(url);
         yield return www;
-        // The source is registered only once the download has finished. Click looks it up on every
-        // later toggle.
-        audioPlayerInstances.Add(url, audioPlay);
         audioPlay.clip = www.GetAudioClipCompressed();
-        audioPlay.Play();
+        www.Dispose();
+        // A click during the download paused it, so the clip waits for the next click.
+        if (audioPlayerState[url])
+        {
+            audioPlay.Play();
+        }
     }
     public void Click()
     {
         // Unpauses the global listener on every click, including clicks that pause.
         AudioListener.pause = false;
         AudioListener.volume = 1f;
-        AudioSource audioPlay = gameObject.AddComponent<AudioSource>();
         string url = audioUrl.text;
         if (audioPlayerState.ContainsKey(url))
         {
@@ -50,6 +54,7 @@ public class Audiotest : MonoBehaviour
             playIcon.SetActive(false);
             audioPlayerState.Add(url, true);
             Debug.Log(url);
+            AudioSource audioPlay = gameObject.AddComponent<AudioSource>();
             StartCoroutine(DownloadAndPlay(url, audioPlay));
             return;
         }

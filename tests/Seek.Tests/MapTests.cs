@@ -140,6 +140,13 @@ namespace Seek.Tests
             ServerHost.Run(ArPointManager.GetPoints(new List<ArPoint>(), new Location()));
             Assert.InRange((ArPointManager.CooldownCacheData["b1"] - DateTime.Now).TotalSeconds, 590, 600);
             Assert.False(bonus.shouldShow());
+
+            // The next start reads a cooldown that has ended since; collecting the chest again starts a new one.
+            File.WriteAllText(Application.persistentDataPath + "/cache/arPointCooldown.json", "{\"b1\":\"" + DateTime.Now.AddHours(-1) + "\"}");
+            ArPointManager.CooldownCacheData.Clear();
+            ServerHost.Run(ArPointManager.GetPoints(new List<ArPoint>(), new Location()));
+            ArPointManager.StoreCoolDown(bonus);
+            Assert.False(bonus.shouldShow());
         }
 
         [Theory] // I0: the time window and the cooldown's end
@@ -256,13 +263,14 @@ namespace Seek.Tests
             Assert.False(screen.Get<GameObject>("chestDetailsInfo").activeSelf || screen.gameObject.activeSelf);
         }
 
-        [Fact] // I6
+        [Fact] // I6: ana holds the key but not the compass; both requirements are listed
         public void UnmetRequirementsShowBothDialogsAndGoToShopOpensTheShop()
         {
             Bar();
-            var point = Point("point-bonus", "ben");
+            var point = Point("point-bonus");
+            point.requirements = point.requirements.Append(new ArPointRequirement { loot_name = "golden_compass", amount_required = 1 }).ToArray();
             Ar.Call("BeginExperience", Experience(point));
-            Assert.Contains("key:1\n\t", Shown());
+            Assert.Contains("key:1\n\tgolden_compass:1\n\t", Shown());
             Click("Proceed");
             EngineHost.RunFor(0.5f);
             Assert.Contains("You don't meet the requirements!", Shown());
@@ -271,7 +279,7 @@ namespace Seek.Tests
             Assert.Equal("ShopScene", Scene);
         }
 
-        [Fact] // I6 right after sign-in: one requirement met (2 keys held) is enough (DownloadTests launches one without requirements)
+        [Fact] // I6 right after sign-in: the requirement met (2 keys held) (DownloadTests launches one without requirements)
         public void WithARequirementMetTheSceneLoadsFromItsBundle()
         {
             var bar = Bar();
@@ -279,7 +287,6 @@ namespace Seek.Tests
             Until(() => SeekBundleManager.IsReady);
             var point = Point("point-bonus");
             point.requirements[0].amount_required = 2;
-            point.requirements = point.requirements.Append(new ArPointRequirement { loot_name = "golden_compass", amount_required = 1 }).ToArray();
             Ar.Call("BeginExperience", Experience(point));
             Click("Proceed");
             Until(() => Scene == "Forest");
@@ -369,6 +376,7 @@ namespace Seek.Tests
             Camera.main.transform.rotation = Quaternion.Euler(0, 90, 0);
             EngineHost.Step();
             Assert.True(chest.transform.position == new Vector3(8, 0, 0) && chest.transform.localScale == Vector3.one * 2);
+            Assert.Equal(270, chest.transform.eulerAngles.y, 3); // facing the camera
 
             var lid = chest.GetComponentInChildren<ChestOpener>().gameObject;
             EngineHost.Send(lid, "OnMouseDown");
@@ -377,6 +385,16 @@ namespace Seek.Tests
             EngineHost.Step(3);
             Assert.Equal(("Take 001", 1225, 1), (chest.GetComponent<Animator>().CurrentState, Coins,
                 Object.FindObjectsOfType<PrizeScreenController>().Length));
+        }
+
+        [Fact] // I9 with AR on: 8 units ahead on the level, 2.5 below the ground plane (which is 1.5 below the camera)
+        public void WithArTheChestStandsAheadBelowTheGroundPlane()
+        {
+            PlayerPrefsSeek.SaveArEnabled(true);
+            var model = Stage.Go("Capsule");
+            Stage.Make<ChestOpenAr>(c => c.ChestTypes = new[] { new ChestOpenAr.ChestObjectType { ChestPrefab = model } });
+            EngineHost.Step();
+            Assert.Equal(new Vector3(0, -4, 8), GameObject.Find("Capsule(Clone)").transform.position);
         }
 
         [Fact] // I10, on to the chest scene from its bundle
@@ -400,14 +418,16 @@ namespace Seek.Tests
             Until(() => Scene == "ChestOpenAr");
         }
 
-        [Fact] // I11 (O18): the map drops the server's chests around the player; the overlay feeds the nearest 100 to the material
-        public void TheRadiusOverlayFeedsTheMapMaterial()
+        [Theory] // I11 (O18): the map drops the server's chests around the player; the overlay feeds the nearest 100 (or all there are) to the material
+        [InlineData(99, 100)]
+        [InlineData(1, 2)]
+        public void TheRadiusOverlayFeedsTheMapMaterial(int copies, int fed)
         {
             PlayerPrefsSeek.SaveShouldShowRadiusOnMap(true);
             PlayerPrefsSeek.saveRadiusBoosterAmount(10);
             _host.SignIn("ana@seek.test", "ana-pass");
             var points = (JArray)_host.Server.Data["ar_points"];
-            for (var i = 1; i < 99; i++)
+            for (var i = 1; i < copies; i++)
             {
                 var copy = (JObject)points[0].DeepClone();
                 copy["id"] = "copy" + i;
@@ -428,7 +448,7 @@ namespace Seek.Tests
             EngineHost.RunFor(10.1f);
 
             var k = ChestRangeIndicator.UnityUnitsPerMeter;
-            Assert.Equal((100, 100, 40 * k, 10 * k), (drop.GetComponentsInChildren<ArPointHandler>().Length, material.GetInt("_Points_Length"),
+            Assert.Equal((fed, fed, 40 * k, 10 * k), (drop.GetComponentsInChildren<ArPointHandler>().Length, material.GetInt("_Points_Length"),
                 material.GetVectorArray("_Points")[0].w, material.GetFloat("_PlayerBonusRadius")));
             Vector3 at = material.GetVector("_PlayerPosition");
             Assert.Equal(drop.Get<MapCharacterLocationController>("_player").transform.position, at);
@@ -557,6 +577,11 @@ namespace Seek.Tests
             EngineHost.Send(b.gameObject, "OnTriggerExit", body);
             Walk(b, 10, -0.2f, -0.5f);
             Assert.Equal(new Vector3(0, 0, -0.5f), player.transform.position);
+
+            EngineHost.Send(a.gameObject, "OnTriggerExit", body);
+            b.transform.rotation = Quaternion.Euler(0, 90, 0); // the twin turned a quarter right: the player comes out a quarter left
+            Walk(a, 0, -0.5f, -0.2f);
+            Assert.Equal(270, player.transform.eulerAngles.y, 3);
         }
     }
 }
