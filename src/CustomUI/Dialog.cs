@@ -102,26 +102,26 @@ namespace CustomUI
 
             // Kept so the typed text can be read after a button is clicked. They stay null for
             // inputs that are not shown.
-            var i1 = null as GameObject;
-            var i2 = null as GameObject;
-            var i3 = null as GameObject;
+            var inputOne = null as GameObject;
+            var inputTwo = null as GameObject;
+            var inputThree = null as GameObject;
 
             if (showInputOne)
             {
-                i1 = _dialog.Find(KeyInputOne).gameObject;
-                SetupInput(i1, inputOnePlaceholderText, inputOneType);
+                inputOne = _dialog.Find(KeyInputOne).gameObject;
+                SetupInput(inputOne, inputOnePlaceholderText, inputOneType);
             }
         
             if (showInputTwo)
             {
-                i2 = _dialog.Find(KeyInputTwo).gameObject;
-                SetupInput(i2, inputTwoPlaceholderText);
+                inputTwo = _dialog.Find(KeyInputTwo).gameObject;
+                SetupInput(inputTwo, inputTwoPlaceholderText);
             }
 
             if (showInputThree)
             {
-                i3 = _dialog.Find(KeyInputThree).gameObject;
-                SetupInput(i3, inputThreePlaceholderText);
+                inputThree = _dialog.Find(KeyInputThree).gameObject;
+                SetupInput(inputThree, inputThreePlaceholderText);
             }
 
             // Button Fields
@@ -155,19 +155,19 @@ namespace CustomUI
                 // were not shown therefore overwrite earlier values with null.
                 var theResult = new DialogResolution(option);
 
-                if (showInputOne && i1 != null)
+                if (showInputOne && inputOne != null)
                 {
-                    theResult.SetInputOneText(i1.GetComponent<InputField>().text);
+                    theResult.SetInputOneText(inputOne.GetComponent<InputField>().text);
                 }
 
-                if (showInputTwo && i2 != null)
+                if (showInputTwo && inputTwo != null)
                 {
-                    theResult.SetInputTwoText(i2.GetComponent<InputField>().text);
+                    theResult.SetInputTwoText(inputTwo.GetComponent<InputField>().text);
                 }
 
-                if (showInputThree && i3 != null)
+                if (showInputThree && inputThree != null)
                 {
-                    theResult.SetInputThreeText(i3.GetComponent<InputField>().text);
+                    theResult.SetInputThreeText(inputThree.GetComponent<InputField>().text);
                 }
 
                 resolution.CopyFrom(theResult);
