@@ -125,33 +125,33 @@ namespace Utils
         /// These settings are kept as strings. Each getter returns an empty string when the setting
         /// was never saved, so callers must treat empty as not set.
         /// </summary>
-        public static void saveShow_Chest_Capture_Radius(string postMessage)
+        public static void saveShow_Chest_Capture_Radius(string value)
         {
-            PlayerPrefs.SetString(Show_Chest_Capture_Radius, postMessage);
+            PlayerPrefs.SetString(Show_Chest_Capture_Radius, value);
         }
         public static string getShow_Chest_Capture_Radius()
         {
             return PlayerPrefs.GetString(Show_Chest_Capture_Radius, string.Empty);
         }
-        public static void saveSound_Effects(string postMessage)
+        public static void saveSound_Effects(string value)
         {
-            PlayerPrefs.SetString(Sound_Effects, postMessage);
+            PlayerPrefs.SetString(Sound_Effects, value);
         }
         public static string getSound_Effects()
         {
             return PlayerPrefs.GetString(Sound_Effects, string.Empty);
         }
-        public static void saveAR_MODE(string postMessage)
+        public static void saveAR_MODE(string value)
         {
-            PlayerPrefs.SetString(AR_MODE, postMessage);
+            PlayerPrefs.SetString(AR_MODE, value);
         }
         public static string getAR_MODE()
         {
             return PlayerPrefs.GetString(AR_MODE, string.Empty);
         }
-        public static void saveNear_Chest_Pulse(string postMessage)
+        public static void saveNear_Chest_Pulse(string value)
         {
-            PlayerPrefs.SetString(Near_Chest_Pulse, postMessage);
+            PlayerPrefs.SetString(Near_Chest_Pulse, value);
         }
         public static string getNear_Chest_Pulse()
         {
@@ -168,78 +168,78 @@ namespace Utils
         {
             return PlayerPrefs.GetInt(Doubled_Chest_Spark, 0);
         }
-        public static void saveMap_Adjusts_With_Sunrise_Sunset(string postMessage)
+        public static void saveMap_Adjusts_With_Sunrise_Sunset(string value)
         {
-            PlayerPrefs.SetString(Map_Adjusts_With_Sunrise_Sunset, postMessage);
+            PlayerPrefs.SetString(Map_Adjusts_With_Sunrise_Sunset, value);
         }
         public static string getMap_Adjusts_With_Sunrise_Sunset()
         {
             return PlayerPrefs.GetString(Map_Adjusts_With_Sunrise_Sunset, string.Empty);
         }
-        public static void saveColor_Blind_Mode(string postMessage)
+        public static void saveColor_Blind_Mode(string value)
         {
-            PlayerPrefs.SetString(Color_Blind_Mode, postMessage);
+            PlayerPrefs.SetString(Color_Blind_Mode, value);
         }
         public static string getColor_Blind_Mode()
         {
             return PlayerPrefs.GetString(Color_Blind_Mode, string.Empty);
         }
-        public static void saveVision_Impaired_Mode(string postMessage)
+        public static void saveVision_Impaired_Mode(string value)
         {
-            PlayerPrefs.SetString(Vision_Impaired_Mode, postMessage);
+            PlayerPrefs.SetString(Vision_Impaired_Mode, value);
         }
         public static string getVision_Impaired_Mode()
         {
             return PlayerPrefs.GetString(Vision_Impaired_Mode, string.Empty);
         }
         
-        public static void saveShow_Local_Currency(string postMessage)
+        public static void saveShow_Local_Currency(string value)
         {
-            PlayerPrefs.SetString(Show_Local_Currency, postMessage);
+            PlayerPrefs.SetString(Show_Local_Currency, value);
         }
         public static string getShow_Local_Currency()
         {
             return PlayerPrefs.GetString(Show_Local_Currency, string.Empty);
         }
-        public static void saveBonus_Chest_Notification(string postMessage)
+        public static void saveBonus_Chest_Notification(string value)
         {
-            PlayerPrefs.SetString(Bonus_Chest_Notification, postMessage);
+            PlayerPrefs.SetString(Bonus_Chest_Notification, value);
         }
         public static string getBonus_Chest_Notification()
         {
             return PlayerPrefs.GetString(Bonus_Chest_Notification, string.Empty);
         }
 
-        public static void saveNearby_Chest_Notification(string postMessage)
+        public static void saveNearby_Chest_Notification(string value)
         {
-            PlayerPrefs.SetString(Nearby_Chest_Notification, postMessage);
+            PlayerPrefs.SetString(Nearby_Chest_Notification, value);
         }
         public static string getNearby_Chest_Notification()
         {
             return PlayerPrefs.GetString(Nearby_Chest_Notification, string.Empty);
         }
 
-        public static void saveNearby_Boosted_Chest_Notification(string postMessage)
+        public static void saveNearby_Boosted_Chest_Notification(string value)
         {
-            PlayerPrefs.SetString(Nearby_Boosted_Chest_Notification, postMessage);
+            PlayerPrefs.SetString(Nearby_Boosted_Chest_Notification, value);
         }
         public static string getNearby_Boosted_Chest_Notification()
         {
             return PlayerPrefs.GetString(Nearby_Boosted_Chest_Notification, string.Empty);
         }
 
-        public static void saveChestsShown(string postMessage)
+        public static void saveChestsShown(string value)
         {
-            PlayerPrefs.SetString(ChestsShown, postMessage);
+            PlayerPrefs.SetString(ChestsShown, value);
         }
         public static string getChestsShown()
         {
             return PlayerPrefs.GetString(ChestsShown, string.Empty);
         }
 
-        public static void saveUrlBase(string postMessage)
+        public static void saveUrlBase(string value)
         {
-            PlayerPrefs.SetString(UrlBase, postMessage);
+            PlayerPrefs.SetString(UrlBase, value);
         }
         /// <summary>
         /// Falls back to the built-in API base address when none has been saved.
