@@ -359,9 +359,9 @@ namespace Utils
         /// The value is written under the ShouldDisableAR key, and GetArEnabled returns that same
         /// stored value, defaulting to true.
         /// </summary>
-        public static void SaveArEnabled(bool shouldDisable)
+        public static void SaveArEnabled(bool enabled)
         {
-            PlayerPrefsX.SetBool(ShouldDisableAR, shouldDisable);
+            PlayerPrefsX.SetBool(ShouldDisableAR, enabled);
         }
 
         public static bool GetArEnabled()
@@ -374,9 +374,9 @@ namespace Utils
             return PlayerPrefsX.GetBool(ShouldDisableAR);
         }
 
-        public static void SaveEnableExperimentalMap(bool shouldDisable)
+        public static void SaveEnableExperimentalMap(bool enabled)
         {
-            PlayerPrefsX.SetBool(ShouldUseExperimentalMap, shouldDisable);
+            PlayerPrefsX.SetBool(ShouldUseExperimentalMap, enabled);
         }
 
         public static bool GetEnableExperimentalMap()
