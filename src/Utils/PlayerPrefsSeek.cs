@@ -40,7 +40,7 @@ namespace Utils
         /// "ShouldShowChestBoostOnMap".
         /// </summary>
         private static string ShouldShowChestBoost = "ShouldShowChestBoostOnMap";
-        private static string ShouldMapAnimations = "ShouldShowMapAnimations";
+        private static string ShouldShowMapAnimations = "ShouldShowMapAnimations";
         private static string ShouldDisableAR = "ShouldDisableAR";
         private static string ShouldUseExperimentalMap = "ShouldUseExperimentalMap";
         private static readonly string LastTabScene = "LastTabScene";
@@ -342,17 +342,17 @@ namespace Utils
 
         public static void SaveShouldAnimateMapModels(bool shouldShow)
         {
-            PlayerPrefsX.SetBool(ShouldMapAnimations, shouldShow);
+            PlayerPrefsX.SetBool(ShouldShowMapAnimations, shouldShow);
         }
 
         public static bool GetShouldAnimateMapModels()
         {
-            if (!PlayerPrefs.HasKey(ShouldMapAnimations))
+            if (!PlayerPrefs.HasKey(ShouldShowMapAnimations))
             {
                 return true;
             }
 
-            return PlayerPrefsX.GetBool(ShouldMapAnimations);
+            return PlayerPrefsX.GetBool(ShouldShowMapAnimations);
         }
 
         /// <summary>
