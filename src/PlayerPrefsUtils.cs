@@ -20,10 +20,10 @@ public class PlayerPrefsUtils
     /// <summary>
     /// Convert to And Save To Preferences as Json
     /// </summary>
-    public static void ConvertAndSaveJson<T>(T classNam, string preferenceName) where T : class
+    public static void ConvertAndSaveJson<T>(T classObj, string preferenceName) where T : class
     {
         // The T : class constraint lets the missing-value result below be null.
-        string convertToJson = JsonUtility.ToJson(classNam);
+        string convertToJson = JsonUtility.ToJson(classObj);
         PlayerPrefs.SetString(preferenceName, convertToJson);
     }
 
