@@ -23,8 +23,7 @@ public class PlayerPrefsUtils
     public static void ConvertAndSaveJson<T>(T classObj, string preferenceName) where T : class
     {
         // The T : class constraint lets the missing-value result below be null.
-        string convertToJson = JsonUtility.ToJson(classObj);
-        PlayerPrefs.SetString(preferenceName, convertToJson);
+        PlayerPrefs.SetString(preferenceName, JsonUtility.ToJson(classObj));
     }
 
     /// <summary>
@@ -38,8 +37,7 @@ public class PlayerPrefsUtils
         // An unset key reads as an empty string, which returns null instead of attempting a parse.
         if (!string.IsNullOrEmpty(json))
         {
-            T jsonToClassName = JsonUtility.FromJson<T>(json);
-            return jsonToClassName;
+            return JsonUtility.FromJson<T>(json);
 
         }
         return default(T);
