@@ -6,7 +6,6 @@ public class OnClickAnimate : MonoBehaviour, IPointerDownHandler
     public void OnPointerDown(PointerEventData eventData)
     {
         // This needs an Animator here. Later taps change nothing once it is enabled.
-        Animator myAnim = GetComponent<Animator>();
-        myAnim.enabled = true;
+        GetComponent<Animator>().enabled = true;
     }
 }

@@ -116,8 +116,7 @@ namespace AppScenes._Nav.Scripts
         
         public void CloseScene()
         {
-            NavigationBar navBar = NavigationBar.GetInstance();
-            navBar.NavigateBack();
+            NavigationBar.GetInstance().NavigateBack();
         }
     }
 }
