@@ -77,7 +77,6 @@ public class Compass : MonoBehaviour
             // should run just once when the compass button is changed.
             StraightenButtonOut = false;
 
-            var targetQuaternion = Quaternion.Euler(new Vector3(0, 0, 0));
             transform.localRotation = Quaternion.identity;
         }
     }

@@ -86,7 +86,7 @@ namespace Utils
 		{
 			NotificationsLibrary.UTNotifications.Src.Manager notificationManager = NotificationsLibrary.UTNotifications.Src.Manager.Instance;
 
-			bool result = notificationManager.Initialize(true, 0, false);
+			notificationManager.Initialize(true, 0, false);
 
 			_mNotificationsEnabled = notificationManager.NotificationsEnabled();
 
