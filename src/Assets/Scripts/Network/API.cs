@@ -88,7 +88,7 @@ namespace Assets.Scripts.Network
                 ["mailing_city"] = mailing_city, ["mailing_province"] = mailing_province,
                 ["mailing_postal_code"] = mailing_postal_code, ["profile_image"] = url, ["banner_image"] = banner_image_url
             }.Where(field => field.Value != null).ToDictionary(field => field.Key, field => field.Value);
-            object body = fields.Count > 0 ? (object)fields : CurrentUser.GetUser();
+            object body = fields.Count > 0 ? fields : CurrentUser.GetUser();
             yield return Send("PATCH", "users/me/", body, null, success);
         }
 
