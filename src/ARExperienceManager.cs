@@ -197,8 +197,7 @@ internal class ARExperienceManager : MonoBehaviour
         yield return Assets.Scripts.Network.API.OpenArPointWithId(lootList, arPoint, "00000", location.latitude, location.longitude);
 
         var title = arPoint.type.name;
-        var lootListToShow = lootList;
-        yield return PrizeDialog.Show(title, null, lootListToShow, false, null, true, LoadStashFromExperience, true, CloseExperience);
+        yield return PrizeDialog.Show(title, null, lootList, false, null, true, LoadStashFromExperience, true, CloseExperience);
     }
 
     /// <summary>

@@ -86,16 +86,14 @@ namespace AppScenes.Map.Scripts
       radius += PlayerPrefsSeek.getRadiusBoosterAmount();
       Location player = LocationManager.GetInstance().Location;
       double meters = ArPoint.location.DistanceTo(player, Location.UnitOfLength.Meters);
-      int meterBetweenRanges = (int) Mathf.Ceil(Mathf.Max((float) (meters - radius), 0));
 
-      return meterBetweenRanges;
+      return (int) Mathf.Ceil(Mathf.Max((float) (meters - radius), 0));
     }
 
     public static double MetersAway(ArPoint point, GameObject player)
     {
       Location playerPosition = LocationManager.GetInstance().Location;
-      double meters = point.location.DistanceTo(playerPosition, Location.UnitOfLength.Meters);
-      return meters;
+      return point.location.DistanceTo(playerPosition, Location.UnitOfLength.Meters);
     }
 
     private IEnumerator CaptureChest()
