@@ -67,7 +67,7 @@ namespace AppScenes.Map.Scripts
     private Text chestDetailsTitle;
     
     
-    private ChestInfoScreen checkInfoScreen;
+    private ChestInfoScreen chestInfoScreen;
 
     
     
@@ -210,7 +210,7 @@ namespace AppScenes.Map.Scripts
     
     public void InfoReportButton()
     {
-      checkInfoScreen =
+      chestInfoScreen =
         new ChestInfoScreen(numberOfChest.options[numberOfChest.value].text.ToString(),   
           reasonForReport.options[reasonForReport.value].text.ToString(), reason.text.ToString());
       
@@ -255,16 +255,16 @@ namespace AppScenes.Map.Scripts
       return fromMe <= 1000.0 ? "\n" + Math.Round(fromMe) + "m" : "\n" + Math.Round((fromMe / 1000.0), 2) + "km";
     }
 
-    private void InstantiateData(List<LootType> chestRootObject)
+    private void InstantiateData(List<LootType> arPointContents)
     {
       // Destroy all children under 'chestScrollParent' 
       DestroyChildView(chestScrollParent);
 
-      for (int i = 0; i < chestRootObject.Count; i++)
+      for (int i = 0; i < arPointContents.Count; i++)
       {
-        if (!instantiatedItems.Contains(chestRootObject[i].internal_name))
+        if (!instantiatedItems.Contains(arPointContents[i].internal_name))
         {
-          GameObject chestInflatedObject = Instantiate(chestItemCellView) as GameObject;
+          GameObject chestInflatedObject = Instantiate(chestItemCellView);
 
           if (!chestInflatedObject.activeSelf || !chestInflatedObject.activeInHierarchy)
           {
@@ -274,15 +274,15 @@ namespace AppScenes.Map.Scripts
           chestInflatedObject.transform.SetParent(chestScrollParent.transform);
           chestInflatedObject.transform.localScale = Vector3.one;
 
-          chestInflatedObject.GetComponent<ChestItemView>().ChestScreenLootType = chestRootObject[i];
+          chestInflatedObject.GetComponent<ChestItemView>().ChestScreenLootType = arPointContents[i];
           chestInflatedObject.GetComponent<ChestItemView>().ShowData();
 
-          var description = chestRootObject[i].description;
+          var description = arPointContents[i].description;
           chestInflatedObject.GetComponent<Button>().onClick.AddListener(
             delegate { ChestDetailInfo("  ", description); });
 
 
-          instantiatedItems.Add(chestRootObject[i].internal_name);
+          instantiatedItems.Add(arPointContents[i].internal_name);
           instantiatedItemsObjects.Add(chestInflatedObject);
         }
       }
