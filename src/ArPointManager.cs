@@ -98,8 +98,7 @@ public static class ArPointManager
       return;
 
 
-    var date = DateTime.Now.AddSeconds(point.type.cooldown);
-    CooldownCacheData[point.id] = date;
+    CooldownCacheData[point.id] = DateTime.Now.AddSeconds(point.type.cooldown);
     
     SaveToJsonFile();
   }
@@ -116,8 +115,7 @@ public static class ArPointManager
     
     foreach (KeyValuePair<string, string> pair in deserialized)
     {
-      DateTime date = Convert.ToDateTime(pair.Value);
-      CooldownCacheData.Add(pair.Key, date);
+      CooldownCacheData.Add(pair.Key, Convert.ToDateTime(pair.Value));
     }
   }
 
@@ -128,8 +126,7 @@ public static class ArPointManager
     // Convert dictionary to have string dates
     foreach (KeyValuePair<string, DateTime> pair in CooldownCacheData)
     {
-      DateTime storedDate = Convert.ToDateTime(pair.Value);
-      if (storedDate < DateTime.Now)
+      if (pair.Value < DateTime.Now)
         continue;
       
       newDictionary.Add(pair.Key, pair.Value.ToString());
