@@ -79,15 +79,14 @@ public class ChestOpenAr : MonoBehaviour
 
     public void PlaceChest()
     {
-        var charControllerInstance = CyvoTec.UniversalArCharacterController.GetInstance();
-        var tempTransform = charControllerInstance.GetGroundPlaneTransform();
+        var groundPlaneTransform = CyvoTec.UniversalArCharacterController.GetInstance().GetGroundPlaneTransform();
 
         Vector3 offset = Vector3.Normalize(new Vector3(
             Camera.main.transform.forward.x, 0, Camera.main.transform.forward.z)) * 8f;
         // With AR on, the chest sits 8 units ahead of the camera on the level and 2.5 units below
         // the ground plane's height.
         _currentChest.transform.position = new Vector3(Camera.main.transform.position.x,
-            tempTransform.transform.position.y - 2.5f, Camera.main.transform.position.z) + offset;
+            groundPlaneTransform.position.y - 2.5f, Camera.main.transform.position.z) + offset;
 
         // With AR off, the chest goes 8 units along the full camera forward, pitch included, at
         // the camera's height.
@@ -121,9 +120,8 @@ public class ChestOpenAr : MonoBehaviour
             return;
         }
 
-        var charControllerInstance = CyvoTec.UniversalArCharacterController.GetInstance();
-        var tempTransform = charControllerInstance.GetGroundPlaneTransform();
+        var groundPlaneTransform = CyvoTec.UniversalArCharacterController.GetInstance().GetGroundPlaneTransform();
 
-        GroundPlane.transform.position = new Vector3(Camera.main.transform.position.x, tempTransform.transform.position.y, Camera.main.transform.position.z);
+        GroundPlane.transform.position = new Vector3(Camera.main.transform.position.x, groundPlaneTransform.position.y, Camera.main.transform.position.z);
     }
 }
