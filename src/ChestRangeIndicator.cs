@@ -48,8 +48,7 @@ public class ChestRangeIndicator : MonoBehaviour
     Vector3 playerPos = _player.transform.position;
     var observers = _holder.transform.GetComponentsInChildren<ArPointHandler>();
     var sorted = observers.OrderBy(x => (x.transform.position - playerPos).sqrMagnitude);
-    var pointHandlers = sorted.Take(Count).ToArray();
-    _points = pointHandlers;
+    _points = sorted.Take(Count).ToArray();
   }
 
   void Update()
@@ -86,13 +85,13 @@ public class ChestRangeIndicator : MonoBehaviour
       if (point == null)
         continue;
       Vector3 worldPos = point.transform.position;
-      var fRadiusInUnityUnits = ((int) point.ArPoint.type.retrieval_radius);
+      var radiusInMeters = point.ArPoint.type.retrieval_radius;
       positions[i] = new Vector4
       (
         worldPos.x,
         0,
         worldPos.z,
-        (float) (fRadiusInUnityUnits * UnityUnitsPerMeter)
+        radiusInMeters * UnityUnitsPerMeter
       );
     }
 
