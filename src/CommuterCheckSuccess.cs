@@ -13,11 +13,10 @@ public class CommuterCheckSuccess : MonoBehaviour
     public void CheckSuccess()
     {
         _text.gameObject.SetActive(true);
-        var ok = FindObjectOfType<ArExperienceState>().Flags;
+        var flags = FindObjectOfType<ArExperienceState>().Flags;
         // Unlocking needs both puzzle flags true; if either is false, the failure message shows
         // and the experience restarts after 10 seconds.
-        bool ok2 = ok["NameSolutionCorrect"] && ok["BagSolutionCorrect"];
-        if(ok2)
+        if(flags["NameSolutionCorrect"] && flags["BagSolutionCorrect"])
         {
             _text.text = _successMessage;
             _lockedGrate.SetLock(false);
