@@ -17,7 +17,7 @@ namespace Dormerex.BundleManager
         private UnityWebRequest _request;
         private AssetBundle _bundle;
         private string _fileLocation;
-        private string _serverHash;
+        private string _fileHash;
         private bool _showLoadingIndicator;
 
         private static readonly bool _debug = false;
@@ -247,7 +247,7 @@ namespace Dormerex.BundleManager
 
             // Cleared so the next IsCached check hashes the newly written file instead of reusing
             // the old result.
-            _serverHash = null;
+            _fileHash = null;
             if (_debug)
             {
                 Debug.Log("CachedSeekBundle.CreateDataFileRequest: [" + header.name + "] Request created.");
@@ -333,11 +333,11 @@ namespace Dormerex.BundleManager
             // NOTE: This check is a bit of an abuse since its compared against the lowercase md5
             //       in the hash - but it works with minimal code
 
-            // Check if we have the server hash - if so just use it
-            if (!string.IsNullOrEmpty(_serverHash))
+            // Check if we have the file hash - if so just use it
+            if (!string.IsNullOrEmpty(_fileHash))
             {
                 // Case-sensitive comparison, so header.hash must be 32 lowercase hex characters.
-                return _serverHash.Equals(_header.hash);
+                return _fileHash.Equals(_header.hash);
             }
 
             // Make sure the file exists and we have a hash
@@ -351,9 +351,9 @@ namespace Dormerex.BundleManager
             // It is important to note, that this does have to load the entire video file into memory to perform this check.
             byte[] fileData = File.ReadAllBytes(fileLocation);
             // Stored so later checks skip reading the file again.
-            _serverHash = CalculateMD5(fileData);
+            _fileHash = CalculateMD5(fileData);
 
-            return _serverHash.Equals(_header.hash);
+            return _fileHash.Equals(_header.hash);
         }
 
         public void ClearCachedData()
@@ -417,10 +417,10 @@ namespace Dormerex.BundleManager
                     return string.Empty;
                 }
 
-                var reqHeaders = webRequest.GetResponseHeader("ETag");
+                var etag = webRequest.GetResponseHeader("ETag");
                 webRequest.Dispose();
 
-                return reqHeaders;
+                return etag;
             }
         }
 
