@@ -48,7 +48,7 @@ namespace Dormerex.BundleManager
 
         private static IEnumerator LoadManifest(string file, Action<string> onLoaded)
         {
-            using (var request = UnityWebRequest.Get(SeekBundleManager.GetPlatformSpecifcBundlePath() + file))
+            using (var request = UnityWebRequest.Get(SeekBundleManager.GetPlatformSpecificBundlePath() + file))
             {
                 yield return request.SendWebRequest();
                 if (request.isNetworkError || request.isHttpError)

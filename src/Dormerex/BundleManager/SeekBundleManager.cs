@@ -72,8 +72,7 @@ namespace Dormerex.BundleManager
             {
                 GameObject bundleManagerObj = new GameObject("SeekBundleManager");
                 DontDestroyOnLoad(bundleManagerObj);
-                SeekBundleManager bundleManager = bundleManagerObj.AddComponent<SeekBundleManager>();
-                _instance = bundleManager;
+                _instance = bundleManagerObj.AddComponent<SeekBundleManager>();
             }
 
             return _instance;
@@ -329,7 +328,7 @@ namespace Dormerex.BundleManager
         /// </summary>
         public static string GetSceneUrl(string sceneName)
         {
-            return GetPlatformSpecifcBundlePath() + _pathExperiences + sceneName.ToLower() + "/" + sceneName.ToLower();
+            return GetPlatformSpecificBundlePath() + _pathExperiences + sceneName.ToLower() + "/" + sceneName.ToLower();
         }
 
         public static string GetSceneBundleName(string sceneName)
@@ -341,7 +340,7 @@ namespace Dormerex.BundleManager
         /// Unsupported platforms log an error and get an empty string instead of a URL. Editor and
         /// player builds share the same platform folder.
         /// </summary>
-        public static string GetPlatformSpecifcBundlePath()
+        public static string GetPlatformSpecificBundlePath()
         {
             string path = _rootBundlePath;
             path += (NetworkManager.isStaging()) ? _pathStaging : _pathProduction;
