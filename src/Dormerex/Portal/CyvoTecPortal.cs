@@ -75,10 +75,10 @@ namespace Dormerex.Portal
             Material rMaterial = new Material(subTractiveShader);
             rMaterial.mainTexture = rt;
 
-            Renderer yQuad = GetComponent<Renderer>();
-            yQuad.material = rMaterial;
-            yQuad.shadowCastingMode = ShadowCastingMode.Off;
-            yQuad.receiveShadows = false;
+            Renderer quadRenderer = GetComponent<Renderer>();
+            quadRenderer.material = rMaterial;
+            quadRenderer.shadowCastingMode = ShadowCastingMode.Off;
+            quadRenderer.receiveShadows = false;
 
             // Register the camera with the player when the connected portal only clears depth.
             if (_connectedPortal.ClearFlags == CameraClearFlags.Depth)
