@@ -314,8 +314,7 @@ public class DownloadEntryController : MonoBehaviour
             case DownloadState.History:
             case DownloadState.Error:
             case DownloadState.Queued:
-                var manager = SeekBundleManager.GetInstance();
-                _package = manager.StartSceneBundleDownload(_header.scene_name);
+                _package = SeekBundleManager.GetInstance().StartSceneBundleDownload(_header.scene_name);
                 _filesize = _package.GetFilesize();
                 break;
             case DownloadState.Downloading:

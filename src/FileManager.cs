@@ -33,7 +33,6 @@ public class FileManager
 		{
             WriteOverArPointCooldownFile(string.Empty);
         }
-        string fileContents = File.ReadAllText(GetArPointCooldownJsonFilePath());
-        return fileContents;
+        return File.ReadAllText(GetArPointCooldownJsonFilePath());
     }
 }
