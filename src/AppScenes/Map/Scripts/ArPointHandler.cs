@@ -19,7 +19,7 @@ namespace AppScenes.Map.Scripts
     private Vector3 _tapStartPosition = Vector3.zero;
 
     private const float MaxTapDuration = 0.5f;
-    private bool _isTapExpired;
+    private bool _isTapInTime;
     public GameObject VisibleGameObject;
     public GameObject BoostedGameObject;
 
@@ -73,11 +73,11 @@ namespace AppScenes.Map.Scripts
 
     private IEnumerator MouseDown()
     {
-      _isTapExpired = true;
+      _isTapInTime = true;
       _tapStartPosition = Input.mousePosition;
 
       yield return new WaitForSeconds(MaxTapDuration);
-      _isTapExpired = false;
+      _isTapInTime = false;
     }
 
     public int MetersAwayFromAbleToOpen()
@@ -138,7 +138,7 @@ namespace AppScenes.Map.Scripts
     {
       float dist = (Input.mousePosition - _tapStartPosition).magnitude;
 
-      if (!_isTapExpired || dist > 10)
+      if (!_isTapInTime || dist > 10)
       {
         yield break;
       }
