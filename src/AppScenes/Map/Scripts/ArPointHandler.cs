@@ -19,7 +19,7 @@ namespace AppScenes.Map.Scripts
     private Vector3 _tapStartPosition = Vector3.zero;
 
     private const float MaxTapDuration = 0.5f;
-    private bool _isTapExpired;
+    private bool _isTapInTime;
     public GameObject VisibleGameObject;
     public GameObject BoostedGameObject;
 
@@ -73,11 +73,11 @@ namespace AppScenes.Map.Scripts
 
     private IEnumerator MouseDown()
     {
-      _isTapExpired = true;
+      _isTapInTime = true;
       _tapStartPosition = Input.mousePosition;
 
       yield return new WaitForSeconds(MaxTapDuration);
-      _isTapExpired = false;
+      _isTapInTime = false;
     }
 
     public int MetersAwayFromAbleToOpen()
@@ -86,16 +86,14 @@ namespace AppScenes.Map.Scripts
       radius += PlayerPrefsSeek.getRadiusBoosterAmount();
       Location player = LocationManager.GetInstance().Location;
       double meters = ArPoint.location.DistanceTo(player, Location.UnitOfLength.Meters);
-      int meterBetweenRanges = (int) Mathf.Ceil(Mathf.Max((float) (meters - radius), 0));
 
-      return meterBetweenRanges;
+      return (int) Mathf.Ceil(Mathf.Max((float) (meters - radius), 0));
     }
 
     public static double MetersAway(ArPoint point, GameObject player)
     {
       Location playerPosition = LocationManager.GetInstance().Location;
-      double meters = point.location.DistanceTo(playerPosition, Location.UnitOfLength.Meters);
-      return meters;
+      return point.location.DistanceTo(playerPosition, Location.UnitOfLength.Meters);
     }
 
     private IEnumerator CaptureChest()
@@ -140,7 +138,7 @@ namespace AppScenes.Map.Scripts
     {
       float dist = (Input.mousePosition - _tapStartPosition).magnitude;
 
-      if (!_isTapExpired || dist > 10)
+      if (!_isTapInTime || dist > 10)
       {
         yield break;
       }
