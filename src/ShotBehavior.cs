@@ -15,12 +15,12 @@ public class ShotBehavior : MonoBehaviour
     void Start ()
     {
 		// A ship's shot searches its spawner's list; a camera gun's shot searches the gun's list.
-		var behaiour = Owner.GetComponent<SpaceShipBehaviour>();
+		var shipBehaviour = Owner.GetComponent<SpaceShipBehaviour>();
 		var cameraBehavior = Owner.GetComponent<CameraGunBehaviour>();
 
-		if (behaiour != null)
+		if (shipBehaviour != null)
         {
-            _spawnerList = behaiour.ShipSpawner.SpawnerList;
+            _spawnerList = shipBehaviour.ShipSpawner.SpawnerList;
         }
 
         if (cameraBehavior != null)
