@@ -13,14 +13,14 @@ public class TestButtonClick : MonoBehaviour {
 	}
 
 	public void GetUnresolvedFollows(){
-		StartCoroutine(GetUnresollvedFollowsRoutine());
+		StartCoroutine(GetUnresolvedFollowsRoutine());
 	}
 
 	private System.Collections.IEnumerator GetFollowsRoutine(){
 		yield return API.FetchFollows(true, true, null);
 	}
 
-	private System.Collections.IEnumerator GetUnresollvedFollowsRoutine(){
+	private System.Collections.IEnumerator GetUnresolvedFollowsRoutine(){
 		yield return API.GetUnresolvedFollows(true, true, null);
 	}
 }
