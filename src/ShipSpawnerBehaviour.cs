@@ -72,9 +72,9 @@ public class ShipSpawnerBehaviour: MonoBehaviour
 		if (_spawnCount >= MaxShips) return;
 		
 		// Ships appear on a sphere of radius 100 around the world origin.
-		var instantiate = Random.onUnitSphere * _bounds;
+		var spawnPosition = Random.onUnitSphere * _bounds;
 		
-		var spaceShip = Instantiate(Ship, instantiate, transform.rotation);
+		var spaceShip = Instantiate(Ship, spawnPosition, transform.rotation);
         var behavior = spaceShip.GetComponent<SpaceShipBehaviour>();
         behavior.ShipSpawner = this;
         
