@@ -15,7 +15,7 @@ public class WebcamBackgroundBehaviour : MonoBehaviour {
 	private void Start () {
 		
 		var canvas = CreateCanvas();
-		CreateWebcamTexture(canvas);
+		CreateWebcamFeed(canvas);
 
 	    if (_webcamTexture == null)
 	    {
@@ -53,17 +53,17 @@ public class WebcamBackgroundBehaviour : MonoBehaviour {
         return canvas;
     }
 
-    private void CreateWebcamTexture(GameObject canvas)
+    private void CreateWebcamFeed(GameObject canvas)
     {
-        var webcamTexture = new GameObject("WebcamFeed", typeof(RectTransform));
-        _rawImage = webcamTexture.AddComponent<RawImage>();
-        _aspectFitter = webcamTexture.AddComponent<AspectRatioFitter>();
+        var webcamFeed = new GameObject("WebcamFeed", typeof(RectTransform));
+        _rawImage = webcamFeed.AddComponent<RawImage>();
+        _aspectFitter = webcamFeed.AddComponent<AspectRatioFitter>();
         // EnvelopeParent fills the parent while keeping the feed's aspect, cropping what
         // overflows.
         _aspectFitter.aspectMode = AspectRatioFitter.AspectMode.EnvelopeParent;
-        webcamTexture.transform.SetParent(canvas.transform, false);
+        webcamFeed.transform.SetParent(canvas.transform, false);
 
-        var webcamTransform = webcamTexture.GetComponent<RectTransform>();
+        var webcamTransform = webcamFeed.GetComponent<RectTransform>();
         webcamTransform.sizeDelta = new Vector2(Screen.height, Screen.width);
     }
 	
