@@ -311,7 +311,7 @@ public class AvatarEditorData : MonoBehaviour
     #endregion // Load Entry Sprite Functions
 
     #region Load Layer Sprite Data From Resource Folder
-    private void LoadEntryLayerDataFromResources(Layer layer, string url)
+    private void LoadLayerSpriteDataFromResources(Layer layer, string url)
     {
         var newTexture = Resources.Load<Texture2D>(url);
         if (newTexture == null)
@@ -351,7 +351,7 @@ public class AvatarEditorData : MonoBehaviour
         }
         else
         {
-            this.LoadEntryLayerDataFromResources(layer, url);
+            this.LoadLayerSpriteDataFromResources(layer, url);
         }
 
         this.UpdateLayerPreviewImage(layer);
