@@ -92,10 +92,10 @@ public class ShowCabinBehaviour : MonoBehaviour
     private void SandstormEmission(bool active)
     {
         // Looked up on every call, so emitters added to the storm later are included.
-        EllipsoidParticleEmitter[] _particles = _sandStorm.GetComponentsInChildren<EllipsoidParticleEmitter>();
-        foreach (EllipsoidParticleEmitter _particle in _particles)
+        EllipsoidParticleEmitter[] emitters = _sandStorm.GetComponentsInChildren<EllipsoidParticleEmitter>();
+        foreach (EllipsoidParticleEmitter emitter in emitters)
         {
-            _particle.emit = active;
+            emitter.emit = active;
         }
     }
 
