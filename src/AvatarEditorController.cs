@@ -273,7 +273,7 @@ public class AvatarEditorController : MonoBehaviour
 
             // Get first entry
             AvatarEditorData.Entry firstEntry = layer.EntryList[0];
-            Avatar.ActivateItem(layer.EntryList[0]);
+            Avatar.ActivateItem(firstEntry);
         }
     }
 
