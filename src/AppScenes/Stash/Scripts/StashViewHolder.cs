@@ -105,13 +105,13 @@ namespace AppScenes.Stash.Scripts
             // set last.
             RedemptionProcessScript.SetInventoryItemAndLootType(_inventoryItemObject, gameObject);
 
-            var decription = string.Empty;
+            var description = string.Empty;
             if (loot.group != null && loot.group.name != null)
             {
-                decription = loot.group.missing.Aggregate("You need: ", (current, missing) => current + missing.name + "\n");
+                description = loot.group.missing.Aggregate("You need: ", (current, missing) => current + missing.name + "\n");
                 if (loot.group.missing.Count <= 0)
                 {
-                    decription = "You have completed this fragment set!";
+                    description = "You have completed this fragment set!";
                     ButtonRedeem.gameObject.SetActive(true);
                     ButtonRedeem.GetComponentInChildren<Text>().text = "Combine Fragments";
                 }
@@ -123,15 +123,15 @@ namespace AppScenes.Stash.Scripts
 
             if (!StaticMethodsSeek.ThisStringIsNullOrWhiteSpace(loot.redemption_description))
             {
-                decription += "\n" + loot.redemption_description;
+                description += "\n" + loot.redemption_description;
             }
 
             if (loot.GetPathwayType() == LootType.RedemptionPathway.None &&
                 !StaticMethodsSeek.ThisStringIsNullOrWhiteSpace(loot.description))
             {
-                decription += "\n" + loot.description;
+                description += "\n" + loot.description;
             }
-            DescriptionText.text = decription;
+            DescriptionText.text = description;
 
             // A blank URL hides its button. When both are set, the second button's label is
             // changed to "URL". Listeners are rebound on every open so each link opens this item's
