@@ -103,10 +103,10 @@ namespace AppScenes.Stash.Scripts
             var cashString = "$0.00";
             // Cents become dollars: 1250 gives 12.5, which the "C" format shows as "$12.50" under
             // a US culture. The symbol and separators follow the current culture.
-            var centsCash = cash.amount / 100.0;
+            var cashInDollars = cash.amount / 100.0;
             if (!StaticMethodsSeek.ThisStringIsNullOrWhiteSpace(cash.loot_type.name))
             {
-                cashString = string.Format("{0:C}", centsCash);
+                cashString = string.Format("{0:C}", cashInDollars);
             }
 
             // "EMPTY" is shown literally when no cash-out email is set.
