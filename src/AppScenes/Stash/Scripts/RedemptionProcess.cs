@@ -177,7 +177,7 @@ namespace AppScenes.Stash.Scripts
             // Prize bags are redeemed at once, with no description dialog and no barcode step.
             if (_inventoryItem.loot_type.GetPathwayType() == LootType.RedemptionPathway.Satchel)
             {
-                yield return StartRedeemption(false);
+                yield return StartRedemption(false);
                 yield break; 
             }
             
@@ -188,7 +188,7 @@ namespace AppScenes.Stash.Scripts
             switch (resolution.Option)
             {
                 case DialogButtonOption.Ok:
-                    yield return StartRedeemption(true);
+                    yield return StartRedemption(true);
                     yield break;
                 case DialogButtonOption.Cancel:
                     yield break;
@@ -213,14 +213,14 @@ namespace AppScenes.Stash.Scripts
                 case LootType.RedemptionFailReason.Email:
                     print("Email");
                     _stopRedemptionProcess = true;
-                    DialogResolution resolution1 = new DialogResolution();
-                    yield return Dialog.Show(resolution1, null,
+                    DialogResolution resolution = new DialogResolution();
+                    yield return Dialog.Show(resolution, null,
                         "Please fill out your paypal/redemption email for receipt upon redemption.",
                         string.Empty, string.Empty, string.Empty,
                         string.Empty, string.Empty, string.Empty,
                         string.Empty, false, false, false,
                         false, true, true);
-                    if (resolution1.Option == DialogButtonOption.Cancel)
+                    if (resolution.Option == DialogButtonOption.Cancel)
                     {
                         yield break;
                     }
@@ -240,7 +240,7 @@ namespace AppScenes.Stash.Scripts
         /// With the flag set, code pathways only show the barcode view and return; the server
         /// redeem comes later, from RedeemFromBarcode. All other cases redeem at once.
         /// </summary>
-        private IEnumerator StartRedeemption(bool checkIfGlobalOrUniqueCodes)
+        private IEnumerator StartRedemption(bool checkIfGlobalOrUniqueCodes)
         {
             if (checkIfGlobalOrUniqueCodes)
             {
