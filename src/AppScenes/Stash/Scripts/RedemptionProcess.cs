@@ -324,9 +324,8 @@ namespace AppScenes.Stash.Scripts
             if (successChecker.WasSuccessful && _lootType.GetPathwayType() == LootType.RedemptionPathway.Satchel)
             {
                 string message = "Your Collected Prizes";
-                List<InventoryItem> prizes = prizeList;
                 // prizeList was filled by PostRedeemOffer with the bag's contents.
-                yield return PrizeDialog.Show(message, lootList: prizes);
+                yield return PrizeDialog.Show(message, lootList: prizeList);
             }
 
             if (successChecker.WasSuccessful && (_lootType.GetPathwayType() == LootType.RedemptionPathway.Mail ||
