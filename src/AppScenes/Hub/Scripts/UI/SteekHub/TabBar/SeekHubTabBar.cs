@@ -20,11 +20,11 @@ namespace AppScenes.Hub.Scripts.UI.SteekHub.TabBar
 
         public void GotoCompitions()
         {
-            Rect rectTransform = footer.GetComponent<RectTransform>().rect;
+            Rect footerRect = footer.GetComponent<RectTransform>().rect;
             Vector3 newPos = footer.GetComponent<RectTransform>().localPosition;
             // Footer x is -(width - 20) for this tab, 0 for stats and +(width - 20) for
             // achievements. For example, width 300 gives -280, 0 and 280. y is always 1.
-            newPos.x = -(rectTransform.width - 20);
+            newPos.x = -(footerRect.width - 20);
             newPos.y = 1;
 
             // The other screens hide instantly, so only the chosen screen uses Show.
@@ -49,9 +49,9 @@ namespace AppScenes.Hub.Scripts.UI.SteekHub.TabBar
 
         public void GotoAchievement()
         {
-            Rect rectTransform = footer.GetComponent<RectTransform>().rect;
+            Rect footerRect = footer.GetComponent<RectTransform>().rect;
             Vector3 newPos = footer.GetComponent<RectTransform>().localPosition;
-            newPos.x = rectTransform.width - 20;
+            newPos.x = footerRect.width - 20;
             newPos.y = 1;
 
             statsTabScreen.sliderContent.HideInstant();
