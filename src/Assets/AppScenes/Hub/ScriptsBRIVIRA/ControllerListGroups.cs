@@ -156,17 +156,17 @@ namespace Assets.AppScenes.Hub.ScriptsBRIVIRA
             _nextSetOfGroupsUrl = briviRaGroupPage.next;
             for (int i = 0; i < briviRaGroupPage.results.Count; i++)
             {
-                GameObject taskItem = Instantiate(_rowItem);
+                GameObject rowItemObject = Instantiate(_rowItem);
                 // Rank is the 1-based position in the whole list: an appended page goes on from the
                 // rows already shown.
                 briviRaGroupPage.results[i].rank = (rowsShown + i + 1);
-                taskItem.GetComponent<RowItemScript>().SetUi(briviRaGroupPage.results[i], (rowsShown + i + 1));
-                taskItem.transform.SetParent(transform, false);
+                rowItemObject.GetComponent<RowItemScript>().SetUi(briviRaGroupPage.results[i], (rowsShown + i + 1));
+                rowItemObject.transform.SetParent(transform, false);
                 {
                     if (i == briviRaGroupPage.results.Count - 1)
                     {
                         // The last row drawn becomes the trigger for loading the next page.
-                        _bottomFeedItem = taskItem;
+                        _bottomFeedItem = rowItemObject;
                     }
                 }
             }
@@ -242,10 +242,10 @@ namespace Assets.AppScenes.Hub.ScriptsBRIVIRA
                 return;
             }
             float yPointOfBottomFeedItem = System.Math.Abs(_bottomFeedItem.transform.localPosition.y);
-            float yPointOfBotomOfScrollableContent = gameObject.transform.localPosition.y;
+            float yPointOfBottomOfScrollableContent = gameObject.transform.localPosition.y;
             // Rows sit at negative local y, so the absolute value is the row's depth. For example,
             // a last row at -2000 starts a load once content y passes 1400.
-            if (yPointOfBotomOfScrollableContent > yPointOfBottomFeedItem - 600)
+            if (yPointOfBottomOfScrollableContent > yPointOfBottomFeedItem - 600)
             {
                 StartCoroutine(StaticMethodsSeek.RunIEnumeratorWithCheck(GetNextGroups(), _alreadyRunningChecker));
             }
