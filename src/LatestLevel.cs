@@ -37,8 +37,7 @@ public class LatestLevel
         // Resolve Leveling Issue
         if (achievement != null && !achievement.name.ThisStringIsNullOrWhiteSpace())
         {
-            string name = achievement.name;
-            string justNumbers = new string(name.Where(char.IsDigit).ToArray());
+            string justNumbers = new string(achievement.name.Where(char.IsDigit).ToArray());
             // A name without digits keeps the level copied above.
             if (justNumbers.Length > 0)
             {
