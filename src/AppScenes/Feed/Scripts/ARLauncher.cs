@@ -69,9 +69,9 @@ namespace AppScenes.Feed.Scripts
             {
                 case ButtonState.Download:
                     // start the download
-                    SeekBundleManager buntleManager = SeekBundleManager.GetInstance();
+                    SeekBundleManager bundleManager = SeekBundleManager.GetInstance();
                     // Replaces the polled package with the one the bundle manager just started.
-                    _arPackage = buntleManager.StartSceneBundleDownload(ArName);
+                    _arPackage = bundleManager.StartSceneBundleDownload(ArName);
                     break;
                 case ButtonState.Downloading:
                     // do nothing
