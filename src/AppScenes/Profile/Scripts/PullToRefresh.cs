@@ -17,17 +17,17 @@ public class PullToRefresh : MonoBehaviour {
     GameObject loader;
     [SerializeField]
     public IPullToRefreshListener Listener;
-    bool showLoader;
+    bool readyToRefresh;
     void OnEnable() {
-        showLoader = true;
+        readyToRefresh = true;
     }
     public void OnValueChanged() {
-        if (showLoader) {
-            // Fires once when the panel top is between 0 and -80. showLoader blocks repeat
+        if (readyToRefresh) {
+            // Fires once when the panel top is between 0 and -80. readyToRefresh blocks repeat
             // triggers while a refresh is pending.
             if (movingPanel.offsetMax.y < 0) {
                 if (movingPanel.offsetMax.y > -80) {
-                    showLoader = false;
+                    readyToRefresh = false;
                     StartCoroutine("Refresh");
                 }
             }
@@ -36,11 +36,11 @@ public class PullToRefresh : MonoBehaviour {
 
     IEnumerator Refresh() {
         yield return new WaitForSeconds(.3f);
-        if (!showLoader) {
+        if (!readyToRefresh) {
             // After 0.3 s, it refreshes only if the panel is still pulled past -50. A panel back
             // at -20 does nothing and re-arms.
             if (movingPanel.offsetMax.y < -50) {
-                GameObject loaderItem = Instantiate(loader) as GameObject;
+                GameObject loaderItem = Instantiate(loader);
                 loaderItem.transform.SetParent(movingPanel.transform);
                 loaderItem.transform.localScale = Vector3.one;
                 loaderItem.transform.SetAsFirstSibling();
@@ -52,7 +52,7 @@ public class PullToRefresh : MonoBehaviour {
                 yield return new WaitForSeconds(2f);
             }
         }
-        showLoader = true;
+        readyToRefresh = true;
         yield break;
     }
 
