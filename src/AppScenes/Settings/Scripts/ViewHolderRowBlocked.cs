@@ -39,10 +39,10 @@ namespace AppScenes.Settings.Scripts
             _bUnblock.onClick.AddListener(() => { StartCoroutine(Unblock(block.id.ToString())); });
         }
 
-        private IEnumerator Unblock(string userBlockedId)
+        private IEnumerator Unblock(string blockId)
         {
             // Every tap on this row reuses the one checker created in Awake.
-            yield return StaticMethodsSeek.RunIEnumeratorWithCheck(API.UnBlock(userBlockedId, _successAndAlreadyRunningChecker), _successAndAlreadyRunningChecker);
+            yield return StaticMethodsSeek.RunIEnumeratorWithCheck(API.UnBlock(blockId, _successAndAlreadyRunningChecker), _successAndAlreadyRunningChecker);
             Destroy(gameObject);
         }
     }
