@@ -36,12 +36,12 @@ public class EditBioController : MonoBehaviour
     /// </summary>
     void CalcRemainingCount(int curCount)
     {
-        int followingLength = MaxBioCharacters - curCount;
-        if (followingLength < 0)
+        int remainingCount = MaxBioCharacters - curCount;
+        if (remainingCount < 0)
         {
             BioText.text = BioText.text.Substring(0, MaxBioCharacters);
-            followingLength = MaxBioCharacters - BioText.text.Length;
+            remainingCount = MaxBioCharacters - BioText.text.Length;
         }
-        RemainingCountText.text = followingLength.ToString();
+        RemainingCountText.text = remainingCount.ToString();
     }
 }
