@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public class FilterClick : MonoBehaviour {
-	Toggle[] toogleObject;
+	Toggle[] toggles;
 
     public GameObject myFilterCanvas;
 	// Use this for initialization
@@ -12,13 +12,13 @@ public class FilterClick : MonoBehaviour {
 		try{
 		print("1");
         // If no object has this tag, the call throws, the catch below swallows it, and
-        // toogleObject stays null.
-        toogleObject = GameObject.FindGameObjectWithTag ("ToogleGroupName").GetComponentsInChildren<Toggle> ();
+        // toggles stays null.
+        toggles = GameObject.FindGameObjectWithTag ("ToogleGroupName").GetComponentsInChildren<Toggle> ();
 		print("2");
-		if(toogleObject!= null && toogleObject.Length>0)
+		if(toggles!= null && toggles.Length>0)
 		{
-			for (int i = 0; i < toogleObject.Length; i++) {
-                Toggle toggle = toogleObject [i];
+			for (int i = 0; i < toggles.Length; i++) {
+                Toggle toggle = toggles [i];
 				// Every toggle is cleared until the one named after the saved filter, which is
 				// switched on. The loop stops there.
 				toggle.isOn = false;
@@ -45,16 +45,16 @@ public class FilterClick : MonoBehaviour {
     public void GoToLevel (string screenname)
     {
 
-		if(toogleObject!= null && toogleObject.Length>0)
+		if(toggles!= null && toggles.Length>0)
 		{
-			for (int i = 0; i < toogleObject.Length; i++) {
-				Toggle toggle = toogleObject [i];
+			for (int i = 0; i < toggles.Length; i++) {
+				Toggle toggle = toggles [i];
 				// The first toggle that is on becomes the saved filter. If none is on, the
 				// previous value is kept.
 				if (toggle.isOn) {
-					string toogleSelected= toggle.name;
-					Utils_Lorlafen.SELECTED_FILTER = toogleSelected;
-					print ("on: "+toogleSelected);
+					string selectedFilter= toggle.name;
+					Utils_Lorlafen.SELECTED_FILTER = selectedFilter;
+					print ("on: "+selectedFilter);
 					break;
 
 				} else {
