@@ -60,9 +60,9 @@ public class ControllerLogin : MonoBehaviour {
 
 	private int _currentScreenIndex;
 
-	private IEnumerable<string> PrivacyPolicyEnumberable;
+	private IEnumerable<string> PrivacyPolicyEnumerable;
 
-	private IEnumerable<string> TermsOfServiceEnumberable;
+	private IEnumerable<string> TermsOfServiceEnumerable;
 
 	private List<Text> _texts;
 
@@ -89,18 +89,18 @@ public class ControllerLogin : MonoBehaviour {
 
 			// Each chunk goes into its own Text slot, so the chunk count must not exceed the
 			// number of slots or the indexing goes out of range.
-			TermsOfServiceEnumberable = TermsOfService.SplitInParts(3000);
+			TermsOfServiceEnumerable = TermsOfService.SplitInParts(3000);
 
 			// Terms are shown at start. Privacy text is only prepared until its toggle is
 			// selected.
-			addContentToScrollView(TermsOfServiceEnumberable);
+			addContentToScrollView(TermsOfServiceEnumerable);
 		}
 
 		if (TextFilePrivacyPolicy != null)
 		{
 			PrivacyPolicy = TextFilePrivacyPolicy.text;
 
-			PrivacyPolicyEnumberable = PrivacyPolicy.SplitInParts(3000);
+			PrivacyPolicyEnumerable = PrivacyPolicy.SplitInParts(3000);
 		} 
 	}
 
@@ -198,7 +198,7 @@ public class ControllerLogin : MonoBehaviour {
 		{
 			TermsOfServiceToggleText.GetComponent<Text>().color = ColorMaterials.getMaterialColor(ColorMaterials.EnumMaterials.ColorWhite);	
 			
-			addContentToScrollView(TermsOfServiceEnumberable, true);
+			addContentToScrollView(TermsOfServiceEnumerable, true);
 		}
 		else
 		{
@@ -212,7 +212,7 @@ public class ControllerLogin : MonoBehaviour {
 		{
 			PrivacyPolicyToggleText.GetComponent<Text>().color = ColorMaterials.getMaterialColor(ColorMaterials.EnumMaterials.ColorWhite);	
 			
-			addContentToScrollView(PrivacyPolicyEnumberable, true);
+			addContentToScrollView(PrivacyPolicyEnumerable, true);
 		}
 		else
 		{
