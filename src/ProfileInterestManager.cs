@@ -76,9 +76,9 @@ public class ProfileInterestManager : MonoBehaviour {
         for (int i = 0; i < chooseInterests.Count; i++) {
             // Interests the user already has are skipped, so an item never shows in both lists.
             if (!CurrentUser.GetUser().interests.Contains(chooseInterests[i].id)) {
-                string st = chooseInterests[i].name;
+                string interestName = chooseInterests[i].name;
 
-                widthChecker += st.Length;
+                widthChecker += interestName.Length;
 
                 if (widthChecker >= 10) {
                     widthChecker = 0;
@@ -91,8 +91,8 @@ public class ProfileInterestManager : MonoBehaviour {
                 interestInst.GetComponent<InterestInfo>().ShowData(chooseInterests[i].name);
                 // Copy to a local so each listener holds its own interest rather than the shared
                 // loop index.
-                Interest key = chooseInterests[i];
-                interestInst.GetComponent<Button>().onClick.AddListener(() => AddYourNewInterest(key));
+                Interest interest = chooseInterests[i];
+                interestInst.GetComponent<Button>().onClick.AddListener(() => AddYourNewInterest(interest));
                 interestInst.transform.SetParent(nextPanelInst.transform);
                 interestInst.transform.localScale = Vector3.one;
 
@@ -111,8 +111,8 @@ public class ProfileInterestManager : MonoBehaviour {
             int interestId = CurrentUser.GetUser().interests[i];
             // Find returns null for an id that is not in possibleInterests, and reading .name then
             // throws. Every saved interest id must be in the fetched list.
-            string st = possibleInterests.Find(x => x.id == interestId).name;
-            widthChecker += st.Length;
+            string interestName = possibleInterests.Find(x => x.id == interestId).name;
+            widthChecker += interestName.Length;
 
             if (widthChecker >= 10) {
                 widthChecker = 0;
@@ -122,7 +122,7 @@ public class ProfileInterestManager : MonoBehaviour {
 
             }
             GameObject interestInst = Instantiate(interestItem_Your);
-            interestInst.GetComponent<InterestInfo>().ShowData(st);
+            interestInst.GetComponent<InterestInfo>().ShowData(interestName);
             interestInst.GetComponent<Button>().onClick.AddListener(() => BackToChooseInterest(interestId));
             interestInst.transform.SetParent(nextPanelInst.transform);
             interestInst.transform.localScale = Vector3.one;
@@ -132,10 +132,10 @@ public class ProfileInterestManager : MonoBehaviour {
     }
 
 
-    private void AddYourNewInterest(Interest key) {
-        CurrentUser.GetUser().interests.Add(key.id);
+    private void AddYourNewInterest(Interest interest) {
+        CurrentUser.GetUser().interests.Add(interest.id);
         // This removes by name, so every entry that shares the name leaves the choose list.
-        chooseInterests.RemoveAll(x => x.name == key.name);
+        chooseInterests.RemoveAll(x => x.name == interest.name);
         FillChooseInterestData();
         FillYourInterestData();
         // The save is started but not awaited, so the lists show the change before the server has
