@@ -41,23 +41,23 @@ namespace AppScenes.ViewFollowers.Scripts
             _follows.AddRange(StaticMethodsSeek.PeopleCurrentlyFollowingUser);
 
 
-            NavigationBar search = NavigationBar.GetInstance();
-            if (search != null)
+            NavigationBar navigationBar = NavigationBar.GetInstance();
+            if (navigationBar != null)
             {
                 // With no navigation bar, the previous search text is kept.
-                _searchBarText = search._inputFieldSearch.text;
+                _searchBarText = navigationBar._inputFieldSearch.text;
             }
 
             if (_searchBarText.Length > 0)
             {
                 // Case-insensitive substring match on the name or nickname of either side of the
                 // follow. A missing (null) name or nickname matches nothing.
-                IEnumerable<Follow> query = _follows.Where(newData =>
+                IEnumerable<Follow> query = _follows.Where(follow =>
                 {
-                    return (newData.target.name ?? string.Empty).ToLower().Contains(_searchBarText.ToLower())
-                           || (newData.target.nickname ?? string.Empty).ToLower().Contains(_searchBarText.ToLower())
-                           || (newData.user.name ?? string.Empty).ToLower().Contains(_searchBarText.ToLower())
-                           || (newData.user.nickname ?? string.Empty).ToLower().Contains(_searchBarText.ToLower());
+                    return (follow.target.name ?? string.Empty).ToLower().Contains(_searchBarText.ToLower())
+                           || (follow.target.nickname ?? string.Empty).ToLower().Contains(_searchBarText.ToLower())
+                           || (follow.user.name ?? string.Empty).ToLower().Contains(_searchBarText.ToLower())
+                           || (follow.user.nickname ?? string.Empty).ToLower().Contains(_searchBarText.ToLower());
                 });
                 SetupFilteredTable(query);
             }
@@ -98,8 +98,7 @@ namespace AppScenes.ViewFollowers.Scripts
         {
             GameObject cell = Instantiate(ViewFollowersDataHolder, transform);
             cell.SetActive(true);
-            ViewFollowPrefabScript vp = cell.GetComponent<ViewFollowPrefabScript>();
-            vp.LayoutCell(item);
+            cell.GetComponent<ViewFollowPrefabScript>().LayoutCell(item);
             items.Add(cell);
 
             if (cell != null)
