@@ -104,8 +104,7 @@ namespace AppScenes.Profile.Scripts
             // The brand colour is optional. Without it the nav bar keeps its current colour.
             if (string.IsNullOrEmpty(_profileUser.branded_color))
                 return;
-            var temp_brand_color = ColorsUtils.HexToColor(_profileUser.branded_color);
-            NavigationBar.GetInstance().SetNavBarColor(temp_brand_color, NavigationBar.LightTextColor);
+            NavigationBar.GetInstance().SetNavBarColor(ColorsUtils.HexToColor(_profileUser.branded_color), NavigationBar.LightTextColor);
         }
         private void OnDestroy()
         {
@@ -245,8 +244,7 @@ namespace AppScenes.Profile.Scripts
             // profile.
             if (user.id == CurrentUser.GetUser().id)
             {
-                int followers = StaticMethodsSeek.PeopleCurrentlyFollowingUser.Count;
-                Followers.text = followers + " Followers";
+                Followers.text = StaticMethodsSeek.PeopleCurrentlyFollowingUser.Count + " Followers";
             }
             else
             {
@@ -295,10 +293,9 @@ namespace AppScenes.Profile.Scripts
             //update the user info to reflect the follow
             UserJson jsonUser = new UserJson() { id = _profileUser.id };
             yield return API.GetUserById(jsonUser);
-            User tempUser = CurrentUser.CreateUserFromJSON(jsonUser.json);
 
             //assign a new MinimalUser with a populated follow_id
-            _profileUser = tempUser;
+            _profileUser = CurrentUser.CreateUserFromJSON(jsonUser.json);
             _followInProgress = false;
         }
 
@@ -312,8 +309,7 @@ namespace AppScenes.Profile.Scripts
 
         public void OnClickAvatarButton()
         {
-            NavigationBar navigationBar = NavigationBar.GetInstance();
-            navigationBar.LoadSceneAsync(
+            NavigationBar.GetInstance().LoadSceneAsync(
 				"AvatarEditor",
 				true, 
 				"Seek Avatar Editor", 
@@ -324,8 +320,7 @@ namespace AppScenes.Profile.Scripts
 
         public void OnClickPortalButton()
         {
-            NavigationBar navigationBar = NavigationBar.GetInstance();
-            navigationBar.LoadSceneAsync(
+            NavigationBar.GetInstance().LoadSceneAsync(
 				"My Portal", 
 				true, 
 				"Seek Portal Editor", 
