@@ -26,7 +26,7 @@ public class Interests
     /// instance built from a list, it appends to that same list. Keep each id paired with its name
     /// when editing entries.
     /// </summary>
-    public void AddListMethods()
+    public void AddCatalogue()
     {
         myInterests.Add(new Interest(1, "Arts and Crafts"));
         myInterests.Add(new Interest(2, "Babies"));
