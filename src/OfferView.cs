@@ -44,8 +44,8 @@ public class OfferView : MonoBehaviour
         // ShopScreenController.
         ShopScreenController shopScreenController =  GameObject.Find("ShopScreen").GetComponent<ShopScreenController>();
         // For example, 5 key for 100 coin reads "Would you like to purchase 5 key for 100 coin".
-        string detaitText =  "Would you like to purchase " + offer.buy_loot_amount+ " " + offer.buy_loot + " for " + offer.sell_loot_amount + " "+ offer.sell_loot;
+        string detailText =  "Would you like to purchase " + offer.buy_loot_amount+ " " + offer.buy_loot + " for " + offer.sell_loot_amount + " "+ offer.sell_loot;
         shopScreenController.SalePanel(true);
-        shopScreenController.FillSalePanelDetails(offer, profileImage.sprite, offer.buy_loot, detaitText);
+        shopScreenController.FillSalePanelDetails(offer, profileImage.sprite, offer.buy_loot, detailText);
     }
 }

@@ -169,11 +169,11 @@ public class ShopScreenController : MonoBehaviour, IPullToRefreshListener
         }
     }
 
-    internal void FillSalePanelDetails(ShopOffer shopOffer, Sprite itmeImage, string titleText, string descriptionText)
+    internal void FillSalePanelDetails(ShopOffer shopOffer, Sprite itemImage, string titleText, string descriptionText)
     {
         currentShopOffer = shopOffer;
         saleItemTittle.text = titleText;
-        saleItemImage.sprite = itmeImage;
+        saleItemImage.sprite = itemImage;
         saleItemDescription.text = descriptionText;
     }
 
